@@ -1,0 +1,8 @@
+namespace Dyno.Core.Eventing.Events
+{
+    public class AlertActivated : Message
+    {
+        public int Code { get; set; }
+        public string Message { get; set; }
+    }
+}

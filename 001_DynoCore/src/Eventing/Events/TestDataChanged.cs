@@ -1,0 +1,6 @@
+namespace Dyno.Core.Eventing.Events
+{
+    public class TestDataChanged : Message
+    {
+    }
+}

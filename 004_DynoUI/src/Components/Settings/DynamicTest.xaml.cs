@@ -1,0 +1,17 @@
+using System.Numerics;
+using System.Windows.Controls;
+
+using Dyno.Core.Types;
+
+namespace Dyno.UI.Components.Settings;
+
+public partial class DynamicTest
+{
+    /// <summary>
+    /// The code-behind only loads the XAML and holds no logic.
+    /// </summary>
+    public DynamicTest()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Dyno.UI.Views;
+
+/// <summary>
+/// Interaction logic for SecondRealTimeView1.xaml
+/// </summary>
+public partial class SecondRealTimeView1 : UserControl
+{
+    private int _progress;
+
+    /// <summary>
+    /// The markup declares no content; this only loads it.
+    /// </summary>
+    public SecondRealTimeView1()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,19 @@
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Dyno.UI.Views;
+
+/// <summary>
+/// Interaction logic for SettingsView.xaml
+/// </summary>
+public partial class SettingsView : UserControl
+{
+    /// <summary>
+    /// The markup is an empty control named settingsView; this only loads it.
+    /// </summary>
+    public SettingsView()
+    {
+        InitializeComponent();
+    }
+}
