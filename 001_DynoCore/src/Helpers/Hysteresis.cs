@@ -1,8 +1,8 @@
 namespace Dyno.Core.Helpers
 {
-    public class Hysteresis
+    public static class Hysteresis
     {
-        public static bool GetState(bool currentState, decimal currentValue, decimal onTreshold, decimal offTreshold)
+        public static bool GetState(this bool currentState, decimal currentValue, decimal onTreshold, decimal offTreshold)
         {
             if (currentValue > onTreshold)
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace Dyno.Core.Models;
 
@@ -12,6 +13,7 @@ public class ChannelsConfiguration
     public List<ChannelConfiguration> Channels { get; set; } = [];
     public Dictionary<string, int> InputChannelConfiguration { get; set; } = [];
     public Dictionary<int, string> OutputChannelConfiguration { get; set; } = [];
+    [JsonIgnore]
     public Dictionary<int, int> ValueChannelConfiguration { get; set; } = [];
     public Dictionary<int, List<int>> CalculatedChannelConfiguration { get; set; } = [];
 }

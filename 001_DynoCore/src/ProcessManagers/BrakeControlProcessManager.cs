@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -56,7 +57,7 @@ public class BrakeControlProcessManager
 		Task.Delay(200).Wait();
 
 		// An unlisted mode value leaves safeReturnCompleted false, so brake output stays disabled.
-		var brakeControlMode = _realTimeDataService.Channels[DynoChannels.Channel25_BrakeControlMode].Value.GetEnumValue<Models.Enums.BrakeControlMode>();
+		var brakeControlMode = _realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<Models.Enums.BrakeControlMode>();
 
 		var safeReturnCompleted = false;
 		switch (brakeControlMode)
@@ -67,19 +68,19 @@ public class BrakeControlProcessManager
 			case Models.Enums.BrakeControlMode.Percentage:
 			case Models.Enums.BrakeControlMode.Torque:
 			case Models.Enums.BrakeControlMode.Slope:
-				var targetTorqueValue = _realTimeDataService.Channels[DynoChannels.Channel24_TargetTorque].Value;
+				var targetTorqueValue = _realTimeDataService.Channels[ValueChannels.RequestedSetpoint].Value;
 				safeReturnCompleted = targetTorqueValue == 0; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Rpm:
-				var rpmValue = _realTimeDataService.Channels[DynoChannels.Channel01_Rpm].Value;
-				var targetRpmValue = _realTimeDataService.Channels[DynoChannels.Channel45_TargetRpm].Value;
+				var rpmValue = _realTimeDataService.Channels[ValueChannels.EngineRPM].Value;
+				var targetRpmValue = _realTimeDataService.Channels[ValueChannels.RpmSetpoint].Value;
 				// In Rpm mode, output is allowed again only once the measured rpm is strictly
 				// below the target rpm.
 				safeReturnCompleted = rpmValue < targetRpmValue; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Speed:
-				var airSpeedValue = _realTimeDataService.Channels[DynoChannels.Channel109_AirSpeed].Value;
-				var targetSpeed = _realTimeDataService.Channels[DynoChannels.Channel47_TargetSpeed].Value;
+				var airSpeedValue = _realTimeDataService.Channels[ValueChannels.Speed].Value;
+				var targetSpeed = _realTimeDataService.Channels[ValueChannels.SpeedSetpoint].Value;
 				safeReturnCompleted = airSpeedValue < targetSpeed; // safe condition reached
 				break;
 		}

@@ -147,9 +147,8 @@ public class ChannelCalculationService
             var calculatedChannel = context.Channels[calculatedChannelNumber];
 
             var currentValue = calculatedChannel.Value;
-            // The calculation is expected to store its result on the channel itself; the returned
-            // value and currentValue are not used here.
-            var newValue = calculatedChannel.Calculation(calculatedChannel, context);
+            // The calculation stores its result on the channel itself; currentValue is not used here.
+            calculatedChannel.Calculation(calculatedChannel, context);
 
             // A calculated value takes the newest timestamp among the sources that triggered it.
             calculatedChannel.CurrentTimestamp = sampleTimestamps[calculatedChannelNumber].Max();

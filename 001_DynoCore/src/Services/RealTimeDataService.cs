@@ -82,7 +82,7 @@ public class RealTimeDataService
 
 	public void SetBrakeControlMode(BrakeControlMode brakeControlMode, IPublisher publisher)
     {
-		SetValueChannel(DynoChannels.Channel25_BrakeControlMode, (int)brakeControlMode, publisher);
+		SetValueChannel(ValueChannels.BrakeControlMode, (int)brakeControlMode, publisher);
 		publisher.Publish(new BrakeControlModeChanged() { Mode = brakeControlMode });
 	}
 
@@ -93,7 +93,7 @@ public class RealTimeDataService
 	public void SetBrakeControlModeWithSafeReturn(BrakeControlMode brakeControlMode, IPublisher publisher)
 	{
 		DynoSystemState.DisableBrakeOutput = true;
-		SetValueChannel(DynoChannels.Channel25_BrakeControlMode, (int)brakeControlMode, publisher);
+		SetValueChannel(ValueChannels.BrakeControlMode, (int)brakeControlMode, publisher);
 		publisher.Publish(new BrakeControlModeChanged() { Mode = brakeControlMode });
 	}
 

@@ -74,4 +74,15 @@ public class SettingsService
         // them the same way.
         Settings.ApplicationSettings[key] = value.ToString() ?? "";
     }
+
+    public T GetApplicationSetting<T>(string key, T defaultValue) where T : struct
+    {
+        // Parsed the way SetApplicationSetting stored it; a missing key gives the default.
+        if (!Settings.ApplicationSettings.TryGetValue(key, out var value))
+        {
+            return defaultValue;
+        }
+
+        return (T)Convert.ChangeType(value, typeof(T));
+    }
 }

@@ -245,7 +245,7 @@ public class VehicleRepository : IVehicleRepository
         // Ids are set to 0 so the save paths treat every generated record as new and assign ids.
         GenFu.GenFu.Configure<Vehicle>()
             .Fill(x => x.Id, 0)
-            .Fill(x => x.DriveLineLossesId, null);
+            .Fill(x => x.DriveLineLossesId, (int?)null);
         GenFu.GenFu.Configure<Session>()
             .Fill(x => x.Id, 0);
         GenFu.GenFu.Configure<Run>()

@@ -1,4 +1,3 @@
-using Dyno.Core.Models.Calibration;
 using Dyno.Core.Models.Enums;
 
 namespace Dyno.Core.Eventing.Commands;

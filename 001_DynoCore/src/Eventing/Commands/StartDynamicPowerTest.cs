@@ -1,5 +1,3 @@
-using Dyno.Core.Models.Calibration;
-
 namespace Dyno.Core.Eventing.Commands;
 
 /// <summary>

@@ -9,7 +9,7 @@ namespace Dyno.Core.Models.Tests
     {
         public int BrakePercentage { get; set; } = 15;
 
-        public SpeedType SpeedType { get; set; } = SpeedType.Dynamic;
+        public SpeedType SpeedType { get; set; } = SpeedType.Speed;
 
         public int? StartAtSpeed { get; set; } = 40;  // In km/h
         public int? StopAtSpeed { get; set; } = 200; // In km/h
