@@ -16,6 +16,7 @@ namespace Dyno.UI.Components;
 
 public partial class ChartSettingsViewModel : ChangeTrackingViewModel
 {
+    private readonly HelpInfoService _helpInfoService;
     private readonly ChartConfigurationService _chartConfigurationService;
     private readonly ChannelConfigurationService _channelConfigurationService;
 

@@ -9,39 +9,36 @@ namespace Dyno.UI.Components
     /// </summary>
     public partial class CustomColorPicker : ColorPicker.DualPickerControlBase
     {
-        /// <summary>
-        /// Registered with PortableColorPicker as the owner type rather than this class.
-        /// </summary>
         public static readonly DependencyProperty SmallChangeProperty =
-            DependencyProperty.Register(nameof(SmallChange), typeof(double), typeof(ColorPicker.PortableColorPicker),
+            DependencyProperty.Register(nameof(SmallChange), typeof(double), typeof(CustomColorPicker),
                 new PropertyMetadata(1d));
 
         /// <summary>
         /// Defaults to true, so the alpha editor is shown unless turned off.
         /// </summary>
         public static readonly DependencyProperty ShowAlphaProperty =
-            DependencyProperty.Register(nameof(ShowAlpha), typeof(bool), typeof(ColorPicker.PortableColorPicker),
+            DependencyProperty.Register(nameof(ShowAlpha), typeof(bool), typeof(CustomColorPicker),
                 new PropertyMetadata(true));
 
         /// <summary>
         /// Defaults to the first PickerType value.
         /// </summary>
         public static readonly DependencyProperty PickerTypeProperty =
-            DependencyProperty.Register(nameof(PickerType), typeof(PickerType), typeof(ColorPicker.PortableColorPicker),
+            DependencyProperty.Register(nameof(PickerType), typeof(PickerType), typeof(CustomColorPicker),
                 new PropertyMetadata(default(PickerType)));
 
         /// <summary>
         /// Defaults to true, so fractional parts of rgba values are shown unless turned off.
         /// </summary>
         public static readonly DependencyProperty ShowFractionalPartProperty =
-            DependencyProperty.Register(nameof(ShowFractionalPart), typeof(bool), typeof(ColorPicker.PortableColorPicker),
+            DependencyProperty.Register(nameof(ShowFractionalPart), typeof(bool), typeof(CustomColorPicker),
                 new PropertyMetadata(true));
 
         /// <summary>
         /// Defaults to the first HexRepresentationType value.
         /// </summary>
         public static readonly DependencyProperty HexRepresentationProperty =
-            DependencyProperty.Register(nameof(HexRepresentation), typeof(HexRepresentationType), typeof(ColorPicker.PortableColorPicker),
+            DependencyProperty.Register(nameof(HexRepresentation), typeof(HexRepresentationType), typeof(CustomColorPicker),
                 new PropertyMetadata(default(HexRepresentationType)));
 
         public CustomColorPicker()

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Models;
-using Dyno.Core.Models.CommunicationDevice;
 using Dyno.Core.Models.Enums;
 using Dyno.Core.Services;
 using Dyno.UI.Models;

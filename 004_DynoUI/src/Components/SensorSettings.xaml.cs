@@ -1,5 +1,4 @@
 using Dyno.Core.Configuration;
-using Dyno.UI.ViewsModels;
 using System.Windows;
 using System.Windows.Controls;
 

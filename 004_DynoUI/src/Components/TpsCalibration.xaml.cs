@@ -3,9 +3,7 @@ using Dyno.Core.Eventing;
 using Dyno.Core.Models;
 using Dyno.Core.Models.Enums;
 using Dyno.Core.Services;
-using Dyno.UI.Components.InputChannelsCalibration;
 using Dyno.UI.Models;
-using Dyno.UI.Models.Messages;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace Dyno.UI.Components;

@@ -37,7 +37,7 @@ public partial class SettingsDataModel : DataModelBase
     {
         SampleIntervals = new List<int>() { 100, 200, 250, 500, 1000, 2000 };
         BrakeControlModes = [BrakeControlMode.Torque, BrakeControlMode.Speed];
-        SpeedTypes = [SpeedType.VehicleSpeed, SpeedType.RpmSpeed];
+        SpeedTypes = [SpeedType.Speed, SpeedType.Rpm];
     }
 
     /// <summary>

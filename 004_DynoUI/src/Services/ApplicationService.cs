@@ -4,7 +4,6 @@ using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Models;
 using Dyno.Core.Services;
 using Dyno.Database;
-using Dyno.IO.BrakeController;
 using Dyno.IO.DataGenerator;
 using Dyno.IO.SweepGenerator;
 using Dyno.UI.Components;
@@ -20,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using static Dyno.UI.Components.BrakeSetupModalViewModel;
 
 namespace Dyno.UI.Services;
 

@@ -95,7 +95,7 @@ public partial class HomeViewModel : ViewModelBase
     {
         _applicationService.NavigateTo("realtime", new RealTimeViewModel.RealTimeViewModelNavigationParameters()
         {
-            TestType = Core.Models.Enums.TestType.TransientDyno
+            TestType = Core.Models.Enums.TestType.Transient
         });
     }
     [RelayCommand]

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Dyno.Core;
-using Dyno.Core.Drivers;
-using Dyno.Core.Drivers.File;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;

@@ -1,7 +1,6 @@
 using System.Numerics;
 using System.Windows.Controls;
 
-using Dyno.Core.Types;
 
 namespace Dyno.UI.Components.Settings;
 

@@ -11,6 +11,8 @@ namespace Dyno.UI.Components.Settings;
 
 public partial class DynamicTestViewModel : ChangeTrackingViewModel
 {
+    private readonly HelpInfoService _helpInfoService;
+
     [ObservableProperty]
     [NotNull]
     public partial List<SpeedType>? SpeedTypes { get; set; }
@@ -25,12 +27,12 @@ public partial class DynamicTestViewModel : ChangeTrackingViewModel
     public DynamicTestViewModel()
     {
         // The list order is the order in which the speed sources are offered.
-        SpeedTypes = [SpeedType.ThumbwheelSpeed, SpeedType.VehicleSpeed];
+        SpeedTypes = [SpeedType.Speed, SpeedType.Rpm];
     }
 
     public DynamicTestViewModel(HelpInfoService helpInfoService)
     {
-        SpeedTypes = [SpeedType.ThumbwheelSpeed, SpeedType.VehicleSpeed];
+        SpeedTypes = [SpeedType.Speed, SpeedType.Rpm];
         _helpInfoService = helpInfoService;
     }
 

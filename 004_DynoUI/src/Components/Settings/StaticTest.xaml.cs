@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Dyno.Core.Models.Enums;
 using Dyno.Core.Models.Tests;
 using System.Windows.Controls;
-using Dyno.UI.Utilities;
 using System.ComponentModel;
 using System.Collections.Generic;
 
@@ -25,8 +24,8 @@ namespace Dyno.UI.Components.Settings
     {
         public StaticTestViewModel ()
         {
-            BrakeControlModes = [BrakeControlMode.SpeedControl, BrakeControlMode.RpmControl];
-            SpeedTypes = [SpeedType.Rolling, SpeedType.Angular];
+            BrakeControlModes = [BrakeControlMode.Speed, BrakeControlMode.Rpm];
+            SpeedTypes = [SpeedType.Speed, SpeedType.Rpm];
             // Choices in milliseconds for SampleIntervalMs.
             SampleIntervals = [100, 200, 250, 500, 1000, 2000];
         }
@@ -86,11 +85,11 @@ namespace Dyno.UI.Components.Settings
         public void SetCurrentTestSettings ()
         {
             // Units label for the start and stop values of the selected mode.
-            StaticModeUnits = SelectedStaticControlMode == BrakeControlMode.SpeedControl ? "km/h" : "rpm";
+            StaticModeUnits = SelectedStaticControlMode == BrakeControlMode.Speed ? "km/h" : "rpm";
 
             // Any mode other than SpeedControl selects the RPM settings. Both settings objects
             // should be assigned before a mode change, or this publishes null.
-            CurrentStaticTestSettings = SelectedStaticControlMode == BrakeControlMode.SpeedControl ? SettingsForSpeed : SettingsForRpm;
+            CurrentStaticTestSettings = SelectedStaticControlMode == BrakeControlMode.Speed ? SettingsForSpeed : SettingsForRpm;
         }
 
         public partial class StaticTestSettingsViewModel : ChangeTrackingViewModel

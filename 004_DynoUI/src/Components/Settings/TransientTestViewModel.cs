@@ -15,10 +15,10 @@ namespace Dyno.UI.Components.Settings
         private TransientTestSettingsViewModel _settingsForRpm;
 
         [ObservableProperty]
-        private List<BrakeControlMode> _brakeControlModes = [BrakeControlMode.TransientSpeedMode, BrakeControlMode.TransientRPMMode];
+        private List<BrakeControlMode> _brakeControlModes = [BrakeControlMode.Speed, BrakeControlMode.Rpm];
 
         [ObservableProperty]
-        private List<SpeedType> _speedTypes = [SpeedType.WheelSpeed, SpeedType.DrumSpeed];
+        private List<SpeedType> _speedTypes = [SpeedType.Speed, SpeedType.Rpm];
 
         [ObservableProperty]
         private IEnumerable<int> _sampleIntervals = [100, 200, 250, 500, 1000, 2000];
@@ -85,9 +85,9 @@ namespace Dyno.UI.Components.Settings
         /// </summary>
         public void SetCurrentTestSettings()
         {
-            TransientModeUnits = SelectedTransientControlMode == BrakeControlMode.TransientSpeedMode ? "km/h" : "rpm";
+            TransientModeUnits = SelectedTransientControlMode == BrakeControlMode.Speed ? "km/h" : "rpm";
 
-            if (SelectedTransientControlMode == BrakeControlMode.TransientSpeedMode)
+            if (SelectedTransientControlMode == BrakeControlMode.Speed)
             {
                 // Null until SettingsForSpeed has been assigned; the mode can change before then.
                 CurrentTransientTestSettings = SettingsForSpeed;
