@@ -92,9 +92,9 @@ namespace Dyno.Core.Eventing
                 //Get message Type
                 var type = message.GetType();
 
-                //No handlers registred - nothing to do here
-                if (!_handlers.TryGetValue(type, out var messageHandlers))
-                    return;
+                //Handlers of the exact type, then those of the base type Message, which receive every message
+                var messageHandlers = _handlers.GetValueOrDefault(type, [])
+                    .Concat(type == typeof(Message) ? [] : _handlers.GetValueOrDefault(typeof(Message), []));
 
 
                 //invoke each handler in parallel
