@@ -97,9 +97,11 @@ public sealed class EngineHost : IDisposable
         return condition();
     }
 
+    /// <summary>
+    /// The root folder stays: the engine's timers may still write to it after the test.
+    /// </summary>
     public void Dispose()
     {
         Services.Dispose();
-        try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }
