@@ -65,7 +65,7 @@ public partial class App : Application
             if(remoteControlServerEnabled)
             {
                 var remoteControlServer = new RemoteControlServer();
-                remoteControlServer.BuildServer(messageBus);
+                remoteControlServer.BuildServer(messageBus, settingsService.GetApplicationSetting("RemoteControlServerPort", RemoteControlServer.DefaultPort));
 
                 _remoteControlCancellationTokenSource = new CancellationTokenSource();
 
