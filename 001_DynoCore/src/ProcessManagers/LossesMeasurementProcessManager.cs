@@ -150,14 +150,14 @@ public class LossesMeasurementProcessManager
 
     public void Handle(VehicleChanged evt)
     {
-        // Nothing is reloaded when the vehicle's run already matches the selected one. This
-        // includes both being null.
-        if (evt.Vehicle.DriveLineLossesId == _settingsService.Settings.SelectedVehicleDrivelineLossesRunId)
+        // Nothing to do when neither the vehicle nor the settings name a losses run. Run ids are
+        // counted per vehicle, so an equal id may be another vehicle's run and is loaded again.
+        if (evt.Vehicle?.DriveLineLossesId == null && _settingsService.Settings.SelectedVehicleDrivelineLossesRunId == null)
         {
             return;
         }
 
-        if (evt.Vehicle.DriveLineLossesId != null)
+        if (evt.Vehicle?.DriveLineLossesId != null)
         {
             Database.Entities.Run? run = SetLossesData(evt.Vehicle.Id, (int)evt.Vehicle.DriveLineLossesId);
             _settingsService.Settings.SelectedVehicleDrivelineLossesRunId = (int)evt.Vehicle.DriveLineLossesId;
@@ -172,8 +172,8 @@ public class LossesMeasurementProcessManager
         }
         else
         {
-            // A vehicle without a losses run clears the active losses, so the previous vehicle's
-            // losses are not applied to it.
+            // A vehicle without a losses run, or no vehicle (unknown id), clears the active losses, so
+            // the previous vehicle's losses are not applied to it.
             DriveLineLosses.Clear();
             _settingsService.Settings.SelectedVehicleDrivelineLossesRunId = null;
             _settingsService.StoreSettings();

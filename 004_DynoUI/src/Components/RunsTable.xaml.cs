@@ -292,9 +292,9 @@ namespace Dyno.UI.Components
                     }
                 );
                 // TestType is compared as text with the enum name, so only an exact,
-                // case-sensitive match counts as an acceleration run. Each row therefore gets
+                // case-sensitive match counts as a losses run. Each row therefore gets
                 // either "Copy description" or "Use as driveline losses", never both.
-                if (run.TestType != TestType.Acceleration.ToString())
+                if (run.TestType != TestType.Losses.ToString())
                 {
                     menuItems.Add(
                         new MenuItem
@@ -305,7 +305,7 @@ namespace Dyno.UI.Components
                         }
                     );
                 }
-                if(run.TestType == TestType.Acceleration.ToString())
+                if(run.TestType == TestType.Losses.ToString())
                 {
                     menuItems.Add(
                         new MenuItem

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Dyno.Core.Models.Enums;
 using Dyno.UI.Views;
 
 namespace Dyno.UI.Components
@@ -30,6 +31,8 @@ namespace Dyno.UI.Components
         public VehicleSelection()
         {
             InitializeComponent();
+            driveTypeCombo.ItemsSource = Enum.GetValues<DriveType>();
+            engineRpmSourceCombo.ItemsSource = Enum.GetValues<EngineRpmSource>();
         }
     }
 }
