@@ -181,6 +181,7 @@ public partial class ChartSettingsViewModel : ChangeTrackingViewModel
         }
 
         ChartConfiguration.UpdateRunColors(RunColors);
+        ChartConfiguration.LineColorsEnabled = LineColorsEnabled;
         ChartConfiguration.SelectedSet = SelectedPreset;
         // SelectedPreset must be a key in Sets, or the indexer throws.
         ChartConfiguration.Sets[SelectedPreset].MainChart = MainChannelsChartProperties.ToChartConfigurationSet();

@@ -53,13 +53,10 @@ public class ChartLineConfiguration
     public int Thickness { get; set; } = 2;
 
     public ChartLineConfiguration() { }
-    /// <summary>
-    /// Thickness is not copied from the view model, so a line saved through this constructor always
-    /// stores the default thickness of 2.
-    /// </summary>
     public ChartLineConfiguration(Views.ChartViewerViewModel.ChartLineConfigurationVm vm)
     {
         LineNumber = vm.Number;
+        Thickness = vm.Thickness;
         Enabled = vm.Enabled;
         ChannelNumber = vm.ChannelNumber;
         LinePattern = vm.LinePattern.Number;

@@ -106,7 +106,19 @@ namespace Dyno.UI.Views
 
         protected override void OnActivated()
         {
-            foreach (RunDataViewModel run in Runs)
+            // Runs opened from the database (a base run and the run compared to it) replace the
+            // list; navigating without them keeps the runs shown last.
+            if (NavigationParameters != null)
+            {
+                Runs.Clear();
+                foreach (RunViewModel run in new[] { NavigationParameters.BaseRun, NavigationParameters.CompareRun }.Where(x => x != null))
+                {
+                    Runs.Add(new RunDataViewModel(run.FileName) { RunEntity = run.Entity, Number = run.Number, Description = run.Description, TestType = run.TestType });
+                }
+            }
+
+            // Runs opened from a file have no run entity; their data was read when opened.
+            foreach (RunDataViewModel run in Runs.Where(x => x.RunEntity != null))
             {
                 RunData runData = _runDataService.GetRunData(run.RunEntity);
                 run.CalculatedData = runData.CalculatedData;
@@ -148,6 +160,11 @@ namespace Dyno.UI.Views
             // RunColors is assigned through its property so OnRunColorsChanged subscribes to each
             // colour.
             RunColors = ChartConfiguration.RunColors.Select(x => new RunColor(x)).ToObservableCollection();
+            // Runs that came without a colour get the first run colour that no other run uses.
+            foreach (RunDataViewModel run in Runs.Where(x => x.Color == default))
+            {
+                run.Color = RunColors.Select(x => x.Color).FirstOrDefault(x => Runs.All(y => y.Color != x));
+            }
 
             Presets = ChartConfiguration.Sets.Keys.ToObservableCollection();
             SetAxesConfiguration();
@@ -344,6 +361,10 @@ namespace Dyno.UI.Views
             // Reloads the lines from the preset just made the selected set.
             SetLinesConfiguration();
 
+            // The new preset is listed and chosen, so the next Save writes to it.
+            Presets = ChartConfiguration.Sets.Keys.ToObservableCollection();
+            SelectedPreset = PresetName;
+
             ShowPresetSaveAsBox = false;
         }
 
@@ -357,9 +378,9 @@ namespace Dyno.UI.Views
         private void RecalculateRun(RunDataViewModel runDataViewModel)
         {
             // Repeats the CanExecute rule, since the command can still run with a run of another
-            // type. Only Fill and Power runs are recomputed from their stored source events.
-            if (runDataViewModel.TestType != TestType.Fill.ToString() &&
-                runDataViewModel.TestType != TestType.Power.ToString())
+            // type. Only Dynamic and Transient runs store source events to recompute from.
+            if (runDataViewModel.TestType != TestType.Dynamic.ToString() &&
+                runDataViewModel.TestType != TestType.Transient.ToString())
             {
                 return;
             }
@@ -380,8 +401,8 @@ namespace Dyno.UI.Views
                 return false;
             }
 
-            return runDataViewModel.TestType == TestType.Fill.ToString() ||
-                   runDataViewModel.TestType == TestType.Power.ToString();
+            return runDataViewModel.TestType == TestType.Dynamic.ToString() ||
+                   runDataViewModel.TestType == TestType.Transient.ToString();
         }
 
         [RelayCommand]
@@ -827,6 +848,14 @@ namespace Dyno.UI.Views
             // from it.
             ChartConfiguration.SelectedSet = value;
             _chartConfigurationService.Store(ChartConfiguration);
+        }
+
+        /// <summary>
+        /// A replaced run list (OnRunColorChanged) is watched like the first one.
+        /// </summary>
+        partial void OnRunsChanged(ObservableCollection<RunDataViewModel> value)
+        {
+            value.CollectionChanged += Runs_CollectionChanged;
         }
 
         /// <summary>

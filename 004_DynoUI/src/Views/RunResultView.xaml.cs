@@ -226,3 +226,24 @@ public partial class RunResultViewModel : ViewModelBase
         public LossesMeasurementStopped LossesMeasurementStopped { get; set; }
     }
 }
+
+/// <summary>
+/// Shows RunResultViewModel: live speed and rpm, the peaks and the chart of the finished test.
+/// </summary>
+public partial class RunResultView : UserControl
+{
+    public RunResultView()
+    {
+        InitializeComponent();
+        Loaded += RunResultView_Loaded;
+    }
+
+    /// <summary>
+    /// The view is built when the result is navigated to, after OnActivated has filled the chart.
+    /// </summary>
+    private void RunResultView_Loaded(object sender, RoutedEventArgs e)
+    {
+        chart.Properties = ((RunResultViewModel)DataContext).ChartProperties;
+        chart.DrawChartArea();
+    }
+}
