@@ -822,6 +822,14 @@ namespace Dyno.UI.Views
                 {
                     Runs.Add(runViewModel);
                 }
+
+                // A list published just before navigating here arrives once the viewer is shown;
+                // its runs are then read and drawn as on activation.
+                if (Active)
+                {
+                    Active = false;
+                    Active = true;
+                }
             });
         }
 
