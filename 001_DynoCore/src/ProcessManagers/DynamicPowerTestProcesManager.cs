@@ -256,6 +256,12 @@ public class DynamicPowerTestProcesManager
 
     private List<List<ChannelValue>> CalculateTestData()
     {
+        // A test stopped before its measurement began has no source data to calculate.
+        if (_sourceDataReceivedEvents.Count == 0)
+        {
+            return [];
+        }
+
         var resultData = _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
         return resultData;
     }

@@ -99,6 +99,12 @@ public class LossesMeasurementProcessManager
 
     public void Handle(StopLossesMeasurement cmd)
     {
+        // A stop without a measurement running has nothing to calculate or save.
+        if (!_testActive)
+        {
+            return;
+        }
+
         _testActive = false;
         _realTimeDataService.DynoSystemState.TestActive = false;
         List<List<ChannelValue>> listOfActiveChannelValues = _channelCalculationService.CalculateFromInputDataReceivedEvents(_inputDataReceivedEvents);

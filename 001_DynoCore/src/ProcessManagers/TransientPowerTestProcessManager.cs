@@ -251,6 +251,8 @@ namespace Dyno.Core.ProcessManagers
 
         List<List<ChannelValue>> CalculateTestData()
         {
+            // A test stopped before its sweep began has no source data to calculate.
+            if (_sourceDataReceivedEvents.Count == 0) { return []; }
             return _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
         }
     }
