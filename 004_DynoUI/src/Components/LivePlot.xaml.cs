@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Dyno.Core.Models.Enums;
 
 namespace Dyno.UI.Components
 {
@@ -12,6 +13,12 @@ namespace Dyno.UI.Components
         public LivePlot()
         {
             InitializeComponent();
+            // The view model asks for a redraw at each update of the normal rate.
+            DataContextChanged += (_, e) =>
+            {
+                if (e.NewValue is Views.IndicatorsPanelViewModel viewModel)
+                    viewModel.UpdateValues = rate => { if (rate == PresentationUpdateRate.Normal) UpdateChart(); };
+            };
         }
         /// <summary>
         /// Redraws the live chart from RunningChart1 on the UI thread. This does nothing while the

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Dyno.Core.Models.Enums;
 using Wpf.Controls;
@@ -25,6 +26,26 @@ namespace Dyno.UI.Views
         public IndicatorsPanelBase()
         {
             Loaded += OnLoaded;
+            MouseDoubleClick += OnMouseDoubleClick;
+        }
+
+        /// <summary>
+        /// A double click on an indicator opens its settings.
+        /// </summary>
+        private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            int? number = e.OriginalSource switch
+            {
+                Gauge gauge => gauge.Number,
+                ValueIndicator valueIndicator => valueIndicator.Number,
+                ValueIndicator2 valueIndicator2 => valueIndicator2.Number,
+                ValueBarIndicator valueBarIndicator => valueBarIndicator.Number,
+                _ => null
+            };
+            if (number != null)
+            {
+                (DataContext as IndicatorsPanelViewModel)?.EditIndicatorCommand.Execute(number.Value);
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ public partial class SecondRealTimeView1 : UserControl
     private int _progress;
 
     /// <summary>
-    /// The markup declares no content; this only loads it.
+    /// Shows the indicators panel of SecondRealTimeViewModel in the second window.
     /// </summary>
     public SecondRealTimeView1()
     {

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Dyno.UI.Views;
+
+/// <summary>
+/// The all-channels window's view of AllChannelsDataViewModel.
+/// </summary>
+public partial class AllChannelsDataView : UserControl
+{
+    public AllChannelsDataView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using Dyno.UI.Services;
+
+namespace Dyno.UI.Views;
+
+/// <summary>
+/// Indicators panel for view 3; IndicatorsPanelBase feeds its controls from the view model.
+/// </summary>
+public partial class IndicatorsPanel3 : IndicatorsPanelBase
+{
+    public IndicatorsPanel3()
+    {
+        InitializeComponent();
+        // The dials start from the speed and rpm looks; the view's mapping then sets their scales.
+        var gaugeProperties = new GaugePropertiesService();
+        gauge1.Properties = gaugeProperties.GetPropertiesForChannel(109);
+        gauge2.Properties = gaugeProperties.GetPropertiesForChannel(1);
+    }
+}
