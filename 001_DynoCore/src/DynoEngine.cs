@@ -158,6 +158,7 @@ public class DynoEngine
 
         // The full load-cell calibration sequence is owned by a single manager.
         _messageBus.RegisterHandler<StartLoadCellCalibration>(_loadCellCalibrationProcessManager.Handle, _loadCellCalibrationProcessManager);
+        _messageBus.RegisterHandler<CancelLoadCellCalibration>(_loadCellCalibrationProcessManager.Handle, _loadCellCalibrationProcessManager);
         _messageBus.RegisterHandler<ContinueLoadCellCalibration>(_loadCellCalibrationProcessManager.Handle, _loadCellCalibrationProcessManager);
         _messageBus.RegisterHandler<FinishLoadCellCalibrationPointsRecording>(_loadCellCalibrationProcessManager.Handle, _loadCellCalibrationProcessManager);
         _messageBus.RegisterHandler<SetLoadCellZeroVoltage>(_loadCellCalibrationProcessManager.Handle, _loadCellCalibrationProcessManager);
