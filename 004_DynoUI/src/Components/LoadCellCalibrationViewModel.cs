@@ -24,6 +24,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     private readonly MessageBus _messageBus;
     private readonly SettingsService _settingsService;
     private readonly ILoadCellCalibrationRepository _loadCellCalibrationRepository;
+    private readonly ChannelConfigurationService _channelConfigurationService;
     private LoadCellCalibrationSteps _currentCalibrationStep;
     private int _voltageChannel;
     private bool _verifyMode;
@@ -131,6 +132,18 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
     public IPublisher Publisher { get; }
 
+    public LoadCellCalibrationViewModel(MessageBus messageBus, SettingsService settingsService, ILoadCellCalibrationRepository loadCellCalibrationRepository, ChannelConfigurationService channelConfigurationService)
+    {
+        _messageBus = messageBus;
+        Publisher = messageBus;
+        _settingsService = settingsService;
+        _loadCellCalibrationRepository = loadCellCalibrationRepository;
+        _channelConfigurationService = channelConfigurationService;
+        CalibrationPoints = [];
+        ArmLength = settingsService.Settings.LoadCellCalibrationArmLength;
+        Chart1Properties = new ChartProperties { Title = "Torque by voltage", XAxisLegend = "Voltage [V]" };
+        Chart2Properties = new ChartProperties { Title = "Torque by weight", XAxisLegend = "Weight [kg]" };
+    }
 
     protected override void OnActivated()
     {
@@ -150,6 +163,12 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
             OnCalibrationFinished,
             this
         );
+        _messageBus.RegisterHandler<LoadCellCalibrationCancelled>(OnCalibrationCancelled, this);
+
+        // The load-cell input is the channel the torque channel 2 is calculated from, or linked to.
+        var configuration = _channelConfigurationService.ChannelsConfiguration;
+        _voltageChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(2)
+            .Concat(configuration.ValueChannelConfiguration.Where(x => x.Value == 2).Select(x => x.Key)).FirstOrDefault();
 
         // Loads values before drawing, because DrawCharts reads CurrentZeroVoltage and the
         // calibration settings.
@@ -165,6 +184,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
         _messageBus.UnregisterHandler<LoadCellCalibrationStarted>(this);
         _messageBus.UnregisterHandler<LoadCellCalibrationUpdated>(this);
         _messageBus.UnregisterHandler<LoadCellCalibrationFinished>(this);
+        _messageBus.UnregisterHandler<LoadCellCalibrationCancelled>(this);
     }
 
     [RelayCommand(CanExecute = nameof(CanStartCalibration))]
@@ -184,7 +204,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     private bool CanStartCalibration()
     {
         // Starting and zeroing are allowed only while no procedure is running.
-        return _currentCalibrationStep == LoadCellCalibrationSteps.None;
+        return _currentCalibrationStep == LoadCellCalibrationSteps.Inactive;
     }
 
     [RelayCommand(CanExecute = nameof(CanStartCalibration))]
@@ -204,7 +224,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     {
         switch (_currentCalibrationStep)
         {
-            case LoadCellCalibrationSteps.StartCalibration:
+            case LoadCellCalibrationSteps.CalibrationStarted:
                 ContinueLoadCellCalibration message1 = new()
                 {
                     ChannelNumber = _voltageChannel,
@@ -212,9 +232,9 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
                 };
                 _messageBus.Publish(message1);
                 break;
-            case LoadCellCalibrationSteps.PlaceWeight:
-            case LoadCellCalibrationSteps.PlaceAddionalWeight:
-            case LoadCellCalibrationSteps.RemoveWeight:
+            case LoadCellCalibrationSteps.ZeroVoltageWithArmRecorded:
+            case LoadCellCalibrationSteps.PointRecorded:
+            case LoadCellCalibrationSteps.AllPointsRecorded:
                 ContinueLoadCellCalibration message2 = new()
                 {
                     ChannelNumber = _voltageChannel,
@@ -236,6 +256,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     [RelayCommand(CanExecute = nameof(CanHandleNext))]
     private void HandleBack()
     {
+        _messageBus.Publish(new CancelLoadCellCalibration { ChannelNumber = _voltageChannel });
     }
 
     private bool CanHandleBack() => !YesNoButtonsVisible;
@@ -275,7 +296,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
     private bool CanExecuteNextWeight()
     {
-        return _currentCalibrationStep == LoadCellCalibrationSteps.RemoveWeight;
+        return _currentCalibrationStep == LoadCellCalibrationSteps.AllPointsRecorded;
     }
 
     [RelayCommand(CanExecute = nameof(CanZero))]
@@ -291,7 +312,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
     private bool CanZero()
     {
-        return _currentCalibrationStep == LoadCellCalibrationSteps.None;
+        return _currentCalibrationStep == LoadCellCalibrationSteps.Inactive;
     }
 
     private void NotifyAllCanExecuteChanged()
@@ -487,7 +508,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
     private void OnCalibrationStarted(LoadCellCalibrationStarted message)
     {
-        _currentCalibrationStep = LoadCellCalibrationSteps.StartCalibration;
+        _currentCalibrationStep = LoadCellCalibrationSteps.CalibrationStarted;
         ShowWizardPlaceArm();
         CalibrationPointsTableVisible = true;
 
@@ -504,19 +525,19 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
         switch (_currentCalibrationStep)
         {
-            case LoadCellCalibrationSteps.StartCalibration:
+            case LoadCellCalibrationSteps.CalibrationStarted:
                 // not possible
                 break;
-            case LoadCellCalibrationSteps.PlaceWeight:
+            case LoadCellCalibrationSteps.ZeroVoltageWithArmRecorded:
                 ShowWizardPlaceWeight();
                 break;
-            case LoadCellCalibrationSteps.PlaceAddionalWeight:
+            case LoadCellCalibrationSteps.PointRecorded:
                 WeightInputVisible = false;
                 YesNoButtonsVisible = true;
                 ProcedureMessage = "Next weight?";
                 ProcedureDetailMessage = "Do you want to add an additional " + GetProcedureType().ToLower() + " point by placing a next weight?";
                 break;
-            case LoadCellCalibrationSteps.RemoveWeight:
+            case LoadCellCalibrationSteps.AllPointsRecorded:
                 YesNoButtonsVisible = false;
                 ProcedureMessage = "Remove weights and arm";
                 ProcedureDetailMessage = "Remove all the weights and the arm.\r\nPress next to continue.";
@@ -537,11 +558,24 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
         ProcedureMessage = GetProcedureType() + " done";
         // Only calibration saves new values; after verification the detail text is empty.
         ProcedureDetailMessage = _verifyMode ? "" : "The new calibration values have been saved and applied.";
-        // Resetting to None re-enables the start, verification and zero commands once
+        // Resetting to Inactive re-enables the start, verification and zero commands once
         // NotifyAllCanExecuteChanged runs.
-        _currentCalibrationStep = LoadCellCalibrationSteps.None;
+        _currentCalibrationStep = LoadCellCalibrationSteps.Inactive;
 
         GetCurrentCalibrationValues();
+
+        NotifyAllCanExecuteChanged();
+    }
+
+    private void OnCalibrationCancelled(LoadCellCalibrationCancelled message)
+    {
+        WizardButtonsVisible = false;
+        YesNoButtonsVisible = false;
+        ArmLengthInputVisible = false;
+        WeightInputVisible = false;
+        ProcedureMessage = GetProcedureType() + " cancelled";
+        ProcedureDetailMessage = "";
+        _currentCalibrationStep = LoadCellCalibrationSteps.Inactive;
 
         NotifyAllCanExecuteChanged();
     }

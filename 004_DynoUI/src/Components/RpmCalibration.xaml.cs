@@ -78,5 +78,16 @@ public partial class RpmCalibration : UserControl
 
         // Drawn only after its own Properties are set, matching the speed gauge.
         rpmGauge.DrawGauge();
+
+        // The needles follow the live speed and rpm the view model receives.
+        DataContextChanged += (_, e) =>
+        {
+            if (e.NewValue is not RpmCalibrationViewModel vm) return;
+            vm.PropertyChanged += (_, p) => Dispatcher.BeginInvoke(() =>
+            {
+                if (p.PropertyName == nameof(vm.Speed)) speedGauge.SetValue(vm.Speed.Value);
+                if (p.PropertyName == nameof(vm.Rpm)) rpmGauge.SetValue(vm.Rpm.Value);
+            });
+        };
     }
 }

@@ -18,7 +18,7 @@ public partial class RpmCalibrationViewModel : ViewModelBase
     [ObservableProperty] private ChannelValue _speed;
     /// <summary>
     /// Changing the source re-evaluates CalibrateCommand, because calibrating is only allowed while
-    /// the source is Calibration.
+    /// the source is CalibratedRatio.
     /// </summary>
     [ObservableProperty][NotifyCanExecuteChangedFor(nameof(CalibrateCommand))] private EngineRpmSource _engineRpmSource;
     [ObservableProperty] private decimal _engineRpmRatio;
@@ -64,7 +64,7 @@ public partial class RpmCalibrationViewModel : ViewModelBase
         _messageBus.Publish(calibrateCmd);
     }
 
-    private bool CanCalibrate() => EngineRpmSource == EngineRpmSource.Calibration;
+    private bool CanCalibrate() => EngineRpmSource == EngineRpmSource.CalibratedRatio;
 
     private void OnUpdateUiChannels(UpdateUiChannels cmd)
     {

@@ -26,7 +26,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
     [ObservableProperty] private bool _wizardButtonsVisible;
     private int _inputChannelNumber;
     /// <summary>
-    /// Tracks the wizard step; Ready means no calibration is running and Next is disabled.
+    /// Tracks the wizard step; Inactive means no calibration is running and Next is disabled.
     /// </summary>
     private TpsCalibrationSteps _tpsCalibrationStatus;
 
@@ -44,8 +44,8 @@ public partial class TpsCalibrationViewModel : ViewModelBase
     
     protected override void OnActivated()
     {
-        // Each activation restarts the wizard from Ready, discarding any step in progress.
-        _tpsCalibrationStatus = TpsCalibrationSteps.Ready;
+        // Each activation restarts the wizard from Inactive, discarding any step in progress.
+        _tpsCalibrationStatus = TpsCalibrationSteps.Inactive;
         _messageBus.RegisterHandler<UpdateUiChannels>(OnUpdateUiChannels, this);
         // Single throws when channel 26 is missing, so the null check below never sees a null.
         var tpsChannelConfiguration = _channelConfigurationService.ChannelsConfiguration.Channels
@@ -72,7 +72,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
     {
         ProcedureMessage = "Zero point";
         ProcedureDetailMessage = "Close throttle and press next";
-        _tpsCalibrationStatus = TpsCalibrationSteps.ZeroPoint;
+        _tpsCalibrationStatus = TpsCalibrationSteps.CalibrationStarted;
         WizardButtonsVisible = true;
         // Next's enabled state depends on the step field, which is not observable, so it has to be
         // refreshed by hand.
@@ -84,40 +84,41 @@ public partial class TpsCalibrationViewModel : ViewModelBase
     {
         switch (_tpsCalibrationStatus)
         {
-            case TpsCalibrationSteps.ZeroPoint:
+            case TpsCalibrationSteps.CalibrationStarted:
                 // Stores the closed-throttle voltage as the zero point before moving on.
                 Zero(); 
                 ProcedureMessage = "Full throttle point";
                 ProcedureDetailMessage = "Fully open throttle and press next";
-                _tpsCalibrationStatus = TpsCalibrationSteps.FullThrottlePoint;
+                _tpsCalibrationStatus = TpsCalibrationSteps.ZeroVoltageRecorded;
                 break;
 
-            case TpsCalibrationSteps.FullThrottlePoint:
+            case TpsCalibrationSteps.ZeroVoltageRecorded:
                 var tpsVoltage = Voltage.Value; 
                 // Gain scales the voltage span to 100 percent: zero at 0.5 V and full at 4.5 V
                 // give 100 / 4.0 = 25.00. Equal voltages cause a division-by-zero exception.
                 Gain = Math.Round(100 / (tpsVoltage - ZeroVoltage), 2);               
                 _channelConfigurationService.UpdateChannelAnalogCalibration(26,
                     ZeroVoltage, Gain);
-                // Done is overwritten by Ready a few lines below, so the wizard ends in Ready and
-                // Next is disabled.
-                _tpsCalibrationStatus = TpsCalibrationSteps.Done;
+                // FullThrottleRecorded is overwritten by Inactive a few lines below, so the wizard
+                // ends in Inactive and Next is disabled.
+                _tpsCalibrationStatus = TpsCalibrationSteps.FullThrottleRecorded;
                 ProcedureMessage = "Calibration done";
                 ProcedureDetailMessage = "";
                 WizardButtonsVisible = false;
-                _tpsCalibrationStatus = TpsCalibrationSteps.Ready;
+                _tpsCalibrationStatus = TpsCalibrationSteps.Inactive;
                 break;
             
             default:
-                _tpsCalibrationStatus = TpsCalibrationSteps.Ready;
+                _tpsCalibrationStatus = TpsCalibrationSteps.Inactive;
                 break;
         }
         
-        // Refreshes Next after every step so it becomes disabled once the wizard returns to Ready.
+        // Refreshes Next after every step so it becomes disabled once the wizard returns to
+        // Inactive.
         NextCommand.NotifyCanExecuteChanged();
     }
     
-    private bool CanExecuteNext() => _tpsCalibrationStatus != TpsCalibrationSteps.Ready;
+    private bool CanExecuteNext() => _tpsCalibrationStatus != TpsCalibrationSteps.Inactive;
     
     [RelayCommand]
     private void Zero()

@@ -48,6 +48,7 @@ public partial class SettingsViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(AboutSelected))]
     [NotifyPropertyChangedFor(nameof(ChannelsConfigSelected))]
     [NotifyPropertyChangedFor(nameof(ChartSettingsSelected))]
+    [NotifyPropertyChangedFor(nameof(TpsSelected))]
     private string _selectedType="General";
     [ObservableProperty] private bool _enableSaveButton;
     [ObservableProperty] private bool _saveCancelButtonsVisible = true;
@@ -57,6 +58,7 @@ public partial class SettingsViewModel : ViewModelBase
                              LoadCellCalibrationViewModel loadCellCalibrationViewModel,
                              RpmCalibrationViewModel rpmCalibrationViewModel,
                              SensorSettingsViewModel sensorSettingsViewModel,
+                             TpsCalibrationViewModel tpsCalibrationViewModel,
                              ChartSettingsViewModel chartSettingsViewModel,
                              AboutViewModel aboutViewModel,
                              ChannelConfigurationService channelConfigurationService,
@@ -68,6 +70,7 @@ public partial class SettingsViewModel : ViewModelBase
         this.LoadcellCalibrationViewModel = loadCellCalibrationViewModel;
         this.RpmCalibrationViewModel = rpmCalibrationViewModel;
         this.SensorSettingsViewModel = sensorSettingsViewModel;
+        this.TpsCalibrationViewModel = tpsCalibrationViewModel;
         this.ChartSettingsViewModel = chartSettingsViewModel;
         this.AboutViewModel = aboutViewModel;
         this.GeneralViewModel = new GeneralViewModel();
@@ -124,6 +127,7 @@ public partial class SettingsViewModel : ViewModelBase
         LoadcellCalibrationViewModel.Active = true;
         RpmCalibrationViewModel.Active = true;
         SensorSettingsViewModel.Active = true;
+        TpsCalibrationViewModel.Active = TpsSelected;
 
         if (NavigationParameters is not null)
         {
@@ -148,6 +152,7 @@ public partial class SettingsViewModel : ViewModelBase
         LoadcellCalibrationViewModel.Active = false;
         RpmCalibrationViewModel.Active = false;
         SensorSettingsViewModel.Active = false;
+        TpsCalibrationViewModel.Active = false;
     }
 
     public SettingsNavigationParameters? NavigationParameters { get; set; }
@@ -159,6 +164,7 @@ public partial class SettingsViewModel : ViewModelBase
     public DynamicTestViewModel DynamicTestViewModel { get; set; }
     public ChartSettingsViewModel ChartSettingsViewModel { get; set; }
     public AboutViewModel AboutViewModel { get; set; }
+    public TpsCalibrationViewModel TpsCalibrationViewModel { get; set; }
     /// <summary>
     /// Each flag compares against the exact string keys assigned to SelectedType. Renaming a key
     /// requires changing the view that sets it as well.
@@ -176,6 +182,7 @@ public partial class SettingsViewModel : ViewModelBase
     public bool AboutSelected => (SelectedType != null) && SelectedType == "About";
     public bool ChannelsConfigSelected => (SelectedType != null) && SelectedType == "ChannelsConfig";
     public bool ChartSettingsSelected => (SelectedType != null) && SelectedType == "ChartSettings";
+    public bool TpsSelected => (SelectedType != null) && SelectedType == "Tps";
 
     public static readonly DependencyProperty KeyProperty = DependencyProperty.RegisterAttached(
             name: "Key",
@@ -190,7 +197,9 @@ public partial class SettingsViewModel : ViewModelBase
     partial void OnSelectedTypeChanged(string value)
     {
         // These tabs hide Save and Undo, so their edits do not go through SaveCommand.
-        SaveCancelButtonsVisible = value != "LoadCell" && value != "About" && value != "Service"  && value != "EngineRpm";
+        SaveCancelButtonsVisible = value != "LoadCell" && value != "About" && value != "Service"  && value != "EngineRpm" && value != "Tps";
+        // The TPS calibration listens to the live channels only while its tab is open.
+        TpsCalibrationViewModel.Active = value == "Tps";
         if (value == "ChartSettings") {
             ChartSettingsViewModel.Active = true;
             // The chart view model is watched only while its tab is open, and the generated setter

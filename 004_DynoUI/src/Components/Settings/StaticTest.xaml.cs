@@ -87,7 +87,7 @@ namespace Dyno.UI.Components.Settings
             // Units label for the start and stop values of the selected mode.
             StaticModeUnits = SelectedStaticControlMode == BrakeControlMode.Speed ? "km/h" : "rpm";
 
-            // Any mode other than SpeedControl selects the RPM settings. Both settings objects
+            // Any mode other than Speed selects the RPM settings. Both settings objects
             // should be assigned before a mode change, or this publishes null.
             CurrentStaticTestSettings = SelectedStaticControlMode == BrakeControlMode.Speed ? SettingsForSpeed : SettingsForRpm;
         }
