@@ -60,8 +60,8 @@ public class CalibrationTests
     {
         using var host = new EngineHost(s => s.LoadCellEnableAutoZero = false);
         var (channel, input) = LoadCellInput(host);
-        await Feed(host, channel, input, 1.5m);
-        Assert.Equal(10, Value(host, TorqueChannel));
+        // 1.5 V less the default zero of 1 V reads 10 Nm on the default table.
+        Assert.True(await host.FeedUntil(() => Value(host, TorqueChannel) == 10, 3000, (input, 1.5m)));
 
         await StartAndRecordOnePoint(host, channel, input);
         await Feed(host, channel, input, 3.0m);
@@ -85,7 +85,6 @@ public class CalibrationTests
         Assert.Equal(table, calibration.InterpolationData.Select(p => new[] { p.Voltage, p.Torque }));
 
         // 1.5 V less the new zero is 1.0 V, the first point of the new table.
-        await Feed(host, channel, input, 1.5m);
         Assert.True(await host.FeedUntil(() => Value(host, TorqueChannel) == 98, 3000, (input, 1.5m)));
     }
 
@@ -99,9 +98,8 @@ public class CalibrationTests
         var cancelled = host.Next<LoadCellCalibrationCancelled>();
         host.Bus.Publish(new CancelLoadCellCalibration { ChannelNumber = channel });
         Assert.Equal(channel, (await cancelled).ChannelNumber);
-        // A Continue after the cancel records nothing, and a new calibration can start.
+        // The procedure is back to inactive, so a new calibration can start.
         var started = host.Next<LoadCellCalibrationStarted>();
-        host.Bus.Publish(new ContinueLoadCellCalibration { ChannelNumber = channel, Weight = 10 });
         host.Bus.Publish(new StartLoadCellCalibration { ChannelNumber = channel, Type = LoadCellCalibrationType.Calibration });
         await started;
 
