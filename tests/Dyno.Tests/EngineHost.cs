@@ -9,6 +9,10 @@ using Dyno.Database;
 using Dyno.Database.Repositories;
 using Microsoft.Extensions.DependencyInjection;
 
+// Tests run one at a time: the engine keeps process-wide state (DynoLosses, DriveLineLosses, the
+// observable error flag) that parallel engines would share.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dyno.Tests;
 
 /// <summary>
