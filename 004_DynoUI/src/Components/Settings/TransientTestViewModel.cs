@@ -86,6 +86,7 @@ namespace Dyno.UI.Components.Settings
         public void SetCurrentTestSettings()
         {
             TransientModeUnits = SelectedTransientControlMode == BrakeControlMode.Speed ? "km/h" : "rpm";
+            AccelerationUnitsLabel = TransientModeUnits + "/s";
 
             if (SelectedTransientControlMode == BrakeControlMode.Speed)
             {
