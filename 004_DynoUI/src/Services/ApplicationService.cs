@@ -161,7 +161,9 @@ public class ApplicationService : IApplicationService
             EnableLivePlotView();
         }
 
-        DeactivateAll();
+        // The extra windows open beside the screen shown, which stays active.
+        if(view != "allchannelsdata" && view != "rundatatableviewer")
+            DeactivateAll();
 
         switch(view)
         {

@@ -40,17 +40,19 @@ public partial class RunResultViewModel : ViewModelBase
     private readonly MessageBus _messageBus;
     private readonly IVehicleRepository _vehicleRepository;
     private readonly TestFileService _testFileService;
+    private readonly RunDataService _runDataService;
 
     public RunResultViewModel()
     {
     }
 
-    public RunResultViewModel(IApplicationService applicationService, MessageBus messageBus, IVehicleRepository vehicleRepository, TestFileService testFileService)
+    public RunResultViewModel(IApplicationService applicationService, MessageBus messageBus, IVehicleRepository vehicleRepository, TestFileService testFileService, RunDataService runDataService)
     {
         _applicationService = applicationService;
         _messageBus = messageBus;
         _vehicleRepository = vehicleRepository;
         _testFileService = testFileService;
+        _runDataService = runDataService;
 
         // Registered in the constructor rather than in OnActivated, so base run selections are
         // received even while the view is inactive.
@@ -192,8 +194,7 @@ public partial class RunResultViewModel : ViewModelBase
     /// </summary>
     private void OnBaseRunSelected(BaseRunSelected evt)
     {
-        TestResultData baseRunData = _testFileService.ReadTestFile(evt.BaseRun.FileName);
-        BaseRunData = baseRunData.CalculatedData;
+        BaseRunData = _runDataService.GetRunData(evt.BaseRun.Entity).CalculatedData;
     }
 
     /// <summary>
