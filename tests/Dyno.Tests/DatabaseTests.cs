@@ -145,7 +145,9 @@ public class DatabaseTests
         await UseAsDrivelineLosses(host, secondRun);
         Assert.Equal(1, secondRun.Id);
 
-        var applied = host.Next<DrivelineLossesDataChanged>();
+        // Handlers of different message types run in no set order, so the second vehicle's own
+        // VehicleChanged may still apply its losses after this point: wait for the first's.
+        var applied = host.Next<DrivelineLossesDataChanged>(_ => DriveLineLosses.GetPolynomial().Coefficients.SequenceEqual(firstCoefficients));
         host.Bus.Publish(new ChangeVehicle { VehicleId = first.Id });
         Assert.False((await applied).Cleared);
         Assert.Equal(firstCoefficients, DriveLineLosses.GetPolynomial().Coefficients);

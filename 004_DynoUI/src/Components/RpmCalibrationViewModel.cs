@@ -71,6 +71,8 @@ public partial class RpmCalibrationViewModel : ViewModelBase
         // Single throws if channel 1 or channel 109 is absent or appears twice in an update.
         Rpm = cmd.ChannelValues.Single(x => x.Number == 1);
         Speed = cmd.ChannelValues.Single(x => x.Number == 109);
+        // A calibration stores its ratio in the settings; this shows it once it is there.
+        EngineRpmRatio = _settingsService.Settings.EngineRpmRatio;
     }
 
     /// <summary>

@@ -161,7 +161,11 @@ public class ApplicationService : IApplicationService
             EnableLivePlotView();
         }
 
-        DeactivateAll();
+        // The two views that open in a window of their own leave ActiveView shown, and active.
+        if(view != "allchannelsdata" && view != "rundatatableviewer")
+        {
+            DeactivateAll();
+        }
 
         switch(view)
         {

@@ -412,6 +412,8 @@ public partial class DatabaseViewModel : ViewModelBase
     [RelayCommand]
     private void OpenRunList()
     {
+        // Sent again, since opening a base run in the viewer has replaced its runs since.
+        PublishRunList();
         _applicationService.NavigateTo("chartviewer");
     }
 
@@ -423,7 +425,11 @@ public partial class DatabaseViewModel : ViewModelBase
     {
         _baseRun = run;
         CompareToBaseRunCommand.NotifyCanExecuteChanged();
-        _messageBus.Publish(new BaseRunSelected { BaseRun = run });
+        // The run result reads a test file; log runs have none.
+        if (run.TestType != Core.Models.Enums.TestType.Log.ToString())
+        {
+            _messageBus.Publish(new BaseRunSelected { BaseRun = run });
+        }
         _applicationService.NavigateTo("chartviewer", new ChartViewerViewModel.ChartViewerNavigationParameters { BaseRun = run });
     }
 
