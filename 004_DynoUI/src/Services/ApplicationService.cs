@@ -161,9 +161,11 @@ public class ApplicationService : IApplicationService
             EnableLivePlotView();
         }
 
-        // The extra windows open beside the screen shown, which stays active.
+        // The two views that open in a window of their own leave ActiveView shown, and active.
         if(view != "allchannelsdata" && view != "rundatatableviewer")
+        {
             DeactivateAll();
+        }
 
         switch(view)
         {
