@@ -425,11 +425,7 @@ public partial class DatabaseViewModel : ViewModelBase
     {
         _baseRun = run;
         CompareToBaseRunCommand.NotifyCanExecuteChanged();
-        // The run result reads a test file; log runs have none.
-        if (run.TestType != Core.Models.Enums.TestType.Log.ToString())
-        {
-            _messageBus.Publish(new BaseRunSelected { BaseRun = run });
-        }
+        _messageBus.Publish(new BaseRunSelected { BaseRun = run });
         _applicationService.NavigateTo("chartviewer", new ChartViewerViewModel.ChartViewerNavigationParameters { BaseRun = run });
     }
 
