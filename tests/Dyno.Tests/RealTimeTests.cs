@@ -180,15 +180,18 @@ public class RealTimeTests
         await SelectVehicleAndSession(host);
         var exceptions = host.Record<HandlerExceptionOccurred>();
         var saved = host.Record<TestDataChanged>();
+        // One test at a time, as the screen runs them.
         var dynamicFinished = host.Next<DynamicPowerTestFinished>();
-        var transientFinished = host.Next<TransientPowerTestFinished>();
-
         host.Bus.Publish(new StartDynamicPowerTest());
-        host.Bus.Publish(new StartTransientPowerTest());
         await Feed(host, () => 30, Task.Delay(300));
         host.Bus.Publish(new StopDynamicPowerTest());
+        await Feed(host, () => 30, dynamicFinished);
+
+        var transientFinished = host.Next<TransientPowerTestFinished>();
+        host.Bus.Publish(new StartTransientPowerTest());
+        await Feed(host, () => 30, Task.Delay(300));
         host.Bus.Publish(new StopTransientPowerTest());
-        await Feed(host, () => 30, Task.WhenAll(dynamicFinished, transientFinished));
+        await Feed(host, () => 30, transientFinished);
 
         Assert.Empty((await dynamicFinished).TestData);
         Assert.Empty((await transientFinished).TestData!);
