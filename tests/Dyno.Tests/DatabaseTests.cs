@@ -26,16 +26,6 @@ public class DatabaseTests
         return (vehicle, session);
     }
 
-    static async Task Choose(EngineHost host, Vehicle vehicle, Session session)
-    {
-        var vehicleChanged = host.Next<VehicleChanged>();
-        host.Bus.Publish(new ChangeVehicle { VehicleId = vehicle.Id });
-        await vehicleChanged;
-        var sessionChanged = host.Next<SessionChanged>(e => e.Session != null);
-        host.Bus.Publish(new ChangeSession { Session = host.Get<IVehicleRepository>().GetSession(vehicle.Id, session.Id) });
-        await sessionChanged;
-    }
-
     static DynoSettings StoredSettings(EngineHost host) =>
         JsonSerializer.Deserialize<DynoSettings>(File.ReadAllText(host.Paths.SettingsFilePath))!;
 
@@ -98,7 +88,7 @@ public class DatabaseTests
     /// </summary>
     static async Task<Run> SaveLossesRun(EngineHost host, Vehicle vehicle, Session session, double[] coefficients, int startedSecondsAgo = 0)
     {
-        await Choose(host, vehicle, session);
+        await host.Choose(vehicle, session);
         var saved = host.Next<TestDataChanged>();
         host.Bus.Publish(new LossesMeasurementStopped
         {

@@ -1,11 +1,13 @@
 using System.Collections.Concurrent;
 using Dyno.Core;
 using Dyno.Core.Eventing;
+using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
 using Dyno.Core.Helpers;
 using Dyno.Core.Models;
 using Dyno.Core.Services;
 using Dyno.Database;
+using Dyno.Database.Entities;
 using Dyno.Database.Repositories;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -71,6 +73,34 @@ public sealed class EngineHost : IDisposable
         var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
         Bus.RegisterHandler<T>(m => { if (match == null || match(m)) tcs.TrySetResult(m); }, "Test" + Guid.NewGuid().ToString("N"));
         return tcs.Task.WaitAsync(TimeSpan.FromMilliseconds(timeoutMs));
+    }
+
+    /// <summary>
+    /// Chooses the vehicle, then the session, as the database screen does; each command has its own
+    /// handler queue, so the session is chosen once the vehicle is.
+    /// </summary>
+    public async Task Choose(Vehicle vehicle, Session session)
+    {
+        var vehicleChanged = Next<VehicleChanged>(e => e.Vehicle?.Id == vehicle.Id);
+        Bus.Publish(new ChangeVehicle { VehicleId = vehicle.Id });
+        await vehicleChanged;
+        var sessionChanged = Next<SessionChanged>(e => e.Session?.Id == session.Id);
+        Bus.Publish(new ChangeSession { Session = Get<IVehicleRepository>().GetSession(vehicle.Id, session.Id) });
+        await sessionChanged;
+    }
+
+    /// <summary>
+    /// Saves a new vehicle and session through the repository and chooses them.
+    /// </summary>
+    public async Task<(Vehicle vehicle, Session session)> SelectVehicleAndSession()
+    {
+        var repository = Get<IVehicleRepository>();
+        var vehicle = new Vehicle { Brand = "Test", Type = "Car", Inertia = 5 };
+        repository.SaveVehicle(vehicle);
+        var session = new Session { Name = "Session 1", Description = "Tests" };
+        repository.SaveSession(vehicle.Id, session);
+        await Choose(vehicle, session);
+        return (vehicle, session);
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ public class RealTimeTests
             s.StaticTestControlMode = BrakeControlMode.Speed;
             s.StaticTestSettingsForSpeed = new StaticTestSettings { StartAt = 40, StopAt = 50, NumberOfSteps = 2, StableStepDurationMs = 100, StableStepControlRange = 5, NumberOfSamples = 2, SampleIntervalMs = 50, AutoBrakeAfterTest = false };
         });
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var updates = host.Record<StaticPowerTestUpdated>();
         var finished = host.Next<StaticPowerTestFinished>();
         var saved = host.Next<TestDataChanged>();
@@ -47,7 +47,7 @@ public class RealTimeTests
     public async Task DynamicTestStoppedByTheUserSavesTheRun()
     {
         using var host = new EngineHost(s => s.DynamicTestSettings = new DynamicTestSettings { SpeedType = SpeedType.Speed, BrakePercentage = 15 });
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var started = host.Next<DynamicPowerTestStarted>();
         var finished = host.Next<DynamicPowerTestFinished>();
         var saved = host.Next<TestDataChanged>();
@@ -72,7 +72,7 @@ public class RealTimeTests
             s.TransientTestControlMode = BrakeControlMode.Speed;
             s.TransientTestSettingsForSpeed = new TransientTestSettings { StartAt = null, StopAt = 60, SweepTime = 1 };
         });
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var channels = host.Get<RealTimeDataService>().Channels;
         await host.FeedUntil(() => channels[ValueChannels.Speed].Value >= 29, 3000, (1, Rpm(30)));
         var finished = host.Next<TransientPowerTestFinished>();
@@ -91,7 +91,7 @@ public class RealTimeTests
     public async Task LossesMeasurementOverACoastDownSavesTheLossesRun()
     {
         using var host = new EngineHost();
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var started = host.Next<LossesMeasurementStarted>();
         var stopped = host.Next<LossesMeasurementStopped>();
         var saved = host.Next<TestDataChanged>();
@@ -111,7 +111,7 @@ public class RealTimeTests
     public async Task LoggingWritesTheChannelsLogAndAddsALogRun()
     {
         using var host = new EngineHost();
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var started = host.Next<LoggingStarted>();
         var stopped = host.Next<LoggingStopped>();
         var saved = host.Next<TestDataChanged>();
@@ -151,7 +151,7 @@ public class RealTimeTests
     public async Task StopsWithoutAStartEndNothingAndSaveNothing()
     {
         using var host = new EngineHost();
-        var selection = await SelectVehicleAndSession(host);
+        var selection = await host.SelectVehicleAndSession();
         var exceptions = host.Record<HandlerExceptionOccurred>();
         var lossesStopped = host.Record<LossesMeasurementStopped>();
         var saved = host.Record<TestDataChanged>();
@@ -177,7 +177,7 @@ public class RealTimeTests
             s.DynamicTestSettings = new DynamicTestSettings { SpeedType = SpeedType.Speed, AutoStart = true, StartAtSpeed = 100 };
             s.TransientTestSettingsForSpeed = new TransientTestSettings { StartAt = 100, StopAt = 150, SweepTime = 1 };
         });
-        await SelectVehicleAndSession(host);
+        await host.SelectVehicleAndSession();
         var exceptions = host.Record<HandlerExceptionOccurred>();
         var saved = host.Record<TestDataChanged>();
         // One test at a time, as the screen runs them.
@@ -200,26 +200,6 @@ public class RealTimeTests
     }
 
     // ===== Helpers =====
-
-    /// <summary>
-    /// Creates a vehicle and a session and selects them as the database screen does.
-    /// </summary>
-    static async Task<(Vehicle vehicle, Session session)> SelectVehicleAndSession(EngineHost host)
-    {
-        var repository = host.Get<IVehicleRepository>();
-        var vehicle = new Vehicle { Brand = "Test", Type = "Car", Inertia = 5 };
-        repository.SaveVehicle(vehicle);
-        var session = new Session { Name = "Session 1", Description = "Tests" };
-        repository.SaveSession(vehicle.Id, session);
-
-        var vehicleChanged = host.Next<VehicleChanged>();
-        host.Bus.Publish(new ChangeVehicle { VehicleId = vehicle.Id });
-        await vehicleChanged;
-        var sessionChanged = host.Next<SessionChanged>();
-        host.Bus.Publish(new ChangeSession { Session = session });
-        await sessionChanged;
-        return (vehicle, session);
-    }
 
     /// <summary>
     /// Roller rpm that gives this speed on the default 1 m roller.

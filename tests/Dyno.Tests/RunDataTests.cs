@@ -18,31 +18,11 @@ public class RunDataTests
     static readonly (int, decimal)[] Inputs = [(1, 500m), (2, 2.5m)];
 
     /// <summary>
-    /// Selects a new vehicle and session as the database screen does.
-    /// </summary>
-    static (Vehicle vehicle, Session session) SelectVehicleAndSession(EngineHost host)
-    {
-        var repository = host.Get<IVehicleRepository>();
-        var vehicle = new Vehicle { Brand = "Test", Type = "Run data", Inertia = 1.2m };
-        repository.SaveVehicle(vehicle);
-        var session = new Session { Name = "Session", Description = "Session description" };
-        repository.SaveSession(vehicle.Id, session);
-        // Each command has its own handler queue, so the session is chosen once the vehicle is.
-        var vehicleChanged = host.Next<VehicleChanged>(x => x.Vehicle?.Id == vehicle.Id);
-        host.Bus.Publish(new ChangeVehicle { VehicleId = vehicle.Id });
-        vehicleChanged.Wait(5000);
-        var sessionChanged = host.Next<SessionChanged>(x => x.Session?.Id == session.Id);
-        host.Bus.Publish(new ChangeSession { Session = session });
-        sessionChanged.Wait(5000);
-        return (vehicle, session);
-    }
-
-    /// <summary>
     /// Publishes start, feeds inputs for a while, publishes stop and waits for the saved run.
     /// </summary>
     static async Task<Run> RecordRun(EngineHost host, Message start, Message stop, string testType)
     {
-        var (vehicle, _) = SelectVehicleAndSession(host);
+        var (vehicle, _) = await host.SelectVehicleAndSession();
         var saved = host.Next<TestDataChanged>(timeoutMs: 15000);
         host.Bus.Publish(start);
         var until = DateTime.Now.AddMilliseconds(600);
@@ -86,7 +66,7 @@ public class RunDataTests
     public async Task TestFileReadsBackWhatTheFinishedTestWrote()
     {
         using var host = new EngineHost();
-        var (vehicle, session) = SelectVehicleAndSession(host);
+        var (vehicle, session) = await host.SelectVehicleAndSession();
         var info = host.Next<RunInfoChanged>();
         host.Bus.Publish(new ChangeRunInfo { Description = "Run 1", InternalDescription = "internal", Gear = 4, Tps = 100 });
         await info;
