@@ -113,7 +113,7 @@ namespace Dyno.UI.Views
                 Runs.Clear();
                 foreach (RunViewModel run in new[] { NavigationParameters.BaseRun, NavigationParameters.CompareRun }.Where(x => x != null))
                 {
-                    Runs.Add(new RunDataViewModel(run.FileName) { RunEntity = run.Entity, Number = run.Number, Description = run.Description, TestType = run.TestType });
+                    Runs.Add(new RunDataViewModel(run));
                 }
             }
 

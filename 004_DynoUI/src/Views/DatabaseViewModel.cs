@@ -11,7 +11,6 @@ using Dyno.Core.Models;
 using Dyno.Core.Services;
 using Dyno.Database.Entities;
 using Dyno.Database.Repositories;
-using Dyno.UI.Configuration;
 using Dyno.UI.Eventing.Events;
 using Dyno.UI.Helpers;
 using Dyno.UI.Models;
@@ -37,7 +36,6 @@ public partial class DatabaseViewModel : ViewModelBase
     private readonly IVehicleRepository _vehicleRepository;
     private readonly RunDataService _runDataService;
     private readonly SettingsService _settingsService;
-    private readonly ChartConfigurationService _chartConfigurationService;
 
     private readonly Request _vehiclesRequest = new Request { OrderBy = "Brand" };
     private readonly Request _runsRequest = new Request { OrderBy = "Date", Descending = true };
@@ -67,15 +65,13 @@ public partial class DatabaseViewModel : ViewModelBase
     }
 
     public DatabaseViewModel(IApplicationService applicationService, MessageBus messageBus,
-        IVehicleRepository vehicleRepository, RunDataService runDataService, SettingsService settingsService,
-        ChartConfigurationService chartConfigurationService)
+        IVehicleRepository vehicleRepository, RunDataService runDataService, SettingsService settingsService)
     {
         _applicationService = applicationService;
         _messageBus = messageBus;
         _vehicleRepository = vehicleRepository;
         _runDataService = runDataService;
         _settingsService = settingsService;
-        _chartConfigurationService = chartConfigurationService;
 
         // Registered here, like Home's labels, so the losses applied at start-up are shown too.
         _messageBus.RegisterHandler<DrivelineLossesDataChanged>(OnDrivelineLossesDataChanged, this);
@@ -371,7 +367,7 @@ public partial class DatabaseViewModel : ViewModelBase
             return;
         }
 
-        RunList.Add(ToRunData(run));
+        RunList.Add(new RunDataViewModel(run));
         PublishRunList();
     }
 
@@ -393,20 +389,6 @@ public partial class DatabaseViewModel : ViewModelBase
     private void PublishRunList()
     {
         _messageBus.Publish(new RunListUpdated { RunList = RunList.ToList() });
-    }
-
-    private RunDataViewModel ToRunData(RunViewModel run)
-    {
-        List<Color> colors = _chartConfigurationService.GetConfiguration().RunColors;
-        return new RunDataViewModel(run.FileName)
-        {
-            Description = run.Description,
-            Number = run.Number,
-            TestType = run.TestType,
-            RunEntity = run.Entity,
-            Visible = true,
-            Color = colors.FirstOrDefault(x => RunList.All(r => r.Color != x)),
-        };
     }
 
     [RelayCommand]
@@ -440,7 +422,7 @@ public partial class DatabaseViewModel : ViewModelBase
     [RelayCommand]
     private void OpenAsTable(RunViewModel run)
     {
-        RunDataViewModel runData = ToRunData(run);
+        RunDataViewModel runData = new RunDataViewModel(run);
         runData.CalculatedData = _runDataService.GetRunData(run.Entity).CalculatedData;
         _applicationService.NavigateTo("rundatatableviewer", runData);
     }

@@ -18,6 +18,17 @@ public partial class RunDataViewModel : RunViewModel
         FileName = fileName;
     }
 
+    /// <summary>
+    /// A run of the database; the chart viewer gives it a colour.
+    /// </summary>
+    public RunDataViewModel(RunViewModel run) : this(run.FileName)
+    {
+        RunEntity = run.Entity;
+        Number = run.Number;
+        Description = run.Description;
+        TestType = run.TestType;
+    }
+
     public Run RunEntity
     {
         get => Entity;
