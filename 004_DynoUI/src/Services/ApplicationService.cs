@@ -221,7 +221,7 @@ public class ApplicationService : IApplicationService
             // model is reused across those windows.
             case "allchannelsdata":
                 {
-                    var allChannelsDataWindow = new SecondWindow();
+                    var allChannelsDataWindow = new SecondWindow() { Style = (Style)Application.Current.FindResource(typeof(Window)) };
                     var secondWindowViewModel = new SecondWindowViewModel("allchannelsdata", _serviceProvider, false);
                     _allChannelsDataViewModel!.Active = true;
                     secondWindowViewModel.ActiveView = _allChannelsDataViewModel;
@@ -233,7 +233,7 @@ public class ApplicationService : IApplicationService
                 {
                     if(_runDataTableViewModel!.OnNavigating(param!))
                     {
-                        var runDataTableWindow = new SecondWindow();
+                        var runDataTableWindow = new SecondWindow() { Style = (Style)Application.Current.FindResource(typeof(Window)) };
                         var secondWindowViewModel = new SecondWindowViewModel("rundatatableviewer", _serviceProvider, false);
                         _runDataTableViewModel.Active = true;
                         secondWindowViewModel.ActiveView = _runDataTableViewModel;
@@ -413,7 +413,7 @@ public class ApplicationService : IApplicationService
             SecondWindow window = null!;
             Action showWindow = () =>
             {
-                window = new SecondWindow();
+                window = new SecondWindow() { Style = (Style)Application.Current.FindResource(typeof(Window)) };
                 _livePlotWindowViewModel = new SecondWindowViewModel("LivePlot", _serviceProvider, true);
                 _livePlotViewModel!.Active = true;
                 _livePlotWindowViewModel.ActiveView = _livePlotViewModel;
