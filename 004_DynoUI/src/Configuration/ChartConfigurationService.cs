@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using System.Windows.Media;
 using Dyno.Database;
 using Dyno.UI.Models;
 
@@ -79,6 +80,9 @@ public class ChartConfigurationService
         var configuration = new ChartConfiguration
         {
             SelectedSet = "Power",
+            // The colours runs get, in this order, when they are loaded into the chart viewer.
+            RunColors = [Colors.Red, Colors.DodgerBlue, Colors.LimeGreen, Colors.Orange, Colors.Magenta,
+                Colors.DarkCyan, Colors.Gold, Colors.MediumPurple, Colors.Sienna, Colors.Gray],
             Sets = new Dictionary<string, ChartsConfigurationSet>
             {
                 {
