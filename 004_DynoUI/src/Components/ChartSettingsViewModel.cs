@@ -80,6 +80,12 @@ public partial class ChartSettingsViewModel : ChangeTrackingViewModel
         _channelConfigurationService = channelConfigurationService;
     }
 
+    /// <summary>
+    /// The help buttons pass the help key as the command parameter.
+    /// </summary>
+    [RelayCommand]
+    private void ShowHelpInfo(string key) => _helpInfoService.ShowHelpInfo(key);
+
     protected override void OnActivated()
     {
         // Sorted by name; the same list is shared by both charts.

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Dyno.UI.Models;
 using Dyno.UI.Services;
 using Dyno.Core.Models;
@@ -35,6 +36,12 @@ public partial class DynamicTestViewModel : ChangeTrackingViewModel
         SpeedTypes = [SpeedType.Speed, SpeedType.Rpm];
         _helpInfoService = helpInfoService;
     }
+
+    /// <summary>
+    /// The help buttons pass the help key as the command parameter.
+    /// </summary>
+    [RelayCommand]
+    private void ShowHelpInfo(string key) => _helpInfoService.ShowHelpInfo(key);
 
     /// <summary>
     /// Forwards the child's property name unchanged, so listeners on this view model see each
