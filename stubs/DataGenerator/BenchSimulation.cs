@@ -27,6 +27,11 @@ public class BenchSimulation
     private int _mode;
     private bool _accelerating = true, _alert, _fan;
 
+    /// <summary>
+    /// The operator's hand controller, in % (input 4, the DAQ setpoint); 0 is at rest.
+    /// </summary>
+    public double HandController { get; init; }
+
     private double RollerRpm => _omega * 60 / (2 * Math.PI);
     private double Speed => RollerRpm * Math.PI * RollerDiameter * 60 / 1000;
     private double EngineRpm => RollerRpm * GearRatio;
@@ -102,7 +107,7 @@ public class BenchSimulation
                 S(1, "RollerRpm", RollerRpm),
                 S(2, "Loadcell", LoadCellZero + _brakeTorque / LoadCellNmPerVolt),
                 S(3, "Accel", _accel),
-                S(4, "Setpoint", 0), // the operator's hand controller, left at rest
+                S(4, "Setpoint", HandController),
                 S(5, "ECT", _ect),
                 S(6, "OilTemp", _oil),
                 S(7, "BrakeTemp", _brakeTemp),

@@ -129,7 +129,7 @@ public class RealTimeTests
     }
 
     [Fact]
-    public async Task BrakeModeChangeShowsOnChannel25AndReachesTheOutput()
+    public async Task BrakeModeChangeReachesTheOutputAndTheDaqSetpointSetsTheBrakeSetpoint()
     {
         using var host = new EngineHost();
         var output = host.Next<SetOutput>(o => o.OutputId == "SimulatedData1_101");
@@ -141,10 +141,12 @@ public class RealTimeTests
         Assert.Equal((decimal)BrakeControlMode.Speed, (await output).Value);
         Assert.Equal((decimal)BrakeControlMode.Speed, host.Get<RealTimeDataService>().Channels[ValueChannels.BrakeControlMode].Value);
 
-        // The setpoint slider writes the channel of the mode in force.
-        var setpoint = host.Next<ValueChannelsUpdated>(u => u.UpdatedChannels.Any(c => c.Number == ValueChannels.SpeedSetpoint));
-        host.Bus.Publish(new SetValueChannel { ChannelNumber = ValueChannels.SpeedSetpoint, Value = 80 });
-        Assert.Equal(80, (await setpoint).UpdatedChannels.Single().Value);
+        // The operator's setpoint is the DAQ setpoint input (4, %): in Speed mode the brake holds
+        // that share of the maximum speed, no less than the minimum.
+        var channels = host.Get<RealTimeDataService>().Channels;
+        var speed = decimal.Max(host.Settings.BrakeControlMinSpeed, 30m * host.Settings.BrakeControlMaxSpeed / 100);
+        Assert.True(await host.FeedUntil(() => channels[ValueChannels.SpeedSetpoint].Value == speed
+            && channels[ValueChannels.BrakeSetpoint].Value == speed, 5000, (4, 30)));
     }
 
     [Fact]

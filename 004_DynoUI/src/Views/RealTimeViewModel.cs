@@ -14,14 +14,16 @@ namespace Dyno.UI.Views;
 
 /// <summary>
 /// The screen that drives the engine: it starts and stops the chosen test, the manual logging, and
-/// sets the brake's control mode and setpoint; it shows the test's state and the indicators panel.
+/// sets the brake's control mode; it shows the requested setpoint, the test's state and the
+/// indicators panel.
 /// Messages receivable:
 /// <see cref="StaticPowerTestStarted"/>, <see cref="StaticPowerTestUpdated"/>, <see cref="StaticPowerTestFinished"/> (same for dynamic and transient),
 /// <see cref="LossesMeasurementStarted"/>, <see cref="LossesMeasurementStopped"/>, <see cref="LoggingStarted"/>, <see cref="LoggingStopped"/>,
-/// <see cref="BrakeControlModeChanged"/>, <see cref="RemoteControlCommandReceived"/>
+/// <see cref="BrakeControlModeChanged"/>, <see cref="RemoteControlCommandReceived"/>, <see cref="RunInfoChanged"/>,
+/// <see cref="UpdateUiChannels"/> while shown
 /// Messages publishable:
 /// Start/Stop of each test, <see cref="StartLossesMeasurement"/>, <see cref="StopLossesMeasurement"/>, <see cref="StartLogging"/>,
-/// <see cref="StopLogging"/>, <see cref="ChangeRunInfo"/>, <see cref="ResetTimeChannel"/>, <see cref="ChangeBrakeControlMode"/>, <see cref="SetValueChannel"/>
+/// <see cref="StopLogging"/>, <see cref="ChangeRunInfo"/>, <see cref="ResetTimeChannel"/>, <see cref="ChangeBrakeControlMode"/>
 /// </summary>
 public partial class RealTimeViewModel : ViewModelBase
 {
@@ -64,9 +66,12 @@ public partial class RealTimeViewModel : ViewModelBase
     private string _loggingStatus = "";
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SetpointChannel), nameof(SetpointMaximum))]
     private BrakeControlMode _brakeControlMode;
 
+    /// <summary>
+    /// The requested setpoint (channel 24, %) the engine uses; it comes from the bench's DAQ
+    /// setpoint input, the operator's hand controller, so the screen only shows it.
+    /// </summary>
     [ObservableProperty]
     private decimal _setpoint;
 
@@ -110,6 +115,7 @@ public partial class RealTimeViewModel : ViewModelBase
         _messageBus.RegisterHandler<LoggingStopped>(e => OnUi(() => { LoggingActive = false; LoggingStatus = $"Log saved: {e.LogFileName}"; }), this);
         _messageBus.RegisterHandler<BrakeControlModeChanged>(OnEngineBrakeControlModeChanged, this);
         _messageBus.RegisterHandler<RemoteControlCommandReceived>(OnRemoteControlCommandReceived, this);
+        _messageBus.RegisterHandler<RunInfoChanged>(e => OnUi(() => { RunDescription = e.Description ?? ""; Gear = e.Gear; Tps = e.Tps; }), this);
     }
 
     public class RealTimeViewModelNavigationParameters
@@ -124,28 +130,6 @@ public partial class RealTimeViewModel : ViewModelBase
     public IEnumerable<TestType> TestTypes { get; } = [TestType.Static, TestType.Dynamic, TestType.Transient, TestType.Losses];
     public IEnumerable<BrakeControlMode> BrakeControlModes { get; } = Enum.GetValues<BrakeControlMode>();
     public bool TestIdle => !TestRunning;
-
-    /// <summary>
-    /// The channel that holds the setpoint of the brake mode in force; None has no setpoint.
-    /// </summary>
-    public int? SetpointChannel => BrakeControlMode switch
-    {
-        BrakeControlMode.Percentage => ValueChannels.RequestedSetpoint,
-        BrakeControlMode.Rpm => ValueChannels.RpmSetpoint,
-        BrakeControlMode.Torque => ValueChannels.TorqueSetpoint,
-        BrakeControlMode.Speed => ValueChannels.SpeedSetpoint,
-        BrakeControlMode.Slope => ValueChannels.SlopeSetpoint,
-        _ => null
-    };
-
-    public int SetpointMaximum => BrakeControlMode switch
-    {
-        BrakeControlMode.Rpm => _settingsService.Settings.BrakeControlMaxRpm,
-        BrakeControlMode.Torque => _settingsService.Settings.BrakeControlMaxTorque,
-        BrakeControlMode.Speed => _settingsService.Settings.BrakeControlMaxSpeed,
-        BrakeControlMode.Slope => _settingsService.Settings.BrakeControlMaxSlope,
-        _ => 100
-    };
 
     /// <summary>
     /// Takes the test type and the time channel reset that Home and the run result ask for; no
@@ -187,11 +171,21 @@ public partial class RealTimeViewModel : ViewModelBase
     {
         IndicatorsPanelViewModel.ViewNumber = ViewType;
         IndicatorsPanelViewModel.Active = true;
+        _messageBus.RegisterHandler<UpdateUiChannels>(OnUpdateUiChannels, this);
     }
 
     protected override void OnDeactivated()
     {
         IndicatorsPanelViewModel.Active = false;
+        _messageBus.UnregisterHandler<UpdateUiChannels>(this);
+    }
+
+    private void OnUpdateUiChannels(UpdateUiChannels evt)
+    {
+        if (evt.UpdateRate == PresentationUpdateRate.Normal && evt.Dictionary.TryGetValue(ValueChannels.RequestedSetpoint, out var requested))
+        {
+            OnUi(() => Setpoint = requested.Value);
+        }
     }
 
     partial void OnViewTypeChanged(int value)
@@ -276,15 +270,6 @@ public partial class RealTimeViewModel : ViewModelBase
         if (!_showingEngineState)
         {
             _messageBus.Publish(new ChangeBrakeControlMode { Mode = value });
-        }
-        ShowEngineState(() => Setpoint = 0);
-    }
-
-    partial void OnSetpointChanged(decimal value)
-    {
-        if (!_showingEngineState && SetpointChannel is int channel)
-        {
-            _messageBus.Publish(new SetValueChannel { ChannelNumber = channel, Value = value });
         }
     }
 
