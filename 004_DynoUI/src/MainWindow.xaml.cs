@@ -94,10 +94,12 @@ public partial class MainWindow : Window
         try
         {
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so the dependency
-            // properties must be set through the Dispatcher.
+            // properties must be set through the Dispatcher. The count is reset there too, on the
+            // UI thread that counts the frames.
             Dispatcher.Invoke(new System.Action(() =>
             {
                 Fps = _counter;
+                _counter = 0;
                 DateTime now = DateTime.Now;
 
                 // This is the real sampling interval, which can exceed 1000 ms. For example, 60
@@ -106,8 +108,6 @@ public partial class MainWindow : Window
                 
                 _previousDateTime = now;
             }));
-            
-            _counter = 0;
         }
         catch (Exception)
         {

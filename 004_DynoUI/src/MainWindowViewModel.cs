@@ -146,11 +146,14 @@ namespace Dyno.UI
         }
 
         /// <summary>
-        /// Replaces the current modal; the Closed subscription is removed in OnModalViewClosed so a
-        /// reused modal is not subscribed twice.
+        /// Replaces the current modal, whose Closed subscription is removed here, so only the
+        /// shown modal's closing hides it; OnModalViewClosed removes it too, so a reused modal is
+        /// not subscribed twice.
         /// </summary>
         private void OnShowModalRequested(ModalViewModelBase view)
         {
+            if (ModalDialogViewModel != null)
+                ModalDialogViewModel.Closed -= OnModalViewClosed;
             ModalDialogViewModel = view;
             ModalDialogViewModel.Closed += OnModalViewClosed;
             ShowModal = true; 

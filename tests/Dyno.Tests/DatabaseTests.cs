@@ -61,6 +61,35 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void FilteredVehicleListSkipsVehiclesWithoutBrandOrType()
+    {
+        using var host = new EngineHost();
+        var repository = host.Get<IVehicleRepository>();
+        CreateVehicleAndSession(host);
+        repository.SaveVehicle(new Vehicle { Brand = "BMW" });
+        repository.SaveVehicle(new Vehicle { Type = "A6" });
+
+        var page = repository.GetVehicles(new Request { Filter = "a" });
+
+        Assert.Equal(2, page.Total);
+        Assert.Equal(["A4", "A6"], page.Data.Select(v => v.Type));
+    }
+
+    [Fact]
+    public void EditedVehicleKeepsItsNumberOfGearsAndDrivelineLossesLink()
+    {
+        using var host = new EngineHost();
+        var repository = host.Get<IVehicleRepository>();
+        var (vehicle, _) = CreateVehicleAndSession(host);
+
+        repository.SaveVehicle(new Vehicle { Id = vehicle.Id, Brand = "Audi", Type = "A4", NumberOfGears = "6", DriveLineLossesId = 3 });
+
+        var stored = repository.GetVehicle(vehicle.Id)!;
+        Assert.Equal("6", stored.NumberOfGears);
+        Assert.Equal(3, stored.DriveLineLossesId);
+    }
+
+    [Fact]
     public async Task UnknownVehicleIdClearsTheSelectionAndTheDrivelineLosses()
     {
         // As left by an earlier start: a vehicle, its session and its losses run chosen.

@@ -43,8 +43,8 @@ public class VehicleRepository : IVehicleRepository
         var vehicles = string.IsNullOrWhiteSpace(request.Filter)
             ? _dataStore.Vehicles
             : _dataStore.Vehicles.Where(v =>
-                v.Brand.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ||
-                v.Type.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ||
+                (v.Brand?.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ?? false) ||
+                (v.Type?.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ?? false) ||
                 (v.EngineCode?.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ?? false) ||
                 (v.TransmissionCode?.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ?? false) ||
                 (v.Vin?.Contains(request.Filter, StringComparison.InvariantCultureIgnoreCase) ?? false) ||
@@ -293,12 +293,14 @@ public class VehicleRepository : IVehicleRepository
         existing.Vin = vehicle.Vin;
         existing.EngineCode = vehicle.EngineCode;
         existing.TransmissionCode = vehicle.TransmissionCode;
+        existing.NumberOfGears = vehicle.NumberOfGears;
         existing.Customer = vehicle.Customer;
         existing.LicensePlate = vehicle.LicensePlate;
         existing.Inertia = vehicle.Inertia;
         existing.EngineRpmSource = vehicle.EngineRpmSource;
         existing.EngineRpmRatio = vehicle.EngineRpmRatio;
         existing.DriveType = vehicle.DriveType;
+        existing.DriveLineLossesId = vehicle.DriveLineLossesId;
         existing.UpdatedAt = DateTime.Now;
     }
 }

@@ -345,8 +345,9 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
         if (LoadCellVoltage != null)
         {
             // The gain is the slope of the calibration segment containing the live voltage, so it
-            // can change as the voltage moves between segments.
-            var range = Interpolation.GetRange(_settingsService.Settings.LoadCell1Calibration, LoadCellVoltage.Value);
+            // can change as the voltage moves between segments. The table is relative to the zero
+            // voltage, as in the torque calculation.
+            var range = Interpolation.GetRange(_settingsService.Settings.LoadCell1Calibration, LoadCellVoltage.Value - CurrentZeroVoltage);
             CurrentGain = range.GetSlope();
         }
         else

@@ -94,8 +94,14 @@ public partial class TpsCalibrationViewModel : ViewModelBase
 
             case TpsCalibrationSteps.ZeroVoltageRecorded:
                 var tpsVoltage = Voltage.Value; 
+                // Equal voltages leave no span to scale, so the wizard stays at this step.
+                if (tpsVoltage == ZeroVoltage)
+                {
+                    ProcedureDetailMessage = "Voltage equals the zero point: fully open throttle and press next";
+                    break;
+                }
                 // Gain scales the voltage span to 100 percent: zero at 0.5 V and full at 4.5 V
-                // give 100 / 4.0 = 25.00. Equal voltages cause a division-by-zero exception.
+                // give 100 / 4.0 = 25.00.
                 Gain = Math.Round(100 / (tpsVoltage - ZeroVoltage), 2);               
                 _channelConfigurationService.UpdateChannelAnalogCalibration(26,
                     ZeroVoltage, Gain);

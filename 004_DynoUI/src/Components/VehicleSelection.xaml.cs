@@ -11,15 +11,14 @@ namespace Dyno.UI.Components
     public partial class VehicleSelection : UserControl
     {
         /// <summary>
-        /// The default VehicleViewModel is created once when the property is registered, so every
-        /// VehicleSelection without an assigned Vehicle shares that same instance and sees its
-        /// edits.
+        /// Each VehicleSelection without an assigned Vehicle gets its own VehicleViewModel in the
+        /// constructor, so edits do not reach other controls.
         /// </summary>
         public static readonly DependencyProperty VehicleProperty = DependencyProperty.Register(
             nameof(Vehicle),
             typeof(VehicleViewModel),
             typeof(VehicleSelection),
-            new PropertyMetadata(new VehicleViewModel()));
+            new PropertyMetadata(null));
 
         public VehicleViewModel Vehicle
         {
@@ -31,6 +30,7 @@ namespace Dyno.UI.Components
         public VehicleSelection()
         {
             InitializeComponent();
+            SetCurrentValue(VehicleProperty, new VehicleViewModel());
             driveTypeCombo.ItemsSource = Enum.GetValues<DriveType>();
             engineRpmSourceCombo.ItemsSource = Enum.GetValues<EngineRpmSource>();
         }

@@ -197,9 +197,12 @@ public class ApplicationService : IApplicationService
                 }
 
                 // The real-time view can refuse navigation; the method then returns before the
-                // event fires, although DeactivateAll has already run.
+                // event fires, and the still-shown view is activated again after DeactivateAll.
                 if(!_realtimeViewModel!.OnNavigating(param))
+                {
+                    ActiveView.Active = true;
                     return;
+                }
                 ActiveView = _realtimeViewModel;
                 _realtimeViewModel.Active = true;
                 break;
@@ -278,8 +281,8 @@ public class ApplicationService : IApplicationService
     }
 
     /// <summary>
-    /// The second real-time and live-plot views are not listed, so they stay active while the main
-    /// view changes.
+    /// The views shown in windows of their own (second real-time, live plot, all channels and run
+    /// data table) are not listed, so they stay active while the main view changes.
     /// </summary>
     private void DeactivateAll()
     {
@@ -290,7 +293,6 @@ public class ApplicationService : IApplicationService
         _databaseViewModel!.Active = false;
         _chartViewerViewModel!.Active = false;
         _lossesViewerViewModel!.Active = false;
-        _runDataTableViewModel!.Active = false;
     }
 
     /// <summary>

@@ -298,8 +298,7 @@ namespace Dyno.UI.Views
         [RelayCommand]
         private void ClearRuns()
         {
-            // Clearing leaves the charts unchanged, because GenerateChartData returns early when
-            // no runs are left.
+            // With no runs left, GenerateChartData empties both charts.
             Runs.Clear();
             GenerateChartData();
             RedrawChart?.Invoke();
@@ -436,9 +435,11 @@ namespace Dyno.UI.Views
 
         private void GenerateChartData()
         {
-            // With no runs, the previous chart lines are left as they are.
+            // With no runs, the previous chart lines are removed and nothing is drawn.
             if (Runs.Count == 0)
             {
+                MainChartProperties.ChartLines = new List<ChartLine>();
+                AdditionalChartProperties.ChartLines = new List<ChartLine>();
                 return;
             }
 

@@ -224,14 +224,15 @@ public partial class DatabaseViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Edits a copy, so Cancel leaves the listed vehicle as it was.
+    /// Edits a copy of the stored vehicle, so Cancel leaves the listed vehicle as it was and Save
+    /// keeps what the engine stored since the list was read, such as its drive line losses run.
     /// </summary>
     [RelayCommand]
     private void EditVehicle()
     {
         if (SelectedVehicle != null)
         {
-            EditedVehicle = new VehicleViewModel(SelectedVehicle.ToEntity());
+            EditedVehicle = new VehicleViewModel(_vehicleRepository.GetVehicle(SelectedVehicle.Id));
         }
     }
 

@@ -161,6 +161,12 @@ public partial class RunResultViewModel : ViewModelBase
         List<ChartPoint> dataPoints = [.. ChartProperties.ChartLines[0].ChartPoints];
         if (ChartProperties.ChartLines[1].ChartPoints.Count > 0)
             dataPoints.AddRange(ChartProperties.ChartLines[1].ChartPoints);
+        // The base run's lines at indices 2 and 3 count too, so its curves are not clipped.
+        if (ChartProperties.ChartLines.Count > 3)
+        {
+            dataPoints.AddRange(ChartProperties.ChartLines[2].ChartPoints);
+            dataPoints.AddRange(ChartProperties.ChartLines[3].ChartPoints);
+        }
 
         // Adds headroom to the axes, e.g. max X 100 gives 102 and max Y 250 gives 265.
         ChartProperties.XMax = (int)Math.Ceiling(dataPoints.Max(x => x.X) * 1.02f);

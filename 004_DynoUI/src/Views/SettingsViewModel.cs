@@ -228,8 +228,15 @@ public partial class SettingsViewModel : ViewModelBase
 
         _publisher.Publish(new SettingsChangedByUser());
 
-        // This clears only the button flag. The sub view models' IsChanged values are not reset
-        // here, so the next property change recomputes it from them.
+        // The saved values become the baseline, so the next property change enables Save only
+        // for a new edit.
+        GeneralViewModel.AcceptChanges();
+        DynoViewModel.AcceptChanges();
+        BrakeControlViewModel.AcceptChanges();
+        StaticTestViewModel.AcceptChanges();
+        TransientTestViewModel.AcceptChanges();
+        DynamicTestViewModel.AcceptChanges();
+        ChartSettingsViewModel.AcceptChanges();
         EnableSaveButton = false;
     }
 

@@ -22,6 +22,8 @@ public partial class VehicleViewModel : ObservableObject
     [ObservableProperty]
     public partial string TransmissionCode { get; set; }
     [ObservableProperty]
+    public partial string NumberOfGears { get; set; }
+    [ObservableProperty]
     public partial string LicensePlate { get; set; }
     [ObservableProperty]
     public partial string Vin { get; set; }
@@ -39,6 +41,11 @@ public partial class VehicleViewModel : ObservableObject
     /// </summary>
     [ObservableProperty]
     public partial decimal EngineRpmRatio { get; set; } = 1;
+    /// <summary>
+    /// Not edited here; kept so saving the vehicle keeps its drive line losses run.
+    /// </summary>
+    [ObservableProperty]
+    public partial int? DriveLineLossesId { get; set; }
 
     #endregion
 
@@ -56,6 +63,7 @@ public partial class VehicleViewModel : ObservableObject
         Year = entity.Year;
         EngineCode = entity.EngineCode;
         TransmissionCode = entity.TransmissionCode;
+        NumberOfGears = entity.NumberOfGears;
         LicensePlate = entity.LicensePlate;
         Vin = entity.Vin;
         Customer = entity.Customer;
@@ -63,6 +71,7 @@ public partial class VehicleViewModel : ObservableObject
         EngineRpmSource = (EngineRpmSource)entity.EngineRpmSource;
         EngineRpmRatio = entity.EngineRpmRatio;
         DriveType = (DriveType)entity.DriveType;
+        DriveLineLossesId = entity.DriveLineLossesId;
     }
 
     /// <summary>
@@ -79,13 +88,15 @@ public partial class VehicleViewModel : ObservableObject
             Year = Year,
             EngineCode = EngineCode,
             TransmissionCode = TransmissionCode,
+            NumberOfGears = NumberOfGears,
             LicensePlate = LicensePlate,
             Vin = Vin,
             Customer = Customer,
             Inertia = Inertia,
             EngineRpmSource = (int)EngineRpmSource,
             EngineRpmRatio = EngineRpmRatio,
-            DriveType = (int)DriveType
+            DriveType = (int)DriveType,
+            DriveLineLossesId = DriveLineLossesId
         };
     }
 

@@ -96,9 +96,8 @@ namespace Dyno.UI.Components.Settings
         {
             public StaticTestSettingsViewModel (StaticTestSettings staticTestSettings)
             {
-                // Each assignment fires the change handlers, so the step count can be rewritten in
-                // between. NumberOfSteps is assigned after StartAt and StopAt so the stored count
-                // replaces those passing values.
+                // Each assignment fires the change handlers, which derive StepValue from the start,
+                // stop and step count; a derived step leaves the stored count as it is.
                 StartAt = staticTestSettings.StartAt;
                 StopAt = staticTestSettings.StopAt;
                 NumberOfSteps = staticTestSettings.NumberOfSteps;
@@ -165,16 +164,15 @@ namespace Dyno.UI.Components.Settings
             {
                 // A zero step would divide by zero below. StepValue is also zero when start equals
                 // stop or the span is smaller than the step count, and then NumberOfSteps is left
-                // alone.
-                if (StepValue == 0)
+                // alone, as it is when the step was just derived from the start, stop and count.
+                if (StepValue == 0 || StepValue == GetStepSize())
                 {
                     return;
                 }
 
-                // Setting NumberOfSteps runs OnNumberOfStepsChanged, which sets StepValue again;
-                // the cycle stops once a pass yields an unchanged value. Example: 0 to 100 with
-                // step 30 gives 100/30+1 = 4 steps, then step 100/3 = 33, then 100/33+1 = 4 again,
-                // so a typed 30 settles at 33.
+                // Only a typed step reaches here. Setting NumberOfSteps runs
+                // OnNumberOfStepsChanged, which derives StepValue again. Example: 0 to 100 with
+                // step 20 gives 100/20+1 = 6 steps, and then step 100/5 = 20.
                 NumberOfSteps = ((StopAt - StartAt) / StepValue) + 1;
             }
 
