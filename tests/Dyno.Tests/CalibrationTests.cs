@@ -114,7 +114,7 @@ public class CalibrationTests
     {
         using var host = new EngineHost(s => s.EngineRpmSource = EngineRpmSource.CalibratedRatio);
         var steadySpeed = DynoMath.CalculateRollerSpeed(500, host.Settings.RollerDiameter);
-        // Engine rpm is calculated only when both its sources, the frequency input too, have a sample.
+        // The frequency input is fed at 0; in CalibratedRatio engine rpm follows road speed.
         Assert.True(await host.FeedUntil(() => Math.Abs(Value(host, 109) - steadySpeed) < 1, 8000, (1, 500m), (9, 0m)));
         // Inputs stop before the speed is read, so it holds while the ratio is worked out.
         await Task.Delay(300);

@@ -57,9 +57,8 @@ public static class IxveliaSensors
                 channel.AnalogGain = 30;
                 channel.Tag = code;
                 return;
-            // The units are set to °C here, the same as E801.
             case "E802": //Relative Humidity
-                channel.Units = "°C";
+                channel.Units = "%";
                 channel.Precision = 1;
                 channel.AnalogChannel = true;
                 channel.AnalogConversion = AnalogConversion.Linear2;

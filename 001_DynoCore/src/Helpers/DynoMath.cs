@@ -84,9 +84,9 @@ public class DynoMath
     /// </summary>
     public static decimal EECCorrectionFactor(decimal atmosphericPressure, decimal airTemperature)
     {
-        // Converts °C to an absolute temperature using 275, with 298 as the reference; e.g. at 990
-        // hPa and 23 °C the factor is 1.
-        double temp = (double)airTemperature + 275.0;
+        // Converts °C to kelvin, with 298 K as the reference; e.g. at 990 hPa and about 25 °C the
+        // factor is 1.
+        double temp = (double)airTemperature + 273.15;
         return Convert.ToDecimal(Math.Pow(990.0 / (double)atmosphericPressure, 1.2000000476837158) * Math.Pow(temp / 298.0, 0.6000000238418579));
     }
 
@@ -137,6 +137,7 @@ public class DynoMath
             if (i == 0 || i == lossesRpm.Count() - 1)
             {
                 result.Add(new DataPoint(point.rpm, point.losses));
+                rpmLastValue = point.rpm;
                 continue;
             }
 

@@ -11,7 +11,7 @@ namespace Dyno.Core.Helpers
             Samples.Enqueue(value);
 
             //remove first (oldest) element
-            if (Samples.Count >= Factor)
+            if (Samples.Count > Factor)
                 Samples.Dequeue();
 
             return Samples.Average(s => s);

@@ -25,7 +25,7 @@ namespace Dyno.Core.Models
         /// <summary>
         /// Multiplier applied to the engine RPM derived from EngineRpmSource.
         /// </summary>
-        public decimal EngineRpmRatio { get; set; }
+        public decimal EngineRpmRatio { get; set; } = 1;
 
 
         // hardware settings

@@ -44,6 +44,8 @@ public class ChannelCalculationService
                 var channel = context.Channels[channelNumber];
                 channel.SetValue(input.Value, startTimestamp);
 
+                // A channel sampled again in the batch keeps only its latest entry.
+                updatedChannels.RemoveAll(x => x.Number == channelNumber);
                 updatedChannels.Add(channel.ChannelValue);
             }
         }
@@ -102,14 +104,29 @@ public class ChannelCalculationService
     }
 
     /// <summary>
-    /// Computes calculated channels layer by layer: a channel is calculated only once all its
-    /// source channels are in updatedChannels, then the method recurses so channels depending on it
-    /// can follow. Stops when a pass finds nothing new.
+    /// Computes calculated channels layer by layer: a channel is calculated once one of its source
+    /// channels is in updatedChannels and none of its sources is still to be calculated in this
+    /// pass, then the method recurses so channels depending on it can follow. Stops when a pass
+    /// finds nothing new.
     /// </summary>
     private List<ChannelValue> CalculateCalculationChannelsRecursive(ChannelCalculationContext context, List<ChannelValue> updatedChannels)
     {
         List<int> calculatedChannelsToCalc = [];
         Dictionary<int, List<DateTime>> sampleTimestamps = [];
+
+        // Every calculated channel reachable from the updated channels is still to be calculated.
+        HashSet<int> pendingChannels = [];
+        var channelsToVisit = new Queue<int>(updatedChannels.Select(x => x.Number));
+        while (channelsToVisit.TryDequeue(out var channelNumber))
+        {
+            if (_channelConfigurationService.TryGetLinkedChannelsForCalculation(channelNumber, out var linkedChannels))
+            {
+                foreach (var linkedChannel in linkedChannels.Where(x => !updatedChannels.Any(y => y.Number == x) && pendingChannels.Add(x)))
+                {
+                    channelsToVisit.Enqueue(linkedChannel);
+                }
+            }
+        }
 
         foreach (var updatedChannel in updatedChannels)
         {
@@ -122,11 +139,11 @@ public class ChannelCalculationService
                     if (!updatedChannels.Any(x => x.Number == channel))
                     {
                         var sourceChannelsForCalculatedChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(channel);
-                        var go = sourceChannelsForCalculatedChannel.All(x => updatedChannels.Any(y => y.Number == x));
+                        var go = sourceChannelsForCalculatedChannel.All(x => !pendingChannels.Contains(x));
 
                         if (go)
                         {
-                            calculatedChannelsToCalc.AddRange(channel);
+                            calculatedChannelsToCalc.Add(channel);
                             // Records this source's timestamp for every channel linked to it,
                             // including ones not ready yet; only entries of calculated channels
                             // are read later.

@@ -131,6 +131,13 @@ public class ChannelConfigurationService
     public void UpdateChannelsConfiguration(List<ChannelConfiguration> channels)
     {
         _channelConfiguration.Channels = channels;
+        ValidateConfiguation();
+
+        ChannelNames = _channelConfiguration.Channels.GetChannelNames();
+        foreach (var channel in _channelConfiguration.Channels.Where(x => x.SourceChannel.HasValue))
+        {
+            _channelConfiguration.ValueChannelConfiguration[channel.SourceChannel!.Value] = channel.Number;
+        }
 
         _realTimeDataService.InitializeChannels(_channelConfiguration.Channels);
         StoreConfiguration();
@@ -186,7 +193,10 @@ public class ChannelConfigurationService
             // default configuration or Single throws.
             _channelConfiguration = JsonSerializer.Deserialize<ChannelsConfiguration>(userConfigJson)!;
 
-            // need to copy calculations from default configuration, since are not serialized
+            // need to copy calculations and value-channel links from default configuration, since are not serialized;
+            // the calculated-channel links go with the calculations
+            _channelConfiguration.ValueChannelConfiguration = defaultConfig.ValueChannelConfiguration;
+            _channelConfiguration.CalculatedChannelConfiguration = defaultConfig.CalculatedChannelConfiguration;
             foreach (var channel in _channelConfiguration.Channels)
             {
                 var defaultChannel = defaultConfig.Channels.Single(c => c.Number == channel.Number);

@@ -324,7 +324,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             }
         });
         AddChannelConfiguration(113, 100);
-        AddChannelConfiguration(112, 113);
+        AddChannelConfiguration(112, 100);
 
         Channels.Add(new ChannelConfiguration()
         {
@@ -394,6 +394,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
         AddChannelConfiguration(45, 3);
         AddChannelConfiguration(46, 3);
         AddChannelConfiguration(47, 3);
+        AddChannelConfiguration(48, 3);
 
         Channels.Add(new ChannelConfiguration()
         {

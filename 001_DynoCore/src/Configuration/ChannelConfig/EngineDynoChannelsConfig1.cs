@@ -232,6 +232,12 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
 
         }});
         AddChannelConfiguration(24, 3);
+        AddChannelConfiguration(25, 3);
+        AddChannelConfiguration(45, 3);
+        AddChannelConfiguration(46, 3);
+        AddChannelConfiguration(47, 3);
+        AddChannelConfiguration(48, 3);
+        AddChannelConfiguration(201, 3);
 
         Channels.Add(new ChannelConfiguration { Number = 44, Name = "ThrottleOutput", Precision=0, Calculation = (channel,context) => {
            var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
@@ -244,6 +250,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
            }
         } });
         AddChannelConfiguration(43, 44);
+        AddChannelConfiguration(502, 44);
 
         Channels.Add(new ChannelConfiguration{ Number = 105, Name = "CoolingFan", Precision=0, Calculation = (channel,context) => {
             var rpm =  context.Channels[1].Value;
