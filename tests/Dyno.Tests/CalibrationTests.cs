@@ -110,6 +110,31 @@ public class CalibrationTests
     }
 
     [Fact]
+    public async Task FinishingPointsBeforeAWeightIsRecordedIsIgnored()
+    {
+        using var host = new EngineHost(s => s.LoadCellEnableAutoZero = false);
+        var (channel, input) = LoadCellInput(host);
+        await Feed(host, channel, input, 1.0m);
+        var exceptions = host.Record<HandlerExceptionOccurred>();
+
+        // Before any start, then right after the start.
+        host.Bus.Publish(new FinishLoadCellCalibrationPointsRecording { ChannelNumber = channel });
+        await Task.Delay(200);
+        host.Bus.Publish(new ContinueLoadCellCalibration { ChannelNumber = channel });
+        await Task.Delay(200);
+        var started = host.Next<LoadCellCalibrationStarted>();
+        host.Bus.Publish(new StartLoadCellCalibration { ChannelNumber = channel, Type = LoadCellCalibrationType.Calibration });
+        await started;
+        host.Bus.Publish(new FinishLoadCellCalibrationPointsRecording { ChannelNumber = channel });
+        await Task.Delay(200);
+        await Step(host, new ContinueLoadCellCalibration { ChannelNumber = channel, ArmLength = 1 }, LoadCellCalibrationSteps.ZeroVoltageWithArmRecorded);
+
+        Assert.Empty(exceptions);
+        Assert.Equal(2, host.Settings.LoadCell1Calibration.Count);
+        Assert.False(File.Exists(host.Paths.CalibrationsStoreFilePath));
+    }
+
+    [Fact]
     public async Task RpmCalibrationStoresTheRatioThatGivesTheEnteredEngineRpm()
     {
         using var host = new EngineHost(s => s.EngineRpmSource = EngineRpmSource.CalibratedRatio);

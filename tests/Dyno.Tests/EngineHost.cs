@@ -11,8 +11,8 @@ using Dyno.Database.Entities;
 using Dyno.Database.Repositories;
 using Microsoft.Extensions.DependencyInjection;
 
-// Tests run one at a time: the engine keeps process-wide state (DynoLosses, DriveLineLosses, the
-// observable error flag) that parallel engines would share.
+// Tests run one at a time: the engine keeps process-wide state (DynoLosses, DriveLineLosses) that
+// parallel engines would share.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Dyno.Tests;

@@ -44,6 +44,54 @@ public class RealTimeTests
     }
 
     [Fact]
+    public async Task StaticTestStoppedWhileSamplingTakesNoMoreSamplesAndRunsAfreshNextTime()
+    {
+        using var host = new EngineHost(s =>
+        {
+            s.StaticTestControlMode = BrakeControlMode.Speed;
+            s.StaticTestSettingsForSpeed = new StaticTestSettings { StartAt = 40, StopAt = 40, NumberOfSteps = 1, StableStepDurationMs = 100, StableStepControlRange = 5, NumberOfSamples = 2, SampleIntervalMs = 300, AutoBrakeAfterTest = false };
+        });
+        var setpoint = () => host.Get<RealTimeDataService>().Channels[ValueChannels.BrakeSetpoint].Value;
+        var sampling = host.Next<StaticPowerTestUpdated>(u => u.Sample == 1);
+        var stopped = host.Next<StaticPowerTestFinished>();
+        host.Bus.Publish(new StartStaticPowerTest());
+        await Feed(host, setpoint, sampling);
+        host.Bus.Publish(new StopStaticPowerTest());
+        var stoppedData = (await stopped).TestData;
+        await Feed(host, setpoint, Task.Delay(700));
+        Assert.Single(stoppedData);
+
+        // The next test waits for a stable speed again and takes all its samples.
+        var finished = host.Next<StaticPowerTestFinished>();
+        host.Bus.Publish(new StartStaticPowerTest());
+        await Feed(host, setpoint, finished);
+        Assert.Equal(2, (await finished).TestData.Count());
+    }
+
+    [Fact]
+    public async Task StaticTestRunsOnUpdatesWithoutTheRollerSpeed()
+    {
+        using var host = new EngineHost(s =>
+        {
+            s.StaticTestControlMode = BrakeControlMode.Speed;
+            s.StaticTestSettingsForSpeed = new StaticTestSettings { StartAt = 40, StopAt = 40, NumberOfSteps = 1, StableStepDurationMs = 100, StableStepControlRange = 5, NumberOfSamples = 2, SampleIntervalMs = 50, AutoBrakeAfterTest = false };
+        });
+        var channels = host.Get<RealTimeDataService>().Channels;
+        var finished = host.Next<StaticPowerTestFinished>();
+        host.Bus.Publish(new StartStaticPowerTest());
+        // Every other input event holds the load cell alone, so its update lacks the speed.
+        var end = DateTime.Now.AddSeconds(10);
+        for (var i = 0; !finished.IsCompleted && DateTime.Now < end; i++)
+        {
+            if (i % 2 == 0) host.PublishInputs((1, Rpm(channels[ValueChannels.BrakeSetpoint].Value)), (2, 1.5m), (3, 0.5m));
+            else host.PublishInputs((2, 1.5m));
+            await Task.Delay(20);
+        }
+
+        Assert.Equal(2, (await finished).TestData.Count());
+    }
+
+    [Fact]
     public async Task DynamicTestStoppedByTheUserSavesTheRun()
     {
         using var host = new EngineHost(s => s.DynamicTestSettings = new DynamicTestSettings { SpeedType = SpeedType.Speed, BrakePercentage = 15 });
@@ -88,6 +136,24 @@ public class RealTimeTests
     }
 
     [Fact]
+    public async Task TransientTestStartsAfterAStartRefusedForItsControlMode()
+    {
+        using var host = new EngineHost(s =>
+        {
+            s.TransientTestControlMode = BrakeControlMode.Percentage;
+            s.TransientTestSettingsForSpeed = new TransientTestSettings { StartAt = 100, StopAt = 150, SweepTime = 1 };
+        });
+        var refused = host.Next<HandlerExceptionOccurred>();
+        host.Bus.Publish(new StartTransientPowerTest());
+        await refused;
+
+        host.Settings.TransientTestControlMode = BrakeControlMode.Speed;
+        var started = host.Next<TransientPowerTestStarted>();
+        host.Bus.Publish(new StartTransientPowerTest());
+        await started;
+    }
+
+    [Fact]
     public async Task LossesMeasurementOverACoastDownSavesTheLossesRun()
     {
         using var host = new EngineHost();
@@ -105,6 +171,28 @@ public class RealTimeTests
         Assert.True((await stopped).LossesData.Count >= 4);
         await saved;
         await AssertRunSaved(host, selection, TestType.Losses, (await stopped).TestStartTime);
+    }
+
+    [Fact]
+    public async Task ShortLossesMeasurementStopsAndRestoresTheBrakeMode()
+    {
+        using var host = new EngineHost();
+        await host.SelectVehicleAndSession();
+        var modeChanged = host.Next<BrakeControlModeChanged>();
+        host.Bus.Publish(new ChangeBrakeControlMode { Mode = BrakeControlMode.Speed });
+        await modeChanged;
+        var started = host.Next<LossesMeasurementStarted>();
+        var stopped = host.Next<LossesMeasurementStopped>();
+
+        host.Bus.Publish(new StartLossesMeasurement());
+        await started;
+        // A single input gives the zero point and one more.
+        host.PublishInputs((1, Rpm(90)), (2, 1.5m), (3, 0.5m));
+        await Task.Delay(200);
+        host.Bus.Publish(new StopLossesMeasurement());
+
+        Assert.Equal(2, (await stopped).LossesData.Count);
+        Assert.Equal((decimal)BrakeControlMode.Speed, host.Get<RealTimeDataService>().Channels[ValueChannels.BrakeControlMode].Value);
     }
 
     [Fact]
@@ -126,6 +214,29 @@ public class RealTimeTests
         Assert.True(File.Exists(Path.Combine(host.Paths.LogFilesFolderPath, logFile)));
         var run = Assert.Single(host.Get<IVehicleRepository>().GetRuns(selection.vehicle.Id, new Request()).Data);
         Assert.Equal((TestType.Log.ToString(), logFile, selection.session.Id), (run.TestType, run.FileName, run.SessionId));
+    }
+
+    [Fact]
+    public async Task ManualLoggingRunsOnThroughATestUntilItIsStopped()
+    {
+        using var host = new EngineHost(s => s.DynamicTestSettings = new DynamicTestSettings { SpeedType = SpeedType.Speed });
+        await host.SelectVehicleAndSession();
+        var loggingStarted = host.Next<LoggingStarted>();
+        var loggingStopped = host.Next<LoggingStopped>();
+        host.Bus.Publish(new StartLogging());
+        await loggingStarted;
+
+        var testStarted = host.Next<DynamicPowerTestStarted>();
+        var finished = host.Next<DynamicPowerTestFinished>();
+        host.Bus.Publish(new StartDynamicPowerTest());
+        await testStarted;
+        await Feed(host, () => 50, Task.Delay(300));
+        host.Bus.Publish(new StopDynamicPowerTest());
+        await Feed(host, () => 50, finished);
+        await Feed(host, () => 50, Task.Delay(300));
+        host.Bus.Publish(new StopLogging());
+
+        Assert.True(File.Exists(Path.Combine(host.Paths.LogFilesFolderPath, (await loggingStopped).LogFileName)));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Dyno.Core.Eventing.Events;
 
 namespace Dyno.Core.Eventing
@@ -19,6 +20,9 @@ namespace Dyno.Core.Eventing
             RegisterHandler(typeof(T), (msg) => handler((T)msg), handlerOwner.GetType().Name);
         }
 
+        // Registration and Publish are synchronized: handlers register, unregister and publish from
+        // any thread.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterHandler(Type type, Action<Message> handler, string consumerName)
         {
             if (!_handlers.ContainsKey(type))
@@ -55,6 +59,7 @@ namespace Dyno.Core.Eventing
             UnregisterHandler(typeof(T), consumerName);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void UnregisterHandler(Type type, string consumerName)
         {
             if (!_handlers.ContainsKey(type))
@@ -79,12 +84,17 @@ namespace Dyno.Core.Eventing
                 }
                 catch(Exception ex)
                 {
-                    PublishExceptionEvent(message, ex);
+                    // A failing exception handler is not reported to itself again, which would loop.
+                    if (message is not HandlerExceptionOccurred)
+                    {
+                        PublishExceptionEvent(message, ex);
+                    }
                     throw;
                 }
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Publish(Message message)
         {
             try

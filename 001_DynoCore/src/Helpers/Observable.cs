@@ -26,18 +26,20 @@ namespace Dyno.Core.Helpers
     {
         public static IDisposable SubscribeWithErrorHandler<T>(this IObservable<T> source, Action<T> onNext, IPublisher publisher) where T : Message
         {
+            // Kept per subscription, so a failure stops only the subscription it happened in.
+            var observableExceptionOccured = false;
             var action = new Action<T>(message =>
             {
                 try
                 {
-                    if (ObservableExceptionOccured)
+                    if (observableExceptionOccured)
                         return;
 
                     onNext.Invoke(message);
                 }
                 catch (Exception ex)
                 {
-                    ObservableExceptionOccured = true;
+                    observableExceptionOccured = true;
                     var exEvt = new Eventing.Events.HandlerExceptionOccurred
                     {
                         Exception = ex,
@@ -51,7 +53,5 @@ namespace Dyno.Core.Helpers
 
             return source.Subscribe(action);
         }
-
-        private static bool ObservableExceptionOccured = false;
     }
 }

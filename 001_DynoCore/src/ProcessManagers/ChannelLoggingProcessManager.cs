@@ -10,7 +10,8 @@ namespace Dyno.Core.ProcessManagers;
 
 /// <summary>
 /// Records source data while manual logging or any test is active; only one recording runs at a
-/// time, so a test starting during manual logging shares that recording.
+/// time, so a test starting during manual logging shares that recording, which runs on until
+/// StopLogging.
 /// </summary>
 public class ChannelLoggingProcessManager
 {
@@ -20,6 +21,7 @@ public class ChannelLoggingProcessManager
     private readonly ChannelConfigurationService _channelConfigurationService;
 
     private bool _active;
+    private bool _manualLogging;
     private DateTime _activeLogStart;
 
     private Observable<SourceDataEventReceived>? _sourceDataObservable;
@@ -43,6 +45,7 @@ public class ChannelLoggingProcessManager
         }
 
         StartLogging();
+        _manualLogging = true;
         _publisher.Publish(new LoggingStarted());
     }
 
@@ -57,6 +60,7 @@ public class ChannelLoggingProcessManager
         // LoggingStopped so listeners can find the file.
         var logFileName = GetLogFileName(_activeLogStart, "channelslog", "json");
 
+        _manualLogging = false;
         StopLogging(logFileName);
 
         _publisher.Publish(new LoggingStopped { LogFileName = logFileName, Timestamp = _activeLogStart });
@@ -175,6 +179,12 @@ public class ChannelLoggingProcessManager
 
     private void StopLogging(DateTime testDataTimestamp)
     {
+        // A test's end leaves a manual recording it shared running.
+        if (_manualLogging)
+        {
+            return;
+        }
+
         var logFileName = GetLogFileName(testDataTimestamp, "channelslog", "json");
         StopLogging(logFileName);
     }

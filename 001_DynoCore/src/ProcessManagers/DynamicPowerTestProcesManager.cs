@@ -1,4 +1,5 @@
 using System.Reactive.Linq;
+using System.Runtime.CompilerServices;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -118,6 +119,9 @@ public class DynamicPowerTestProcesManager
             { StatusMessage = statusMessage, InstructionMessage = "Apply throttle" });
     }
 
+    // The stop command, source data and the sampled handler run on different threads, so they take
+    // turns on the status and the source event list.
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void Handle(StopDynamicPowerTest cmd)
     {
         if (_testStatus == DynamicPowerTestStatus.InActive)
@@ -128,6 +132,7 @@ public class DynamicPowerTestProcesManager
         EndMeasurement();
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void Handle(SourceDataEventReceived evt)
     {
         if (_testStatus != DynamicPowerTestStatus.MeasurementActive)
@@ -150,8 +155,8 @@ public class DynamicPowerTestProcesManager
         // begins as soon as the threshold is reached.
         if (_testStatus == DynamicPowerTestStatus.WaitingForStartSpeed)
         {
-            // Single throws if the update lacks the control channel or holds it twice.
-            var controlValue = evt.UpdatedChannels.Single(x => x.Number == _controlValueChannel).Value;
+            // Read from the snapshot of all channels, as an update holds only the channels it changed.
+            var controlValue = evt.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
             // A null start value compares false, so the test then never starts itself.
             if (controlValue >= _startAtValue)
             {
@@ -172,6 +177,7 @@ public class DynamicPowerTestProcesManager
         _sourceDataReceivedEvents = new List<SourceDataEventReceived>();
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void OnRealTimeDataUpdated(RealTimeDataUpdated realTimeDataUpdated)
     {
         if (_testStatus == DynamicPowerTestStatus.InActive ||
@@ -182,7 +188,7 @@ public class DynamicPowerTestProcesManager
 
         if (_testStatus == DynamicPowerTestStatus.MeasurementActive && _testSettings.AutoStop)
         {
-            var controlValue = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == _controlValueChannel).Value;
+            var controlValue = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
             // A null stop value never matches, so the test must be stopped by command.
             if (controlValue >= _stopAtValue)
             {
@@ -192,7 +198,7 @@ public class DynamicPowerTestProcesManager
 
         if (_testStatus == DynamicPowerTestStatus.BrakeAfterTest)
         {
-            var currentActualSpeed = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == 109).Value;
+            var currentActualSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
             if (currentActualSpeed <= _testSettings.AutoBrakeEndSpeed)
             {
                 FinishTest();

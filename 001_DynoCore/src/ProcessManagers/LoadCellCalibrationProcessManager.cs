@@ -272,7 +272,12 @@ public class LoadCellCalibrationProcessManager
 
     public void Handle(FinishLoadCellCalibrationPointsRecording cmd)
     {
-        // Sets AllPointsRecorded from any step, including Inactive.
+        // Sets AllPointsRecorded only once a weight point is recorded.
+        if (_step != LoadCellCalibrationSteps.PointRecorded)
+        {
+            return;
+        }
+
         _step = LoadCellCalibrationSteps.AllPointsRecorded;
         
         _publisher.Publish( new LoadCellCalibrationUpdated

@@ -112,14 +112,18 @@ public class LossesMeasurementProcessManager
         InterpolationDataTable table = DynoMath.CalculateDriveLineLosses(listOfActiveChannelValues);
         
         // The losses are fitted with a cubic polynomial in the table's X values, so the fit needs
-        // at least four points. The coefficients are published, but the table is what is applied.
+        // at least four points; with fewer, nothing is fitted and the losses in use stay. The
+        // coefficients are published, but the table is what is applied.
         double[] rowArr = table.Select(x => (double)x.X).ToArray();
         double[] losses = table.Select(x => (double)x.Y).ToArray();
 
         var degree = 3;
-        double[] coefficients = Fit.Polynomial(rowArr, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR);
+        double[] coefficients = table.Count > degree ? Fit.Polynomial(rowArr, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR) : null;
 
-        DriveLineLosses.SetLossesData(table);
+        if (coefficients != null)
+        {
+            DriveLineLosses.SetLossesData(table);
+        }
         
         // The previous brake mode is restored only after the losses are computed and applied.
         _realTimeDataService.SetBrakeControlModeWithSafeReturn(_initialBrakeControlMode, _publisher);

@@ -40,6 +40,7 @@ namespace Dyno.Core.ProcessManagers
         private int _numberOfSamples;
         private bool _samplingDone;
         private int _currentStep;
+        private IDisposable _sampleTimer;
 
         public StaticPowerTestProcesManager(IPublisher publisher, RealTimeDataService realTimeDataService, SettingsService settingsService, ChannelConfigurationService channelConfigurationService)
         {
@@ -85,6 +86,10 @@ namespace Dyno.Core.ProcessManagers
             _currentStepSetpoint = _testSettings.StartAt;
             _currentStep = 1;
             _channelValues = new List<List<ChannelValue>>();
+            // A test stopped while sampling leaves these set.
+            _valueWithinRange = false;
+            _samplingActive = false;
+            _samplingDone = false;
 
             _realTimeDataService.DynoSystemState.TestActive = true;
             _realTimeDataService.SetBrakeControlMode(_brakeControlMode, _publisher);
@@ -127,13 +132,12 @@ namespace Dyno.Core.ProcessManagers
                 return;
             }
 
-            // Single throws if the control channel is absent from the updated channels or appears
-            // more than once.
-            decimal controlValue = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == _controlValueChannel).Value;
+            // Read from the snapshot of all channels, as an update holds only the channels it changed.
+            decimal controlValue = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
 
             if(_testStatus == StaticPowerTestStatus.BrakeAfterTest)
             {
-                decimal speed = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == 109).Value;
+                decimal speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
 
                 // The test finishes and is saved once speed drops below the end speed.
                 if(speed < _testSettings.AutoBrakeEndSpeed) 
@@ -177,7 +181,7 @@ namespace Dyno.Core.ProcessManagers
                 {
                     // Sampling runs on its own timer chain, independent of the 200 ms data
                     // samples; each tick schedules the next until enough samples are taken.
-                    Observable.Timer(TimeSpan.FromMilliseconds(_testSettings.SampleIntervalMs)).Subscribe(OnStepTestSampleTrigger);
+                    _sampleTimer = Observable.Timer(TimeSpan.FromMilliseconds(_testSettings.SampleIntervalMs)).Subscribe(OnStepTestSampleTrigger);
                     _samplingActive = true;
                     _samplingDone = false;
                     _numberOfSamples = 0;
@@ -227,6 +231,8 @@ namespace Dyno.Core.ProcessManagers
         private void FinishTest(bool saveData)
         {
             _testStatus = StaticPowerTestStatus.InActive;
+            // Sampling still running stops, so no sample is added to the published data.
+            _sampleTimer?.Dispose();
             // The brake mode saved at test start is restored.
             _realTimeDataService.SetBrakeControlModeWithSafeReturn(_initialBrakeControlMode, _publisher);
             _realTimeDataService.DynoSystemState.TestActive = false;
@@ -248,7 +254,7 @@ namespace Dyno.Core.ProcessManagers
             }
             else
             {
-                Observable.Timer(TimeSpan.FromMilliseconds(_testSettings.SampleIntervalMs)).Subscribe(OnStepTestSampleTrigger);
+                _sampleTimer = Observable.Timer(TimeSpan.FromMilliseconds(_testSettings.SampleIntervalMs)).Subscribe(OnStepTestSampleTrigger);
             }
         }
     }

@@ -60,7 +60,6 @@ namespace Dyno.Core.ProcessManagers
             // The brake mode active before the test is read here so FinishTest can restore it
             // afterwards.
             _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[25].Value);
-            _testStatus = TransientPowerTestStatus.WaitingForStartSpeed;
             _testStartTime = DateTime.Now;
             // A fresh list is assigned rather than cleared, so a previously published
             // TransientPowerTestFinished keeps its own SourceData.
@@ -71,10 +70,11 @@ namespace Dyno.Core.ProcessManagers
             {
                 case BrakeControlMode.Rpm: _controlValueChannel = 1; _testSettings = _settingsService.Settings.TransientTestSettingsForRpm; break;
                 case BrakeControlMode.Speed: _controlValueChannel = 109; _testSettings = _settingsService.Settings.TransientTestSettingsForSpeed; break;
-                // Only Rpm and Speed are supported; any other configured mode throws before
-                // TestActive or the brake mode are changed.
+                // Only Rpm and Speed are supported; any other configured mode throws before the
+                // status, TestActive or the brake mode are changed.
                 default: throw new ArgumentOutOfRangeException("Unexpected brake control mode in static test settigns");
             }
+            _testStatus = TransientPowerTestStatus.WaitingForStartSpeed;
  
             _realTimeDataService.DynoSystemState.TestActive = true;
             _realTimeDataService.SetBrakeControlMode(_brakeControlMode, _publisher);
@@ -144,8 +144,8 @@ namespace Dyno.Core.ProcessManagers
             if (_testStatus == TransientPowerTestStatus.InActive) { return; }
             if (_testStatus == TransientPowerTestStatus.WaitingForStartSpeed)
             {
-                // Single throws if the update lacks the control channel or holds it twice.
-                var speed = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == _controlValueChannel).Value;
+                // Read from the snapshot of all channels, as an update holds only the channels it changed.
+                var speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
                 if (speed >= _testSettings.StartAt)
                 {
                     StartSweep(speed);
@@ -157,7 +157,7 @@ namespace Dyno.Core.ProcessManagers
             // same update.
             if (_testStatus == TransientPowerTestStatus.SweepActive)
             {
-                var controlValue = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == _controlValueChannel).Value;
+                var controlValue = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
                 if (controlValue >= _testSettings.StopAt)
                 {
                     EndMeasurement();
@@ -176,7 +176,7 @@ namespace Dyno.Core.ProcessManagers
             if (_testStatus == TransientPowerTestStatus.BrakeAfterTest)
             {
                 // Auto brake ends on channel 109 whichever control mode was used for the sweep.
-                var currentSpeed = realTimeDataUpdated.UpdatedChannels.Single(x => x.Number == 109).Value;
+                var currentSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
                 if (currentSpeed <= _testSettings.AutoBrakeEndSpeed)
                 {
                     FinishTest();

@@ -234,7 +234,7 @@ public partial class RealTimeViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// A test records its own log, and manual logging started before it ends with it.
+    /// A test records its own log, and manual logging started before it runs on after it.
     /// </summary>
     private bool CanStartLogging() => !LoggingActive && !TestRunning;
     private bool CanStopLogging() => LoggingActive && !TestRunning;
@@ -367,8 +367,6 @@ public partial class RealTimeViewModel : ViewModelBase
         OnUi(() =>
         {
             TestRunning = false;
-            // Manual logging that the test shared ends with it.
-            LoggingActive = false;
             Progress = 100;
             TestStatus = $"{TestType} test ended";
             StatusMessage = statusMessage ?? "";
