@@ -134,10 +134,7 @@ public class ChannelConfigurationService
         ValidateConfiguation();
 
         ChannelNames = _channelConfiguration.Channels.GetChannelNames();
-        foreach (var channel in _channelConfiguration.Channels.Where(x => x.SourceChannel.HasValue))
-        {
-            _channelConfiguration.ValueChannelConfiguration[channel.SourceChannel!.Value] = channel.Number;
-        }
+        LinkValueChannels();
 
         _realTimeDataService.InitializeChannels(_channelConfiguration.Channels);
         StoreConfiguration();
@@ -204,8 +201,15 @@ public class ChannelConfigurationService
             }
         }
 
-        // Value-channel links are derived from SourceChannel on every load; a later channel with
-        // the same source overwrites an earlier one.
+        LinkValueChannels();
+    }
+
+    /// <summary>
+    /// Value-channel links are derived from SourceChannel on every load and update; a later
+    /// channel with the same source overwrites an earlier one.
+    /// </summary>
+    private void LinkValueChannels()
+    {
         foreach (var channel in _channelConfiguration.Channels)
         {
             if (channel.SourceChannel.HasValue)
