@@ -16,7 +16,7 @@ public class ThemeTests
         var testBin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         var configuration = testBin.Parent!.Name;
         var root = testBin.Parent.Parent!.Parent!.Parent!.Parent!.FullName;
-        var ui = Assembly.LoadFile(Path.Combine(root, "004_DynoUI", "bin", configuration, "net10.0-windows", "Dyno.UI.dll"));
+        var ui = Assembly.LoadFile(Path.Combine(root, "Dyno.UI", "bin", configuration, "net10.0-windows", "Dyno.UI.dll"));
 
         using var reader = new ResourceReader(ui.GetManifestResourceStream("Dyno.UI.g.resources")!);
         var names = reader.Cast<DictionaryEntry>().Select(e => (string)e.Key).ToList();
