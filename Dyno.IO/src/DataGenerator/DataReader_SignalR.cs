@@ -59,7 +59,7 @@ namespace Dyno.IO.DataGenerator
             var channel = int.Parse(parts[1]);
 
             // Channels below 200 are digital outputs; 200 and above are analog.
-            var sourcedtype = channel switch
+            var commandType = channel switch
             {
                 < 200 => Command.CommandType.SetDigitalOutput,
                 _ => Command.CommandType.SetAnalogOutput
@@ -67,7 +67,7 @@ namespace Dyno.IO.DataGenerator
 
             var command = new Command
             {
-                Type = sourcedtype,
+                Type = commandType,
                 ChannelNumber = channel,
                 Value = cmd.Value
             };

@@ -22,9 +22,9 @@ namespace Dyno.IO.SweepGenerator
         /// and a missing key throws.
         /// </summary>
         private Dictionary<int, double> _channelMultipliers = new Dictionary<int, double>() {
-            {1, 2000}, {2, 4.8}, {3, .5}, // Cell plate
-            {4, 95}, {5, 80}, { 6, 92 }, { 7, 110 }, // Pump
-            {8, 5}, {9, 10}, {10, 10} }; // Return/supply temps and dissolved oxygen
+            {1, 2000}, {2, 4.8}, {3, .5}, // roller rpm, load cell, accel
+            {4, 95}, {5, 80}, { 6, 92 }, { 7, 110 }, // setpoint, coolant, oil and brake temperatures
+            {8, 5}, {9, 10}, {10, 10} }; // TPS, engine rpm frequency, ambient air temperature
         private readonly IPublisher _publisher;
         private System.Timers.Timer _timer;
         private double _time;
