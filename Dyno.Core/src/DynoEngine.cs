@@ -25,8 +25,8 @@ public class DynoEngine
     readonly DataProcessManager _dataProcessManager;
     readonly LoadCellCalibrationProcessManager _loadCellCalibrationProcessManager;
     readonly BrakeControlProcessManager _brakeControlProcessManager;
-    readonly StaticPowerTestProcesManager _staticPowerTestProcesManager;
-    readonly DynamicPowerTestProcesManager _dynamicPowerTestProcesManager;
+    readonly StaticPowerTestProcessManager _staticPowerTestProcessManager;
+    readonly DynamicPowerTestProcessManager _dynamicPowerTestProcessManager;
     readonly TransientPowerTestProcessManager _transientPowerTestProcessManager;
     readonly TestDataProcessManager _testDataProcessManager;
     readonly LossesMeasurementProcessManager _lossesMeasurementProcessManager;
@@ -48,8 +48,8 @@ public class DynoEngine
         DataProcessManager dataProcessManager,
         LoadCellCalibrationProcessManager loadCellCalibrationProcessManager,
         BrakeControlProcessManager brakeControlProcessManager,
-        StaticPowerTestProcesManager staticPowerTestProcesManager,
-        DynamicPowerTestProcesManager dynamicPowerTestProcesManager,
+        StaticPowerTestProcessManager staticPowerTestProcessManager,
+        DynamicPowerTestProcessManager dynamicPowerTestProcessManager,
         TransientPowerTestProcessManager transientPowerTestProcessManager,
         TestDataProcessManager testDataProcessManager,
         LossesMeasurementProcessManager lossesMeasurementProcessManager,
@@ -68,8 +68,8 @@ public class DynoEngine
         _dataProcessManager = dataProcessManager;
         _loadCellCalibrationProcessManager = loadCellCalibrationProcessManager;
         _brakeControlProcessManager = brakeControlProcessManager;
-        _staticPowerTestProcesManager = staticPowerTestProcesManager;
-        _dynamicPowerTestProcesManager = dynamicPowerTestProcesManager;
+        _staticPowerTestProcessManager = staticPowerTestProcessManager;
+        _dynamicPowerTestProcessManager = dynamicPowerTestProcessManager;
         _transientPowerTestProcessManager = transientPowerTestProcessManager;
         _testDataProcessManager = testDataProcessManager;
         _lossesMeasurementProcessManager = lossesMeasurementProcessManager;
@@ -141,7 +141,7 @@ public class DynoEngine
 
         // Source data events go to the managers that record during dynamic and transient tests and
         // during logging.
-        _messageBus.RegisterHandler<SourceDataEventReceived>(_dynamicPowerTestProcesManager.Handle, _dynamicPowerTestProcesManager);
+        _messageBus.RegisterHandler<SourceDataEventReceived>(_dynamicPowerTestProcessManager.Handle, _dynamicPowerTestProcessManager);
         _messageBus.RegisterHandler<SourceDataEventReceived>(_transientPowerTestProcessManager.Handle, _transientPowerTestProcessManager);
         _messageBus.RegisterHandler<SourceDataEventReceived>(_channelLoggingProcessManager.Handle, _channelLoggingProcessManager);
 
@@ -151,8 +151,8 @@ public class DynoEngine
         // brake control, so each test sees the same sample.
         _messageBus.RegisterHandler<RealTimeDataUpdated>(_outputChannelProcessManager.Handle, _outputChannelProcessManager);
         _messageBus.RegisterHandler<RealTimeDataUpdated>(_presentationProcessManager.Handle, _presentationProcessManager);
-        _messageBus.RegisterHandler<RealTimeDataUpdated>(_staticPowerTestProcesManager.Handle, _staticPowerTestProcesManager);
-        _messageBus.RegisterHandler<RealTimeDataUpdated>(_dynamicPowerTestProcesManager.Handle, _dynamicPowerTestProcesManager);
+        _messageBus.RegisterHandler<RealTimeDataUpdated>(_staticPowerTestProcessManager.Handle, _staticPowerTestProcessManager);
+        _messageBus.RegisterHandler<RealTimeDataUpdated>(_dynamicPowerTestProcessManager.Handle, _dynamicPowerTestProcessManager);
         _messageBus.RegisterHandler<RealTimeDataUpdated>(_brakeControlProcessManager.Handle, _brakeControlProcessManager);
         _messageBus.RegisterHandler<RealTimeDataUpdated>(_transientPowerTestProcessManager.Handle, _transientPowerTestProcessManager);
 
@@ -166,11 +166,11 @@ public class DynoEngine
         _messageBus.RegisterHandler<StartLossesMeasurement>(_lossesMeasurementProcessManager.Handle, _lossesMeasurementProcessManager);
         _messageBus.RegisterHandler<StopLossesMeasurement>(_lossesMeasurementProcessManager.Handle, _lossesMeasurementProcessManager);
 
-        _messageBus.RegisterHandler<StartStaticPowerTest>(_staticPowerTestProcesManager.Handle, _staticPowerTestProcesManager);
-        _messageBus.RegisterHandler<StopStaticPowerTest>(_staticPowerTestProcesManager.Handle, _staticPowerTestProcesManager);
+        _messageBus.RegisterHandler<StartStaticPowerTest>(_staticPowerTestProcessManager.Handle, _staticPowerTestProcessManager);
+        _messageBus.RegisterHandler<StopStaticPowerTest>(_staticPowerTestProcessManager.Handle, _staticPowerTestProcessManager);
 
-        _messageBus.RegisterHandler<StartDynamicPowerTest>(_dynamicPowerTestProcesManager.Handle, _dynamicPowerTestProcesManager);
-        _messageBus.RegisterHandler<StopDynamicPowerTest>(_dynamicPowerTestProcesManager.Handle, _dynamicPowerTestProcesManager);
+        _messageBus.RegisterHandler<StartDynamicPowerTest>(_dynamicPowerTestProcessManager.Handle, _dynamicPowerTestProcessManager);
+        _messageBus.RegisterHandler<StopDynamicPowerTest>(_dynamicPowerTestProcessManager.Handle, _dynamicPowerTestProcessManager);
 
         // Test start and finish events drive channel logging; finished results also go to test
         // data, so each test type pairs start with logging and finish with both.

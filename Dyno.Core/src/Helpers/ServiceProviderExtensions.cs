@@ -26,8 +26,8 @@ namespace Dyno.Core.Helpers
             serviceCollection.AddSingleton<DataProcessManager>();
             serviceCollection.AddSingleton<LoadCellCalibrationProcessManager>();
             serviceCollection.AddSingleton<BrakeControlProcessManager>();
-            serviceCollection.AddSingleton<StaticPowerTestProcesManager>();
-            serviceCollection.AddSingleton<DynamicPowerTestProcesManager>();
+            serviceCollection.AddSingleton<StaticPowerTestProcessManager>();
+            serviceCollection.AddSingleton<DynamicPowerTestProcessManager>();
             serviceCollection.AddSingleton<TransientPowerTestProcessManager>();
             serviceCollection.AddSingleton<LossesMeasurementProcessManager>();
             serviceCollection.AddSingleton<TestDataProcessManager>();

@@ -18,7 +18,7 @@ namespace Dyno.Core.ProcessManagers
     /// the setpoint, takes a fixed number of samples, then raises the setpoint; optionally ramps
     /// the brake down in percentage mode before finishing.
     /// </summary>
-    public class StaticPowerTestProcesManager
+    public class StaticPowerTestProcessManager
     {
         private readonly IPublisher _publisher;
         private readonly RealTimeDataService _realTimeDataService;
@@ -42,7 +42,7 @@ namespace Dyno.Core.ProcessManagers
         private int _currentStep;
         private IDisposable _sampleTimer;
 
-        public StaticPowerTestProcesManager(IPublisher publisher, RealTimeDataService realTimeDataService, SettingsService settingsService, ChannelConfigurationService channelConfigurationService)
+        public StaticPowerTestProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService, SettingsService settingsService, ChannelConfigurationService channelConfigurationService)
         {
             this._publisher = publisher;
             this._realTimeDataService = realTimeDataService;

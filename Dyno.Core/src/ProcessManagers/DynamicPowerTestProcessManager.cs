@@ -15,7 +15,7 @@ namespace Dyno.Core.ProcessManagers;
 /// Runs a dynamic power test: InActive, optionally WaitingForStartSpeed, MeasurementActive,
 /// optionally BrakeAfterTest, then back to InActive.
 /// </summary>
-public class DynamicPowerTestProcesManager
+public class DynamicPowerTestProcessManager
 {
     private readonly IPublisher _publisher;
     private readonly RealTimeDataService _realTimeDataService;
@@ -38,7 +38,7 @@ public class DynamicPowerTestProcesManager
 
     private List<SourceDataEventReceived> _sourceDataReceivedEvents = new();
 
-    public DynamicPowerTestProcesManager(IPublisher publisher, RealTimeDataService realTimeDataService,
+    public DynamicPowerTestProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService,
         SettingsService settingsService, ChannelConfigurationService channelConfigurationService,
         ChannelCalculationService channelCalculationService)
     {
