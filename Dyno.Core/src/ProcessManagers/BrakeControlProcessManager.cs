@@ -18,17 +18,17 @@ public class BrakeControlProcessManager
     private readonly IPublisher _publisher;
 	private readonly RealTimeDataService _realTimeDataService;
 
-	private Observable<RealTimeDataUpdated> _realTimDataObservable;
+	private Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
 	public BrakeControlProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService)
     {
         _publisher = publisher;
 		_realTimeDataService = realTimeDataService;
 
-		_realTimDataObservable = new Observable<RealTimeDataUpdated>();
+		_realTimeDataObservable = new Observable<RealTimeDataUpdated>();
 		// Real-time updates are sampled every 250 ms, so the safe return check runs at most about
 		// four times a second.
-		_realTimDataObservable.Sample(TimeSpan.FromMilliseconds(250)).Subscribe(OnRealTimeDataUpdated);
+		_realTimeDataObservable.Sample(TimeSpan.FromMilliseconds(250)).Subscribe(OnRealTimeDataUpdated);
 	}
 
     public void Handle(ChangeBrakeControlMode cmd)
@@ -38,7 +38,7 @@ public class BrakeControlProcessManager
 
 	public void Handle(RealTimeDataUpdated evt)
 	{
-		_realTimDataObservable.Emit(evt);
+		_realTimeDataObservable.Emit(evt);
 	}
 
 	private void OnRealTimeDataUpdated(RealTimeDataUpdated updated)

@@ -32,7 +32,7 @@ public class DiagnosticsProcessManager
             _messageHandledObservable = new Observable<MessageHandled>();
             _messageHandledObservable
                 .Buffer(TimeSpan.FromMilliseconds(2000))
-                .Subscribe(OnMessageMessageHandledObservable);
+                .Subscribe(OnMessageHandledObservable);
         }
 
         // All batched logs of this instance share file names based on its creation time, so one
@@ -76,7 +76,7 @@ public class DiagnosticsProcessManager
         _messageHandledObservable?.Emit(message);
     }
 
-    private void OnMessageMessageHandledObservable(IList<MessageHandled> messages)
+    private void OnMessageHandledObservable(IList<MessageHandled> messages)
     {
         if (messages.Count == 0)
         {

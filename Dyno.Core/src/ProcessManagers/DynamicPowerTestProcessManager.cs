@@ -23,12 +23,12 @@ public class DynamicPowerTestProcessManager
     private readonly ChannelConfigurationService _channelConfigurationService;
     private readonly ChannelCalculationService _channelCalculationService;
 
-    private Observable<RealTimeDataUpdated> _realTimDataObservable;
+    private Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
     private DynamicPowerTestStatus _testStatus = DynamicPowerTestStatus.InActive;
     private DateTime _testStartTime;
     private DateTime _autoBrakeStartedAt;
-    private int _autoBrakeStartPrecentage;
+    private int _autoBrakeStartPercentage;
 
     private DynamicTestSettings? _testSettings;
     private BrakeControlMode _initialBrakeControlMode;
@@ -48,9 +48,9 @@ public class DynamicPowerTestProcessManager
         _channelConfigurationService = channelConfigurationService;
         _channelCalculationService = channelCalculationService;
 
-        _realTimDataObservable = new Observable<RealTimeDataUpdated>();
+        _realTimeDataObservable = new Observable<RealTimeDataUpdated>();
         // Stop and auto brake checks run on a 200 ms sample of updates, not on every update.
-        _realTimDataObservable
+        _realTimeDataObservable
             .Sample(TimeSpan.FromMilliseconds(200))
             .Subscribe(OnRealTimeDataUpdated);
     }
@@ -167,7 +167,7 @@ public class DynamicPowerTestProcessManager
 
         // Emitted after the start check so a measurement that just started is also seen by the
         // sampled logic.
-        _realTimDataObservable.Emit(evt);
+        _realTimeDataObservable.Emit(evt);
     }
 
     private void StartMeasurement()
@@ -210,7 +210,7 @@ public class DynamicPowerTestProcessManager
                 // 44 % after 4 s, capped at 60 %.
                 var step = (decimal)_testSettings.AutoBrakePercentage / _testSettings.AutoBrakeRampTime;
                 var elapsedSeconds = DateTime.Now - _autoBrakeStartedAt;
-                var newSetpoint = _autoBrakeStartPrecentage + Math.Round(step * (decimal)elapsedSeconds.TotalSeconds, 0);
+                var newSetpoint = _autoBrakeStartPercentage + Math.Round(step * (decimal)elapsedSeconds.TotalSeconds, 0);
                 newSetpoint = Decimal.Min(newSetpoint, _testSettings.AutoBrakePercentage);
                 _realTimeDataService.SetValueChannel(3, newSetpoint, _publisher);
             }
@@ -224,10 +224,10 @@ public class DynamicPowerTestProcessManager
             _autoBrakeStartedAt = DateTime.Now;
             // Starts from the lower of the test brake and the auto brake target so the ramp never
             // begins above its target.
-            _autoBrakeStartPrecentage = Int32.Min(_testSettings.BrakePercentage, _testSettings.AutoBrakePercentage);
+            _autoBrakeStartPercentage = Int32.Min(_testSettings.BrakePercentage, _testSettings.AutoBrakePercentage);
             _testStatus = DynamicPowerTestStatus.BrakeAfterTest; 
             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-            _realTimeDataService.SetValueChannel(3, _autoBrakeStartPrecentage, _publisher);
+            _realTimeDataService.SetValueChannel(3, _autoBrakeStartPercentage, _publisher);
             _publisher.Publish(new DynamicPowerTestUpdated
             {
                 Status = DynamicPowerTestStatus.BrakeAfterTest,

@@ -14,15 +14,15 @@ namespace Dyno.Core.ProcessManagers;
 /// </summary>
 public class PresentationProcessManager
 {
-    private readonly IPublisher publisher;
+    private readonly IPublisher _publisher;
     
     private Observable<RealTimeDataUpdated> _realTimeDataUpdatedObservable;
     private Observable<RealTimeDataUpdated> _slowRealTimeDataUpdatedObservable;
     private Observable<RealTimeDataUpdated> _fastRealTimeDataUpdatedObservable;
 
-    public PresentationProcessManager(IPublisher _publisher, RealTimeDataService realTimeDataService, SettingsService settingsService)
+    public PresentationProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService, SettingsService settingsService)
     {
-        publisher = _publisher;
+        _publisher = publisher;
         
         _realTimeDataUpdatedObservable = new Observable<RealTimeDataUpdated>();
         // Sample forwards only the latest event in each interval and drops the rest. Intervals are
@@ -54,7 +54,7 @@ public class PresentationProcessManager
             Dictionary = evt.ChannelsSnapshot.ToDictionary(x => x.Number)
         };
 
-        publisher.Publish(updateUiChannels);
+        _publisher.Publish(updateUiChannels);
     }
     
     private void OnSlowRealTimeDataUpdated(RealTimeDataUpdated evt)
@@ -66,7 +66,7 @@ public class PresentationProcessManager
             Dictionary = evt.ChannelsSnapshot.ToDictionary(x => x.Number)
         };
 
-        publisher.Publish(updateUiChannels);
+        _publisher.Publish(updateUiChannels);
     }
     
     private void OnFastRealTimeDataUpdated(RealTimeDataUpdated evt)
@@ -78,6 +78,6 @@ public class PresentationProcessManager
             Dictionary = evt.ChannelsSnapshot.ToDictionary(x => x.Number)
         };
 
-        publisher.Publish(updateUiChannels);
+        _publisher.Publish(updateUiChannels);
     }
 }

@@ -24,7 +24,7 @@ namespace Dyno.Core.ProcessManagers
         private readonly RealTimeDataService _realTimeDataService;
         private readonly SettingsService _settingsService;
         private readonly ChannelConfigurationService _channelConfigurationService;
-        private Observable<RealTimeDataUpdated> _realTimDataObservable;
+        private Observable<RealTimeDataUpdated> _realTimeDataObservable;
         private StaticPowerTestStatus _testStatus;
         private DateTime _testStartTime;
         private DateTime _autoBrakeStartedAt;
@@ -48,10 +48,10 @@ namespace Dyno.Core.ProcessManagers
             this._realTimeDataService = realTimeDataService;
             this._settingsService = settingsService;
             this._channelConfigurationService = channelConfigurationService;
-            _realTimDataObservable = new Observable<RealTimeDataUpdated>();
+            _realTimeDataObservable = new Observable<RealTimeDataUpdated>();
             // Test logic runs on data sampled every 200 ms, so stability and brake ramp timing
             // have that granularity.
-            _realTimDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
+            _realTimeDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
         }
 
         public void Handle(StartStaticPowerTest cmd)
@@ -121,7 +121,7 @@ namespace Dyno.Core.ProcessManagers
                 return;
             }
 
-            _realTimDataObservable.Emit(evt);
+            _realTimeDataObservable.Emit(evt);
         }
 
         private void OnRealTimeDataUpdated(RealTimeDataUpdated realTimeDataUpdated)

@@ -23,7 +23,7 @@ namespace Dyno.Core.ProcessManagers
         private readonly RealTimeDataService _realTimeDataService;
         private readonly SettingsService _settingsService;
         private readonly ChannelCalculationService _channelCalculationService;
-        Observable<RealTimeDataUpdated> _realTimDataObservable;
+        Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
         private TransientPowerTestStatus _testStatus;
         private DateTime _testStartTime;
@@ -43,10 +43,10 @@ namespace Dyno.Core.ProcessManagers
             _realTimeDataService = realTimeDataService;
             _settingsService = settingsService;
             _channelCalculationService = channelCalculationService;
-            _realTimDataObservable = new Observable<RealTimeDataUpdated>();
+            _realTimeDataObservable = new Observable<RealTimeDataUpdated>();
             // Control runs at most every 200 ms on the latest sampled update, so target steps are
             // computed from wall-clock elapsed time, not from the number of updates.
-            _realTimDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
+            _realTimeDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
         }
 
         public void Handle(StartTransientPowerTest cmd)
@@ -135,7 +135,7 @@ namespace Dyno.Core.ProcessManagers
             // Updates are only pushed into the sampler while a test runs; the sampled handler
             // checks the status again because it may fire after the test ended.
             if (_testStatus == TransientPowerTestStatus.InActive) { return; }
-            _realTimDataObservable.Emit(evt);
+            _realTimeDataObservable.Emit(evt);
         }
 
 

@@ -29,14 +29,14 @@ public class ChannelConfigurationService
     public void InitializeChannels()
     {
         LoadConfiguration();
-        ValidateConfiguation();
+        ValidateConfiguration();
 
         ChannelNames = _channelConfiguration.Channels.GetChannelNames();
 
         _realTimeDataService.InitializeChannels(_channelConfiguration.Channels);
     }
 
-    private void ValidateConfiguation()
+    private void ValidateConfiguration()
     {
         if (_channelConfiguration.Channels.Select(x => x.Number).Distinct().Count() != _channelConfiguration.Channels.Count)
         {
@@ -67,9 +67,9 @@ public class ChannelConfigurationService
         return channels;
     }
 
-    public bool TryGetOutputIdForChannel(int channemNumber, out string outputId)
+    public bool TryGetOutputIdForChannel(int channelNumber, out string outputId)
     {
-        var success = _channelConfiguration.OutputChannelConfiguration.TryGetValue(channemNumber, out var tempOutputId);
+        var success = _channelConfiguration.OutputChannelConfiguration.TryGetValue(channelNumber, out var tempOutputId);
         outputId = success ? tempOutputId! : string.Empty;
         return success;
     }
@@ -131,7 +131,7 @@ public class ChannelConfigurationService
     public void UpdateChannelsConfiguration(List<ChannelConfiguration> channels)
     {
         _channelConfiguration.Channels = channels;
-        ValidateConfiguation();
+        ValidateConfiguration();
 
         ChannelNames = _channelConfiguration.Channels.GetChannelNames();
         LinkValueChannels();
