@@ -68,8 +68,8 @@ public class BrakeControlProcessManager
 			case Models.Enums.BrakeControlMode.Percentage:
 			case Models.Enums.BrakeControlMode.Torque:
 			case Models.Enums.BrakeControlMode.Slope:
-				var targetTorqueValue = _realTimeDataService.Channels[ValueChannels.RequestedSetpoint].Value;
-				safeReturnCompleted = targetTorqueValue == 0; // safe condition reached
+				var requestedSetpointValue = _realTimeDataService.Channels[ValueChannels.RequestedSetpoint].Value;
+				safeReturnCompleted = requestedSetpointValue == 0; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Rpm:
 				var rpmValue = _realTimeDataService.Channels[ValueChannels.EngineRPM].Value;
@@ -79,9 +79,9 @@ public class BrakeControlProcessManager
 				safeReturnCompleted = rpmValue < targetRpmValue; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Speed:
-				var airSpeedValue = _realTimeDataService.Channels[ValueChannels.Speed].Value;
+				var speedValue = _realTimeDataService.Channels[ValueChannels.Speed].Value;
 				var targetSpeed = _realTimeDataService.Channels[ValueChannels.SpeedSetpoint].Value;
-				safeReturnCompleted = airSpeedValue < targetSpeed; // safe condition reached
+				safeReturnCompleted = speedValue < targetSpeed; // safe condition reached
 				break;
 		}
 		// The flag is rewritten on every check, so it stays set until the condition for the

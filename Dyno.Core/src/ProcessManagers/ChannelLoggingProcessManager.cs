@@ -198,8 +198,8 @@ public class ChannelLoggingProcessManager
         // below.
         _sourceDataObservable!.Complete();
 
-        var resultFileName =  GetLogFileName(_activeLogStart, "templog", "json");
-        var sourceEvents = _logFileService.ReadLogFile<SourceDataEventReceived>(resultFileName).Result;
+        var tempFileName =  GetLogFileName(_activeLogStart, "templog", "json");
+        var sourceEvents = _logFileService.ReadLogFile<SourceDataEventReceived>(tempFileName).Result;
 
         var testData = _channelCalculationService.CalculateFromSourceEvents(sourceEvents!);
         // Applied after calculation so the written data starts its time channel from the first
@@ -211,8 +211,8 @@ public class ChannelLoggingProcessManager
     private void OnBufferSample(IList<SourceDataEventReceived> events)
     {
         var logLines = events.Select(x => JsonSerializer.Serialize(x));
-        var resultFileName =  GetLogFileName(_activeLogStart, "templog", "json");
-        _logFileService.AppendToFile(resultFileName, logLines);
+        var tempFileName =  GetLogFileName(_activeLogStart, "templog", "json");
+        _logFileService.AppendToFile(tempFileName, logLines);
     }
     
     private string GetLogFileName(DateTime testDataTimestamp, string fileType, string extension)

@@ -209,8 +209,8 @@ public class DynamicPowerTestProcessManager
                 // AutoBrakeRampTime per second; e.g. 60 % over 10 s from 20 % gives 20 + 6 × 4 =
                 // 44 % after 4 s, capped at 60 %.
                 var step = (decimal)_testSettings.AutoBrakePercentage / _testSettings.AutoBrakeRampTime;
-                var elapsedSeconds = DateTime.Now - _autoBrakeStartedAt;
-                var newSetpoint = _autoBrakeStartPercentage + Math.Round(step * (decimal)elapsedSeconds.TotalSeconds, 0);
+                var elapsed = DateTime.Now - _autoBrakeStartedAt;
+                var newSetpoint = _autoBrakeStartPercentage + Math.Round(step * (decimal)elapsed.TotalSeconds, 0);
                 newSetpoint = Decimal.Min(newSetpoint, _testSettings.AutoBrakePercentage);
                 _realTimeDataService.SetValueChannel(3, newSetpoint, _publisher);
             }

@@ -323,9 +323,9 @@ public class LoadCellCalibrationProcessManager
         InterpolationDataTable table = new InterpolationDataTable();
         table.Add(new DataPoint(0,0));
         
-        foreach (LoadCellCalibrationPoint pointsWithWeight in _dataPoints.Where(x => x.Weight > 0))
+        foreach (LoadCellCalibrationPoint pointWithWeight in _dataPoints.Where(x => x.Weight > 0))
         {
-            table.Add(new DataPoint(pointsWithWeight.Voltage - _voltageWithArm, DynoMath.CalculateTorqueByWeight(pointsWithWeight.Weight, _armLength)));
+            table.Add(new DataPoint(pointWithWeight.Voltage - _voltageWithArm, DynoMath.CalculateTorqueByWeight(pointWithWeight.Weight, _armLength)));
         }
 
         return table;

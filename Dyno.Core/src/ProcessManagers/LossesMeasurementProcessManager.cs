@@ -114,11 +114,11 @@ public class LossesMeasurementProcessManager
         // The losses are fitted with a cubic polynomial in the table's X values, so the fit needs
         // at least four points; with fewer, nothing is fitted and the losses in use stay. The
         // coefficients are published, but the table is what is applied.
-        double[] rowArr = table.Select(x => (double)x.X).ToArray();
+        double[] xValues = table.Select(x => (double)x.X).ToArray();
         double[] losses = table.Select(x => (double)x.Y).ToArray();
 
         var degree = 3;
-        double[] coefficients = table.Count > degree ? Fit.Polynomial(rowArr, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR) : null;
+        double[] coefficients = table.Count > degree ? Fit.Polynomial(xValues, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR) : null;
 
         if (coefficients != null)
         {

@@ -150,10 +150,10 @@ namespace Dyno.Core.ProcessManagers
 
         public void Handle(CalibrateEngineRpm cmd)
         {
-            var engineRpmBeforeCalibration = _realTimeDataService.Channels[109].Value;
+            var speed = _realTimeDataService.Channels[109].Value;
             // The ratio maps channel 109 to the entered engine rpm; e.g. 6000 entered over a
             // reading of 4000 gives 1.500. A zero reading makes the division throw.
-            var engineRpmRatio = Math.Round((decimal)cmd.EngineRpm / engineRpmBeforeCalibration, 3);
+            var engineRpmRatio = Math.Round((decimal)cmd.EngineRpm / speed, 3);
             _settingsService.Settings.EngineRpmRatio = engineRpmRatio;
             _settingsService.StoreSettings();
             if(_vehicle is not null)

@@ -145,10 +145,10 @@ namespace Dyno.Core.ProcessManagers
             if (_testStatus == TransientPowerTestStatus.WaitingForStartSpeed)
             {
                 // Read from the snapshot of all channels, as an update holds only the channels it changed.
-                var speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
-                if (speed >= _testSettings.StartAt)
+                var controlValue = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
+                if (controlValue >= _testSettings.StartAt)
                 {
-                    StartSweep(speed);
+                    StartSweep(controlValue);
                     _publisher.Publish(new TransientPowerTestUpdated { StatusMessage = "Measurement started" });
 
                 }
@@ -165,10 +165,10 @@ namespace Dyno.Core.ProcessManagers
                 }
                 else
                 {
-                    var secondsElapsed = DateTime.Now - _measurementStartedAt;
+                    var elapsed = DateTime.Now - _measurementStartedAt;
                     // Target = start + rate * elapsed, rounded to whole units, e.g. 2000 +
                     // round(200 * 3.4) = 2680, then capped at StopAt.
-                    var targetValue = _startAt + Math.Round(_sweepRate * (decimal)secondsElapsed.TotalSeconds, 0);
+                    var targetValue = _startAt + Math.Round(_sweepRate * (decimal)elapsed.TotalSeconds, 0);
                     targetValue = targetValue > _testSettings.StopAt ? _testSettings.StopAt : targetValue;
                     _realTimeDataService.SetValueChannel(3, targetValue, _publisher);
                 }
@@ -187,9 +187,9 @@ namespace Dyno.Core.ProcessManagers
                     // % over 5 s gives 12 % per second, capped at AutoBrakePercentage. An
                     // AutoBrakeRampTime of zero throws.
                     var rampSpeed = (decimal)_testSettings.AutoBrakePercentage / _testSettings.AutoBrakeRampTime;
-                    var secondsElapsed = DateTime.Now - _measurementEndedAt;
+                    var elapsed = DateTime.Now - _measurementEndedAt;
                     
-                    var brakePercentage = Math.Round(rampSpeed * (decimal)secondsElapsed.TotalSeconds, 0);
+                    var brakePercentage = Math.Round(rampSpeed * (decimal)elapsed.TotalSeconds, 0);
                     brakePercentage = brakePercentage > _testSettings.AutoBrakePercentage ? _testSettings.AutoBrakePercentage : brakePercentage;
                     _realTimeDataService.SetValueChannel(3, brakePercentage, _publisher);
                 }   

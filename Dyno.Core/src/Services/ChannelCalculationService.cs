@@ -52,12 +52,12 @@ public class ChannelCalculationService
 
         // Iterates over a copy because linked channels are appended to updatedChannels inside the
         // loop; only one level of linking is followed, a linked channel's own link is not.
-        foreach (var valueChannelConfig in updatedChannels.ToList())
+        foreach (var updatedChannel in updatedChannels.ToList())
         {
-            if (_channelConfigurationService.TryGetLinkedValueChannel(valueChannelConfig.Number, out int linkedChannelNumber))
+            if (_channelConfigurationService.TryGetLinkedValueChannel(updatedChannel.Number, out int linkedChannelNumber))
             {
                 var channel = context.Channels[linkedChannelNumber];
-                channel.SetValue(valueChannelConfig.Value, valueChannelConfig.Timestamp);
+                channel.SetValue(updatedChannel.Value, updatedChannel.Timestamp);
 
                 updatedChannels.Add(channel.ChannelValue);
             }
@@ -139,9 +139,9 @@ public class ChannelCalculationService
                     if (!updatedChannels.Any(x => x.Number == channel))
                     {
                         var sourceChannelsForCalculatedChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(channel);
-                        var go = sourceChannelsForCalculatedChannel.All(x => !pendingChannels.Contains(x));
+                        var sourcesReady = sourceChannelsForCalculatedChannel.All(x => !pendingChannels.Contains(x));
 
-                        if (go)
+                        if (sourcesReady)
                         {
                             calculatedChannelsToCalc.Add(channel);
                             // Records this source's timestamp for every channel linked to it,
@@ -224,10 +224,10 @@ public class ChannelCalculationService
     /// </summary>
     private ChannelCalculationsResult? CalculateFromSourceEvent(SourceDataEventReceived evt, ChannelCalculationContext context, DateTime sampleStartTimestamp)
     {
-        ChannelCalculationsResult? csvChannelValues = null;
+        ChannelCalculationsResult? result = null;
         if (evt.InputDataReceived != null)
         {
-            csvChannelValues = UpdateChannels(context,
+            result = UpdateChannels(context,
                                            [evt.InputDataReceived],
                                            sampleStartTimestamp);
         }
@@ -240,7 +240,7 @@ public class ChannelCalculationService
             }
         }
 
-        return csvChannelValues;
+        return result;
     }
 
     public List<List<ChannelValue>> CalculateFromSourceEvents(IEnumerable<SourceDataEventReceived> sourceEvents)

@@ -46,8 +46,8 @@ public class ChannelConfigurationService
 
         // Only the configuration entry's Calculation is checked; any channel with a calculation
         // and filtering enabled is rejected.
-        var calculatedChannelsWithFilter = _channelConfiguration.Channels.Where(c => c.FilterEnabled == true);
-        foreach (var channel in calculatedChannelsWithFilter)
+        var channelsWithFilter = _channelConfiguration.Channels.Where(c => c.FilterEnabled == true);
+        foreach (var channel in channelsWithFilter)
         {
             if (channel.Calculation != null)
             {

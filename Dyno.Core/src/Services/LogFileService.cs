@@ -248,11 +248,11 @@ public class LogFileService
 		{
 			// Parsing uses the current culture, so a file written under a different decimal
 			// separator may fail to parse.
-			var channelSamples = lines[i].Split(";").Select(x => decimal.Parse(x)).ToList();
+			var rowValues = lines[i].Split(";").Select(x => decimal.Parse(x)).ToList();
 			for (int j = 0; j < numberChannels; j++)
 			{
 				// A row with fewer fields than the header throws here; extra fields are ignored.
-				allChannels[j].Values.Add(channelSamples[j]);
+				allChannels[j].Values.Add(rowValues[j]);
 			}
 		}
 
