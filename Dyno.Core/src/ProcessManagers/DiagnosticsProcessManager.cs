@@ -83,11 +83,7 @@ public class DiagnosticsProcessManager
             return;
         }
 
-        var jsonTexts = messages.Select(x =>
-        {
-            var messageType = x.GetType();
-            return JsonSerializer.Serialize(x, messageType);
-        });
+        var jsonTexts = messages.Select(x => JsonSerializer.Serialize(x, x.GetType()));
 
         _logFileService.AppendToFile(GetLogFileName("messagehandledlog"), jsonTexts);
 

@@ -268,7 +268,6 @@ public class DynamicPowerTestProcessManager
             return [];
         }
 
-        var resultData = _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
-        return resultData;
+        return _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
     }
 }

@@ -84,8 +84,6 @@ public class LossesMeasurementProcessManager
         _testActive = true;
         _testStartTime = DateTime.Now;
         
-        _realTimeDataService.DynoSystemState.TestActive = true;
-        
         _publisher.Publish(new ResetTimeChannel());
         
         LossesMeasurementStarted started = new LossesMeasurementStarted

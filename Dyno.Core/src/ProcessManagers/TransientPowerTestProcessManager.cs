@@ -126,7 +126,6 @@ namespace Dyno.Core.ProcessManagers
             
             // store read event
             _sourceDataReceivedEvents.Add(evt);
-            return;
 
         }
 

@@ -163,8 +163,7 @@ public class ChannelCalculationService
         {
             var calculatedChannel = context.Channels[calculatedChannelNumber];
 
-            var currentValue = calculatedChannel.Value;
-            // The calculation stores its result on the channel itself; currentValue is not used here.
+            // The calculation stores its result on the channel itself.
             calculatedChannel.Calculation(calculatedChannel, context);
 
             // A calculated value takes the newest timestamp among the sources that triggered it.

@@ -256,12 +256,10 @@ public class LogFileService
 			}
 		}
 
-		var csvSamples = new CsvSamples()
+		return new CsvSamples()
 		{
 			ChannelSamples = allChannels.Select(x => x.Value).ToList()
 		};
-
-		return csvSamples;
 	}
 
 }

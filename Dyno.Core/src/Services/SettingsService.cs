@@ -63,9 +63,7 @@ public class SettingsService
         }
 
         var settingsJson = File.ReadAllText(settingsPath);
-        var settings = System.Text.Json.JsonSerializer.Deserialize<DynoSettings>(settingsJson);
-
-        return settings;
+        return System.Text.Json.JsonSerializer.Deserialize<DynoSettings>(settingsJson);
     }
 
     public void SetApplicationSetting<T>(string key, T value) where T : struct

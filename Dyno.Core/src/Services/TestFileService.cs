@@ -41,9 +41,7 @@ public class TestFileService
 
 		var filePath = Path.Combine(_testFilesRootFolder, fileName);
 		var text = File.ReadAllText(filePath);
-		var testResult = JsonSerializer.Deserialize<TestResultData>(text);
-
-		return testResult;
+		return JsonSerializer.Deserialize<TestResultData>(text);
 	}
 
 }
