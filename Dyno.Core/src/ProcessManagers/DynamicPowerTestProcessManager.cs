@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -65,17 +66,17 @@ public class DynamicPowerTestProcessManager
         _testSettings = _settingsService.Settings.DynamicTestSettings;
         // Channel 25 holds the brake control mode, saved so it can be restored when the test
         // finishes.
-        _initialBrakeControlMode = (_realTimeDataService.Channels[25].Value).GetEnumValue<BrakeControlMode>();
+        _initialBrakeControlMode = _realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
         switch (_testSettings.SpeedType)
         {
             case SpeedType.Speed:
                 // Channel 109 is also read as the actual speed during auto braking.
-                _controlValueChannel = 109;
+                _controlValueChannel = ValueChannels.Speed;
                 _startAtValue = _testSettings.StartAtSpeed;
                 _stopAtValue = _testSettings.StopAtSpeed;
                 break;
             case SpeedType.Rpm:
-                _controlValueChannel = 1;
+                _controlValueChannel = ValueChannels.EngineRPM;
                 _startAtValue = _testSettings.StartAtRpm;
                 _stopAtValue = _testSettings.StopAtRpm;
                 break;
@@ -93,7 +94,7 @@ public class DynamicPowerTestProcessManager
         {
             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
             // Channel 3 takes the brake setpoint in percentage mode.
-            _realTimeDataService.SetValueChannel(3, _testSettings.BrakePercentage, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _testSettings.BrakePercentage, _publisher);
         }
         else
         {
@@ -198,7 +199,7 @@ public class DynamicPowerTestProcessManager
 
         if (_testStatus == DynamicPowerTestStatus.BrakeAfterTest)
         {
-            var currentActualSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
+            var currentActualSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == ValueChannels.Speed).Value;
             if (currentActualSpeed <= _testSettings.AutoBrakeEndSpeed)
             {
                 FinishTest();
@@ -212,7 +213,7 @@ public class DynamicPowerTestProcessManager
                 var elapsed = DateTime.Now - _autoBrakeStartedAt;
                 var newSetpoint = _autoBrakeStartPercentage + Math.Round(step * (decimal)elapsed.TotalSeconds, 0);
                 newSetpoint = Decimal.Min(newSetpoint, _testSettings.AutoBrakePercentage);
-                _realTimeDataService.SetValueChannel(3, newSetpoint, _publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, newSetpoint, _publisher);
             }
         }
     }
@@ -227,7 +228,7 @@ public class DynamicPowerTestProcessManager
             _autoBrakeStartPercentage = Int32.Min(_testSettings.BrakePercentage, _testSettings.AutoBrakePercentage);
             _testStatus = DynamicPowerTestStatus.BrakeAfterTest; 
             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-            _realTimeDataService.SetValueChannel(3, _autoBrakeStartPercentage, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _autoBrakeStartPercentage, _publisher);
             _publisher.Publish(new DynamicPowerTestUpdated
             {
                 Status = DynamicPowerTestStatus.BrakeAfterTest,

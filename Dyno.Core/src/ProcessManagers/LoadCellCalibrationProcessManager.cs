@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -39,8 +40,8 @@ public class LoadCellCalibrationProcessManager
     /// Replaced by the command's channel on each start; this value is used only until the first
     /// calibration starts.
     /// </summary>
-    private int _voltageChannel = 1002;
-    private int _torqueChannel = 2;
+    private int _voltageChannel = ValueChannels.LoadCell1Input;
+    private int _torqueChannel = ValueChannels.BrakeTorque;
 
     public LoadCellCalibrationProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService, ChannelConfigurationService channelConfigurationService, SettingsService settingsService, ILoadCellCalibrationRepository loadCellCalibrationRepository)
     {
@@ -73,12 +74,12 @@ public class LoadCellCalibrationProcessManager
 
         // Channel 49 is read as speed. If it is absent, zeroing is skipped rather than risking a
         // zero taken under load.
-        if (!_realTimeDataService.Channels.ContainsKey(49))
+        if (!_realTimeDataService.Channels.ContainsKey(ValueChannels.RollerRpm))
         {
             return;
         }
         
-        Channel speedChannel = _realTimeDataService.Channels[49];
+        Channel speedChannel = _realTimeDataService.Channels[ValueChannels.RollerRpm];
 
         // Zeroing happens only when the speed is zero or less.
         if (speedChannel.Value > 0)
@@ -263,9 +264,9 @@ public class LoadCellCalibrationProcessManager
         oneLoadCellCalibration.ZeroVoltage = _zeroVoltage;
         oneLoadCellCalibration.Points = _dataPoints.Select(x => x.ToEntity()).ToList();
         oneLoadCellCalibration.InterpolationData = calibrationData.Select(x => new LoadCellCalibrationDataPoint(x.X, x.Y)).ToList();
-        oneLoadCellCalibration.AmbientAirTemperature = _realTimeDataService.Channels[4].Value;
-        oneLoadCellCalibration.AmbientAirPressure = _realTimeDataService.Channels[5].Value;
-        oneLoadCellCalibration.AmbientAirHumidity = _realTimeDataService.Channels[27].Value;
+        oneLoadCellCalibration.AmbientAirTemperature = _realTimeDataService.Channels[ValueChannels.AmbientAirTemp].Value;
+        oneLoadCellCalibration.AmbientAirPressure = _realTimeDataService.Channels[ValueChannels.AmbientAirPressure].Value;
+        oneLoadCellCalibration.AmbientAirHumidity = _realTimeDataService.Channels[ValueChannels.AmbientAirHumidity].Value;
         
         _loadCellCalibrationRepository.SaveCalibration(oneLoadCellCalibration);
     }

@@ -76,7 +76,7 @@ public class LossesMeasurementProcessManager
     {
         // Channel 25 holds the current brake control mode. It is saved so it can be restored at
         // stop, because the measurement runs with the brake control mode set to None.
-        _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[25].Value);
+        _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value);
         _realTimeDataService.SetBrakeControlMode(BrakeControlMode.None, _publisher);
         _realTimeDataService.DynoSystemState.TestActive = true;
 

@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -64,17 +65,17 @@ namespace Dyno.Core.ProcessManagers
 
             // The brake mode in force before the test is read from channel 25 so FinishTest can
             // restore it.
-            _initialBrakeControlMode = _realTimeDataService.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+            _initialBrakeControlMode = _realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
 
             _brakeControlMode = _settingsService.Settings.StaticTestControlMode;
             switch (_brakeControlMode)
             {
                 case BrakeControlMode.Rpm:
-                    _controlValueChannel = 1;
+                    _controlValueChannel = ValueChannels.EngineRPM;
                     _testSettings = _settingsService.Settings.StaticTestSettingsForRpm;
                     break;
                 case BrakeControlMode.Speed:
-                    _controlValueChannel = 109;
+                    _controlValueChannel = ValueChannels.Speed;
                     _testSettings = _settingsService.Settings.StaticTestSettingsForSpeed;
                     break;
                 default:
@@ -95,7 +96,7 @@ namespace Dyno.Core.ProcessManagers
             _realTimeDataService.SetBrakeControlMode(_brakeControlMode, _publisher);
             // Channel 3 carries the brake setpoint; here it is the first step value in rpm or
             // speed units, depending on mode.
-            _realTimeDataService.SetValueChannel(3, _currentStepSetpoint, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _currentStepSetpoint, _publisher);
 
             _publisher.Publish(new StaticPowerTestStarted { StatusMessage = $"Setpoint: {_currentStepSetpoint}", InstructionMessage = "Apply throttle" });
             _publisher.Publish(new ResetTimeChannel());
@@ -137,7 +138,7 @@ namespace Dyno.Core.ProcessManagers
 
             if(_testStatus == StaticPowerTestStatus.BrakeAfterTest)
             {
-                decimal speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
+                decimal speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == ValueChannels.Speed).Value;
 
                 // The test finishes and is saved once speed drops below the end speed.
                 if(speed < _testSettings.AutoBrakeEndSpeed) 
@@ -152,7 +153,7 @@ namespace Dyno.Core.ProcessManagers
                 decimal brakeVal = Math.Round(brakeSpeed * (decimal)((DateTime.Now - _autoBrakeStartedAt).TotalSeconds),0);
                 brakeVal = brakeVal > _testSettings.AutoBrakePercentage ? _testSettings.AutoBrakePercentage : brakeVal;
 
-                _realTimeDataService.SetValueChannel(3, brakeVal, _publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, brakeVal, _publisher);
 
                 return;
             }
@@ -193,7 +194,7 @@ namespace Dyno.Core.ProcessManagers
                     {
                         _currentStep++;
                         _currentStepSetpoint += _testSettings.StepValue;
-                        _realTimeDataService.SetValueChannel(3, _currentStepSetpoint, _publisher);
+                        _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _currentStepSetpoint, _publisher);
                         _publisher.Publish(new StaticPowerTestUpdated { Status = _testStatus, StatusMessage = $"Setpoint: {_currentStepSetpoint}", CurrentSetpoint = _currentStepSetpoint, CurrentStep = _currentStep });
                     }
                     else if(_currentStep == _testSettings.NumberOfSteps)
@@ -204,7 +205,7 @@ namespace Dyno.Core.ProcessManagers
                             // braking; the ramp time is counted from here.
                             _testStatus = StaticPowerTestStatus.BrakeAfterTest;
                             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-                            _realTimeDataService.SetValueChannel(3, 0, _publisher);
+                            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, 0, _publisher);
                             _autoBrakeStartedAt = DateTime.Now;
                             _publisher.Publish(new StaticPowerTestUpdated { Status = StaticPowerTestStatus.BrakeAfterTest, StatusMessage = $"Steps done, Auto brake active", InstructionMessage = "Release throttle", CurrentSetpoint = _currentStepSetpoint, CurrentStep = _currentStep });
                         }

@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -150,7 +151,7 @@ namespace Dyno.Core.ProcessManagers
 
         public void Handle(CalibrateEngineRpm cmd)
         {
-            var speed = _realTimeDataService.Channels[109].Value;
+            var speed = _realTimeDataService.Channels[ValueChannels.Speed].Value;
             // The ratio maps channel 109 to the entered engine rpm; e.g. 6000 entered over a
             // reading of 4000 gives 1.500. A zero reading makes the division throw.
             var engineRpmRatio = Math.Round((decimal)cmd.EngineRpm / speed, 3);

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reactive.Linq;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -59,17 +60,16 @@ namespace Dyno.Core.ProcessManagers
             _brakeControlMode = _settingsService.Settings.TransientTestControlMode;
             // The brake mode active before the test is read here so FinishTest can restore it
             // afterwards.
-            _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[25].Value);
+            _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value);
             _testStartTime = DateTime.Now;
             // A fresh list is assigned rather than cleared, so a previously published
             // TransientPowerTestFinished keeps its own SourceData.
             _sourceDataReceivedEvents = [];
 
-            var defaultCommandChannel = 3;
             switch (_brakeControlMode)
             {
-                case BrakeControlMode.Rpm: _controlValueChannel = 1; _testSettings = _settingsService.Settings.TransientTestSettingsForRpm; break;
-                case BrakeControlMode.Speed: _controlValueChannel = 109; _testSettings = _settingsService.Settings.TransientTestSettingsForSpeed; break;
+                case BrakeControlMode.Rpm: _controlValueChannel = ValueChannels.EngineRPM; _testSettings = _settingsService.Settings.TransientTestSettingsForRpm; break;
+                case BrakeControlMode.Speed: _controlValueChannel = ValueChannels.Speed; _testSettings = _settingsService.Settings.TransientTestSettingsForSpeed; break;
                 // Only Rpm and Speed are supported; any other configured mode throws before the
                 // status, TestActive or the brake mode are changed.
                 default: throw new ArgumentOutOfRangeException("Unexpected brake control mode in static test settigns");
@@ -87,7 +87,7 @@ namespace Dyno.Core.ProcessManagers
             if (_testSettings.StartAt.HasValue)
             {
                 _startAt = _testSettings.StartAt.Value;
-                _realTimeDataService.SetValueChannel(defaultCommandChannel, _startAt ,_publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _startAt ,_publisher);
             }
             else
             {
@@ -169,13 +169,13 @@ namespace Dyno.Core.ProcessManagers
                     // round(200 * 3.4) = 2680, then capped at StopAt.
                     var targetValue = _startAt + Math.Round(_sweepRate * (decimal)elapsed.TotalSeconds, 0);
                     targetValue = targetValue > _testSettings.StopAt ? _testSettings.StopAt : targetValue;
-                    _realTimeDataService.SetValueChannel(3, targetValue, _publisher);
+                    _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, targetValue, _publisher);
                 }
             }
             if (_testStatus == TransientPowerTestStatus.BrakeAfterTest)
             {
                 // Auto brake ends on channel 109 whichever control mode was used for the sweep.
-                var currentSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
+                var currentSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == ValueChannels.Speed).Value;
                 if (currentSpeed <= _testSettings.AutoBrakeEndSpeed)
                 {
                     FinishTest();
@@ -190,7 +190,7 @@ namespace Dyno.Core.ProcessManagers
                     
                     var brakePercentage = Math.Round(rampSpeed * (decimal)elapsed.TotalSeconds, 0);
                     brakePercentage = brakePercentage > _testSettings.AutoBrakePercentage ? _testSettings.AutoBrakePercentage : brakePercentage;
-                    _realTimeDataService.SetValueChannel(3, brakePercentage, _publisher);
+                    _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, brakePercentage, _publisher);
                 }   
             }
 
@@ -203,7 +203,7 @@ namespace Dyno.Core.ProcessManagers
             // When StartAt is set, the ramp starts from StartAt even if the reading that triggered
             // it is higher.
             _startAt = _testSettings.StartAt ?? controlValue;
-            _realTimeDataService.SetValueChannel(3, _startAt, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _startAt, _publisher);
         }
 
         void EndMeasurement()
@@ -215,7 +215,7 @@ namespace Dyno.Core.ProcessManagers
                 // The switch to percentage mode and 0 % comes first, so the ramp in
                 // OnRealTimeDataUpdated starts from zero braking.
                 _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-                _realTimeDataService.SetValueChannel(3, 0, _publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, 0, _publisher);
                 _publisher.Publish(new TransientPowerTestUpdated { Status = TransientPowerTestStatus.BrakeAfterTest, StatusMessage = "Measurement done, Auto brake active", InstructionMessage = "Release throttle" });
             }
             else

@@ -1,4 +1,5 @@
 using Dyno.Core.Models;
+using Dyno.Core.Configuration;
 using Dyno.Core.Configuration.AlertConfig;
 
 namespace Dyno.Core.Services;
@@ -71,7 +72,7 @@ public class AlertDetectionService
 
         // Channel 501 is the alert-active flag: 1 while any alert is active, else 0, written on
         // every call.
-        var alertActiveChannel = context.Channels[501];
+        var alertActiveChannel = context.Channels[ValueChannels.AlertActive];
 
         if (context.ActiveAlerts.Count > 0)
         {
@@ -89,7 +90,7 @@ public class AlertDetectionService
 
     public void Initialize()
     {
-        if (_settingsService.Settings.ChannelConfig == "ChassisDynoChannelConfig1")
+        if (_settingsService.Settings.ChannelConfig == nameof(Configuration.ChannelConfig.ChassisDynoChannelConfig1))
         {
             var alertsConfig = new ChassisDynoAlertsConfig1();
 

@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing.Events;
 using Dyno.Core.Models;
 
@@ -98,7 +99,7 @@ public class ChannelCalculationService
         // update time channel 0
         // shall be used in calculated channels which are sample individual
         // time has elapsed since sample start timestamp, in seconds
-        var timeChannel = channels[0];
+        var timeChannel = channels[ValueChannels.Time];
         var rawValue = (timestamp - sampleStartTimestamp).TotalSeconds;
         timeChannel.SetValue((decimal)rawValue, timestamp);
     }
@@ -272,7 +273,7 @@ public class ChannelCalculationService
     /// </summary>
     public List<List<ChannelValue>> ResetTimeChannel(List<List<ChannelValue>> channelValues)
     {
-        Func<ChannelValue, bool> timeChannelSelector = (x) => x.Number == 0;
+        Func<ChannelValue, bool> timeChannelSelector = (x) => x.Number == ValueChannels.Time;
 
         channelValues = channelValues.OrderBy(x => x.Single(timeChannelSelector).Value).ToList();
         decimal offset = 0;

@@ -55,7 +55,7 @@ public class RealTimeDataService
     public void ResetAllChannels()
     {
         // Channel 0 is left out of the reset.
-        var channels = Channels.Where(x => x.Key != 0).Select(x=>x.Value);
+        var channels = Channels.Where(x => x.Key != ValueChannels.Time).Select(x=>x.Value);
 		foreach (var channel in channels)
         {
             channel.SetZero();
