@@ -108,16 +108,15 @@ public class DynoMath
         List<(decimal rpm, decimal losses)> lossesRpm = new();
         foreach (var item in data)
         {
-            decimal rpm = item.Single(x => x.Number == 109).Value;
-            decimal driveAccelTorque = item.Single(x => x.Number == 108).Value;
-            decimal rollerAccelTorque = item.Single(x => x.Number == 107).Value;
-            decimal vehicleAccelTorque = item.Single(x => x.Number == 106).Value;
+            decimal speed = item.Single(x => x.Number == 109).Value;
+            decimal accelPower = item.Single(x => x.Number == 108).Value;
+            decimal dynoLoss = item.Single(x => x.Number == 107).Value;
+            decimal brakePower = item.Single(x => x.Number == 106).Value;
 
-            // Losses are the drive torque magnitude minus the torque spent accelerating the roller
-            // and the vehicle.
-            decimal losses = Math.Abs(driveAccelTorque) - rollerAccelTorque - vehicleAccelTorque;
+            // Losses are the accel power magnitude minus the dyno loss and the brake power.
+            decimal losses = Math.Abs(accelPower) - dynoLoss - brakePower;
 
-            lossesRpm.Add(new(rpm, losses));
+            lossesRpm.Add(new(speed, losses));
         }
 
         lossesRpm = lossesRpm.OrderBy(tuple => tuple.rpm).ToList();

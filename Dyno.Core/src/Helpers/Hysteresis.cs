@@ -2,14 +2,14 @@ namespace Dyno.Core.Helpers
 {
     public static class Hysteresis
     {
-        public static bool GetState(this bool currentState, decimal currentValue, decimal onTreshold, decimal offTreshold)
+        public static bool GetState(this bool currentState, decimal currentValue, decimal onThreshold, decimal offThreshold)
         {
-            if (currentValue > onTreshold)
+            if (currentValue > onThreshold)
             {
                 return true;
             }
 
-            if (currentState && currentValue < offTreshold)
+            if (currentState && currentValue < offThreshold)
             {
                 return false;
             }

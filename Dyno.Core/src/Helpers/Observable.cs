@@ -27,19 +27,19 @@ namespace Dyno.Core.Helpers
         public static IDisposable SubscribeWithErrorHandler<T>(this IObservable<T> source, Action<T> onNext, IPublisher publisher) where T : Message
         {
             // Kept per subscription, so a failure stops only the subscription it happened in.
-            var observableExceptionOccured = false;
+            var observableExceptionOccurred = false;
             var action = new Action<T>(message =>
             {
                 try
                 {
-                    if (observableExceptionOccured)
+                    if (observableExceptionOccurred)
                         return;
 
                     onNext.Invoke(message);
                 }
                 catch (Exception ex)
                 {
-                    observableExceptionOccured = true;
+                    observableExceptionOccurred = true;
                     var exEvt = new Eventing.Events.HandlerExceptionOccurred
                     {
                         Exception = ex,

@@ -44,14 +44,14 @@ namespace Dyno.Core.Configuration.AlertConfig
                     // returned and the brake is not re-enabled here.
                     if (currentState)
                     {
-                        // Channel 25 and brake enable channel 3 are both set to zero; the returned
-                        // values let the caller pass the same writes on.
-                        var channelAlert = context.Channels[25];
-                        channelAlert.SetValue(0);
-                        var brakeEnableChannel = context.Channels[3];
-                        brakeEnableChannel.SetValue(0);
-                        actions.Add(channelAlert.ChannelValue);
-                        actions.Add(brakeEnableChannel.ChannelValue);
+                        // Brake control mode channel 25 and brake setpoint channel 3 are both set
+                        // to zero; the returned values let the caller pass the same writes on.
+                        var brakeControlModeChannel = context.Channels[25];
+                        brakeControlModeChannel.SetValue(0);
+                        var brakeSetpointChannel = context.Channels[3];
+                        brakeSetpointChannel.SetValue(0);
+                        actions.Add(brakeControlModeChannel.ChannelValue);
+                        actions.Add(brakeSetpointChannel.ChannelValue);
                     }
                     return actions;
                 }
@@ -80,12 +80,12 @@ namespace Dyno.Core.Configuration.AlertConfig
                     // Coolant overheat also disables the brake through channels 25 and 3.
                     if (currentState)
                     {
-                        var channelAlert = context.Channels[25];
-                        channelAlert.SetValue(0);
-                        var brakeEnableChannel = context.Channels[3];
-                        brakeEnableChannel.SetValue(0);
-                        actions.Add(channelAlert.ChannelValue);
-                        actions.Add(brakeEnableChannel.ChannelValue);
+                        var brakeControlModeChannel = context.Channels[25];
+                        brakeControlModeChannel.SetValue(0);
+                        var brakeSetpointChannel = context.Channels[3];
+                        brakeSetpointChannel.SetValue(0);
+                        actions.Add(brakeControlModeChannel.ChannelValue);
+                        actions.Add(brakeSetpointChannel.ChannelValue);
                     }
                     return actions;
                 }
@@ -113,12 +113,12 @@ namespace Dyno.Core.Configuration.AlertConfig
                     // Oil overheat also disables the brake through channels 25 and 3.
                     if (currentState)
                     {
-                        var channelAlert = context.Channels[25];
-                        channelAlert.SetValue(0);
-                        var brakeEnableChannel = context.Channels[3];
-                        brakeEnableChannel.SetValue(0);
-                        actions.Add(channelAlert.ChannelValue);
-                        actions.Add(brakeEnableChannel.ChannelValue);
+                        var brakeControlModeChannel = context.Channels[25];
+                        brakeControlModeChannel.SetValue(0);
+                        var brakeSetpointChannel = context.Channels[3];
+                        brakeSetpointChannel.SetValue(0);
+                        actions.Add(brakeControlModeChannel.ChannelValue);
+                        actions.Add(brakeSetpointChannel.ChannelValue);
                     }
                     return actions;
                 }

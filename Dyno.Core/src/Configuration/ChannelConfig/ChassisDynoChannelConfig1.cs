@@ -109,8 +109,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 // The load cell zero voltage is subtracted first, so the calibration table is
                 // looked up with the offset-corrected voltage, not the raw input.
                 var voltage = context.Channels[1002].Value - context.DynoSettings.LoadCell1ZeroVoltage;
-                var rawValue = Interpolation.Interpolate(context.DynoSettings.LoadCell1Calibration, voltage);
-                channel.SetValue(rawValue);
+                var torque = Interpolation.Interpolate(context.DynoSettings.LoadCell1Calibration, voltage);
+                channel.SetValue(torque);
             }
         });
         // Each AddChannelConfiguration call records that a change in the first channel affects the
@@ -254,14 +254,13 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                // The loss polynomial is evaluated at road speed from channel 109, not at rpm,
-                // even though the local is named rpm.
-                var rpm = context.Channels[109].Value;
+                // The loss polynomial is evaluated at road speed from channel 109, not at rpm.
+                var speed = context.Channels[109].Value;
 
                 var polynomial = DynoLosses.GetPolynomial();
                 // The polynomial is evaluated in double. The cast back to decimal throws
                 // OverflowException if the result is out of decimal range or not finite.
-                var loss = polynomial.Evaluate((double)rpm);
+                var loss = polynomial.Evaluate((double)speed);
 
                 channel.SetValue((decimal)loss);
             }
@@ -277,10 +276,10 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
                 // As with dyno loss, this polynomial is evaluated at road speed from channel 109.
-                var rpm = context.Channels[109].Value;
+                var speed = context.Channels[109].Value;
 
                 var polynomial = DriveLineLosses.GetPolynomial();
-                var loss = polynomial.Evaluate((double)rpm);
+                var loss = polynomial.Evaluate((double)speed);
 
                 channel.SetValue((decimal)loss);
             }
@@ -564,8 +563,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 // Half the diameter is the radius. Angular acceleration times radius gives linear
                 // acceleration, for example 10 rad/s² with a diameter of 0.5 gives 10 × 0.25 =
                 // 2.5.
-                var rollerDiameter = context.DynoSettings.RollerDiameter / 2;
-                channel.SetValue(accel * rollerDiameter);
+                var rollerRadius = context.DynoSettings.RollerDiameter / 2;
+                channel.SetValue(accel * rollerRadius);
             }
         });
         AddChannelConfiguration(50, 117);

@@ -254,15 +254,15 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
 
         Channels.Add(new ChannelConfiguration{ Number = 105, Name = "CoolingFan", Precision=0, Calculation = (channel,context) => {
             var rpm =  context.Channels[1].Value;
-            var brakeTemp =  context.Channels[6].Value;
+            var coolantTemp =  context.Channels[6].Value;
             // Starts at 50 when rpm is at least 2000, or at 90 at any rpm.
-            var turnOn = (rpm >= 2000 && brakeTemp >=50) || (brakeTemp >=90);
+            var turnOn = (rpm >= 2000 && coolantTemp >=50) || (coolantTemp >=90);
             // && binds tighter than ||, so turnOff is true whenever the fan is off (0). The fan
             // therefore starts only through turnOn. Once on, it stays on until rpm >= 2000 with
             // temperature < 45, or rpm < 1995 with temperature < 85. For example, running at rpm
             // 3000 the fan switches on at 50 and stays on at 47. It switches off at 44. Between
             // rpm 1995 and 2000, neither off condition holds, so a running fan stays on.
-            var turnOff = channel.Value == 1 && ((rpm >= 2000 && brakeTemp < 45) || (rpm < 1995 && brakeTemp < 85)) || (channel.Value == 0);
+            var turnOff = channel.Value == 1 && ((rpm >= 2000 && coolantTemp < 45) || (rpm < 1995 && coolantTemp < 85)) || (channel.Value == 0);
             // A 1 is written when the start condition holds or the fan may not yet switch off;
             // otherwise a 0 is written.
             channel.SetValue(turnOn || !turnOff ? 1 : 0);
@@ -284,7 +284,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         Channels.Add(new ChannelConfiguration { Number = 1001, Name = "SimulatedData1_1" });
         Channels.Add(new ChannelConfiguration{ Number = 1002, Name = "SimulatedData1_2" });
         Channels.Add(new ChannelConfiguration{ Number = 1003, Name = "SimulatedData1_3" });
-        Channels.Add(new ChannelConfiguration{ Number = 1004, Name = "SimulatedData1_4", AnalogChannel = true, AnalogConversion = AnalogConversion.Interpolation, InterpolationDataTable = NtcThempSensor.GetNtcData() });
+        Channels.Add(new ChannelConfiguration{ Number = 1004, Name = "SimulatedData1_4", AnalogChannel = true, AnalogConversion = AnalogConversion.Interpolation, InterpolationDataTable = NtcTempSensor.GetNtcData() });
         Channels.Add(new ChannelConfiguration{ Number = 1005, Name = "SimulatedData1_5" });
         Channels.Add(new ChannelConfiguration{ Number = 1006, Name = "SimulatedData1_6" });
         Channels.Add(new ChannelConfiguration{ Number = 1007, Name = "SimulatedData1_7" });

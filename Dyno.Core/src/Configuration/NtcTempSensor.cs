@@ -7,7 +7,7 @@ namespace Dyno.Core.Configuration;
 /// NTC lookup from voltage (X) to temperature (Y); X rises while Y falls, so a higher voltage means
 /// a colder sensor.
 /// </summary>
-public class NtcThempSensor
+public class NtcTempSensor
 {
     public static InterpolationDataTable GetNtcData()
     {
