@@ -87,7 +87,7 @@ public class DynoMath
         // Converts °C to kelvin, with 298 K as the reference; e.g. at 990 hPa and about 25 °C the
         // factor is 1.
         double temp = (double)airTemperature + 273.15;
-        return Convert.ToDecimal(Math.Pow(990.0 / (double)atmosphericPressure, 1.2000000476837158) * Math.Pow(temp / 298.0, 0.6000000238418579));
+        return Convert.ToDecimal(Math.Pow(990.0 / (double)atmosphericPressure, 1.2f) * Math.Pow(temp / 298.0, 0.6f));
     }
 
     /// <summary>

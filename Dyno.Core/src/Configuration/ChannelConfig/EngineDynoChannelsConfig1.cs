@@ -276,7 +276,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
            // state can depend on whether the alert is already on.
            var state = (channel.Value > 0).GetState(brakeTemp, 250, 245);
            // Stored as 1 or 0, which is what the brake setpoint check above 0 relies on.
-           channel.SetValue((decimal)(state ? 1 : 0));
+           channel.SetValue(state ? 1 : 0);
         } });
         AddChannelConfiguration(10, 201);
 
