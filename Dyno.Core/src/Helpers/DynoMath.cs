@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Models;
 using static Dyno.Core.Models.DynoSettings;
 
@@ -108,10 +109,10 @@ public class DynoMath
         List<(decimal rpm, decimal losses)> lossesRpm = new();
         foreach (var item in data)
         {
-            decimal speed = item.Single(x => x.Number == 109).Value;
-            decimal accelPower = item.Single(x => x.Number == 108).Value;
-            decimal dynoLoss = item.Single(x => x.Number == 107).Value;
-            decimal brakePower = item.Single(x => x.Number == 106).Value;
+            decimal speed = item.Single(x => x.Number == ValueChannels.Speed).Value;
+            decimal accelPower = item.Single(x => x.Number == ValueChannels.AccelPower).Value;
+            decimal dynoLoss = item.Single(x => x.Number == ValueChannels.DynoLoss).Value;
+            decimal brakePower = item.Single(x => x.Number == ValueChannels.BrakePower).Value;
 
             // Losses are the accel power magnitude minus the dyno loss and the brake power.
             decimal losses = Math.Abs(accelPower) - dynoLoss - brakePower;

@@ -1,4 +1,5 @@
 using Dyno.Core.Models;
+using Dyno.Core.Models.Enums;
 using System.Collections.Generic;
 
 namespace Dyno.Core.Configuration.AlertConfig
@@ -21,7 +22,7 @@ namespace Dyno.Core.Configuration.AlertConfig
                 Code = 1,
                 Detection = (context, currentState) =>
                 {
-                    var value = context.Channels[10].Value; // Brake temp
+                    var value = context.Channels[ValueChannels.BrakeTemp].Value; // Brake temp
                     var maxTemp = context.DynoSettings.MaxBrakeTemp;
                     // The alarm clears only below max minus hysteresis, e.g. max 300 with
                     // hysteresis 20 clears under 280, so a reading hovering near the limit does
@@ -35,7 +36,7 @@ namespace Dyno.Core.Configuration.AlertConfig
 
                     // The channel array names the input that raised the alarm, here the brake
                     // temperature channel.
-                    return new AlertDetectionResult(isActive, description, new[] { 10 });
+                    return new AlertDetectionResult(isActive, description, new[] { ValueChannels.BrakeTemp });
                 },
                 Actions = (context, currentState) =>
                 {
@@ -46,9 +47,9 @@ namespace Dyno.Core.Configuration.AlertConfig
                     {
                         // Brake control mode channel 25 and brake setpoint channel 3 are both set
                         // to zero; the returned values let the caller pass the same writes on.
-                        var brakeControlModeChannel = context.Channels[25];
-                        brakeControlModeChannel.SetValue(0);
-                        var brakeSetpointChannel = context.Channels[3];
+                        var brakeControlModeChannel = context.Channels[ValueChannels.BrakeControlMode];
+                        brakeControlModeChannel.SetValue((int)BrakeControlMode.None);
+                        var brakeSetpointChannel = context.Channels[ValueChannels.BrakeSetpoint];
                         brakeSetpointChannel.SetValue(0);
                         actions.Add(brakeControlModeChannel.ChannelValue);
                         actions.Add(brakeSetpointChannel.ChannelValue);
@@ -65,14 +66,14 @@ namespace Dyno.Core.Configuration.AlertConfig
                 {
                     // Same hysteresis scheme as the brake alarm, but on the coolant channel with
                     // its own limit and band.
-                    var value = context.Channels[6].Value; // Engine coolant temp
+                    var value = context.Channels[ValueChannels.EngineCoolantTemp].Value; // Engine coolant temp
                     var maxTemp = context.DynoSettings.MaxEngineCoolantTemp;
                     var minTemp = maxTemp - context.DynoSettings.EngineCoolantTempHysteresis;
 
                     var isActive = Helpers.Hysteresis.GetState(currentState, value, maxTemp, minTemp);
                     var description = $"Engine coolant temp above {maxTemp} °C - Brake disabled";
 
-                    return new AlertDetectionResult(isActive, description, new[] { 6 });
+                    return new AlertDetectionResult(isActive, description, new[] { ValueChannels.EngineCoolantTemp });
                 },
                 Actions = (context, currentState) =>
                 {
@@ -80,9 +81,9 @@ namespace Dyno.Core.Configuration.AlertConfig
                     // Coolant overheat also disables the brake through channels 25 and 3.
                     if (currentState)
                     {
-                        var brakeControlModeChannel = context.Channels[25];
-                        brakeControlModeChannel.SetValue(0);
-                        var brakeSetpointChannel = context.Channels[3];
+                        var brakeControlModeChannel = context.Channels[ValueChannels.BrakeControlMode];
+                        brakeControlModeChannel.SetValue((int)BrakeControlMode.None);
+                        var brakeSetpointChannel = context.Channels[ValueChannels.BrakeSetpoint];
                         brakeSetpointChannel.SetValue(0);
                         actions.Add(brakeControlModeChannel.ChannelValue);
                         actions.Add(brakeSetpointChannel.ChannelValue);
@@ -98,14 +99,14 @@ namespace Dyno.Core.Configuration.AlertConfig
                 Detection = (context, currentState) =>
                 {
                     // Same scheme on the oil temperature channel with its own limit and band.
-                    var value = context.Channels[9].Value; // Engine oil temp
+                    var value = context.Channels[ValueChannels.OilTemp].Value; // Engine oil temp
                     var maxTemp = context.DynoSettings.MaxEngineOilTemp;
                     var minTemp = maxTemp - context.DynoSettings.EngineOilTempHysteresis;
 
                     var isActive = Helpers.Hysteresis.GetState(currentState, value, maxTemp, minTemp);
                     var description = $"Engine oil temp above {maxTemp} °C - Brake disabled";
 
-                    return new AlertDetectionResult(isActive, description, new[] { 9 });
+                    return new AlertDetectionResult(isActive, description, new[] { ValueChannels.OilTemp });
                 },
                 Actions = (context, currentState) =>
                 {
@@ -113,9 +114,9 @@ namespace Dyno.Core.Configuration.AlertConfig
                     // Oil overheat also disables the brake through channels 25 and 3.
                     if (currentState)
                     {
-                        var brakeControlModeChannel = context.Channels[25];
-                        brakeControlModeChannel.SetValue(0);
-                        var brakeSetpointChannel = context.Channels[3];
+                        var brakeControlModeChannel = context.Channels[ValueChannels.BrakeControlMode];
+                        brakeControlModeChannel.SetValue((int)BrakeControlMode.None);
+                        var brakeSetpointChannel = context.Channels[ValueChannels.BrakeSetpoint];
                         brakeSetpointChannel.SetValue(0);
                         actions.Add(brakeControlModeChannel.ChannelValue);
                         actions.Add(brakeSetpointChannel.ChannelValue);

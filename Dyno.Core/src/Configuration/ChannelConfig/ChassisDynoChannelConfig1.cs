@@ -108,7 +108,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             {
                 // The load cell zero voltage is subtracted first, so the calibration table is
                 // looked up with the offset-corrected voltage, not the raw input.
-                var voltage = context.Channels[1002].Value - context.DynoSettings.LoadCell1ZeroVoltage;
+                var voltage = context.Channels[ValueChannels.LoadCell1Input].Value - context.DynoSettings.LoadCell1ZeroVoltage;
                 var torque = Interpolation.Interpolate(context.DynoSettings.LoadCell1Calibration, voltage);
                 channel.SetValue(torque);
             }
@@ -138,14 +138,14 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                     case EngineRpmSource.FrequencyInput:
                         // The frequency input is converted using the configured pulses per engine
                         // revolution.
-                        var engineRpm = DynoMath.CalculateEngineRpm(context.Channels[1009].Value, context.DynoSettings.EngineRpmPulsesPerRev);
+                        var engineRpm = DynoMath.CalculateEngineRpm(context.Channels[ValueChannels.EngineRpmInput].Value, context.DynoSettings.EngineRpmPulsesPerRev);
                         channel.SetValue(engineRpm);
                         break;
                     case EngineRpmSource.CalibratedRatio:
                     case EngineRpmSource.FixedRatio:
                         // Both ratio modes scale road speed (channel 109, km/h) by the configured
                         // ratio. For example, 50 km/h with a ratio of 60 gives 3000 rpm.
-                        var rpm = context.Channels[109].Value * context.DynoSettings.EngineRpmRatio;
+                        var rpm = context.Channels[ValueChannels.Speed].Value * context.DynoSettings.EngineRpmRatio;
                         channel.SetValue(rpm);
                         break;
                 }
@@ -165,7 +165,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
                 // Brake rpm mirrors the filtered roller rpm.
-                var rpm = context.Channels[49].Value;
+                var rpm = context.Channels[ValueChannels.RollerRpm].Value;
                 channel.SetValue(rpm);
             }
         });
@@ -180,7 +180,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 0,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var rpm = context.Channels[49].Value;
+                var rpm = context.Channels[ValueChannels.RollerRpm].Value;
                 var rollerDiameter = context.DynoSettings.RollerDiameter;
 
                 // Road speed comes from the filtered roller rpm and the roller diameter in the
@@ -199,7 +199,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var accel = context.Channels[50].Value;
+                var accel = context.Channels[ValueChannels.Accel].Value;
                 // Acceleration torque uses the dyno and vehicle inertia together, because both are
                 // being accelerated.
                 var inertia = context.DynoSettings.DynoInertia + context.DynoSettings.VehicleInertia;
@@ -218,8 +218,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var torque = context.Channels[110].Value;
-                var rpm = context.Channels[49].Value;
+                var torque = context.Channels[ValueChannels.AccelTorque].Value;
+                var rpm = context.Channels[ValueChannels.RollerRpm].Value;
                 // Power is calculated at the filtered roller rpm, the same rpm used for brake
                 // power.
                 channel.SetValue(DynoMath.CalculatePower(torque, rpm));
@@ -237,8 +237,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var rpm = context.Channels[116].Value;
-                var torque = context.Channels[2].Value;
+                var rpm = context.Channels[ValueChannels.BrakeRpm].Value;
+                var torque = context.Channels[ValueChannels.BrakeTorque].Value;
                 channel.SetValue(DynoMath.CalculatePower(torque, rpm));
             }
         });
@@ -255,7 +255,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
                 // The loss polynomial is evaluated at road speed from channel 109, not at rpm.
-                var speed = context.Channels[109].Value;
+                var speed = context.Channels[ValueChannels.Speed].Value;
 
                 var polynomial = DynoLosses.GetPolynomial();
                 // The polynomial is evaluated in double. The cast back to decimal throws
@@ -276,7 +276,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
                 // As with dyno loss, this polynomial is evaluated at road speed from channel 109.
-                var speed = context.Channels[109].Value;
+                var speed = context.Channels[ValueChannels.Speed].Value;
 
                 var polynomial = DriveLineLosses.GetPolynomial();
                 var loss = polynomial.Evaluate((double)speed);
@@ -294,9 +294,9 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var brakePower = context.Channels[106].Value;
-                var dynoLoss = context.Channels[107].Value;
-                var accelPower = context.Channels[108].Value;
+                var brakePower = context.Channels[ValueChannels.BrakePower].Value;
+                var dynoLoss = context.Channels[ValueChannels.DynoLoss].Value;
+                var accelPower = context.Channels[ValueChannels.AccelPower].Value;
 
                 // Wheel power is absorbed brake power plus dyno losses plus the power spent
                 // accelerating the inertia.
@@ -316,8 +316,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var wheelPower = context.Channels[113].Value;
-                var driveLineLoss = context.Channels[112].Value;
+                var wheelPower = context.Channels[ValueChannels.WheelPower].Value;
+                var driveLineLoss = context.Channels[ValueChannels.DriveLineLoss].Value;
                 // Engine power adds the driveline loss back onto wheel power.
                 channel.SetValue(wheelPower + driveLineLoss);
             }
@@ -338,7 +338,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                     return;
                 }
                 // The control mode is read from channel 25, which is also sent to an output.
-                var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+                var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
                 var disableBrakeOutput = context.SystemState?.DisableBrakeOutput == true;
 
                 // With brake output disabled, torque, percentage, slope and no-mode setpoints go
@@ -372,19 +372,19 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                         channel.SetValue(0);
                         break;
                     case BrakeControlMode.Percentage:
-                        channel.SetValue(context.Channels[24].Value);
+                        channel.SetValue(context.Channels[ValueChannels.RequestedSetpoint].Value);
                         break;
                     case BrakeControlMode.Rpm:
-                        channel.SetValue(context.Channels[45].Value);
+                        channel.SetValue(context.Channels[ValueChannels.RpmSetpoint].Value);
                         break;
                     case BrakeControlMode.Torque:
-                        channel.SetValue(context.Channels[46].Value);
+                        channel.SetValue(context.Channels[ValueChannels.TorqueSetpoint].Value);
                         break;
                     case BrakeControlMode.Speed:
-                        channel.SetValue(context.Channels[47].Value);
+                        channel.SetValue(context.Channels[ValueChannels.SpeedSetpoint].Value);
                         break;
                     case BrakeControlMode.Slope:
-                        channel.SetValue(context.Channels[48].Value);
+                        channel.SetValue(context.Channels[ValueChannels.SlopeSetpoint].Value);
                         break;
                 }
             }
@@ -409,9 +409,9 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 {
                     return;
                 }
-                var requested = context.Channels[24].Value;
+                var requested = context.Channels[ValueChannels.RequestedSetpoint].Value;
 
-                var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+                var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
 
                 if (mode == BrakeControlMode.Rpm)
                 {
@@ -439,9 +439,9 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 {
                     return;
                 }
-                var requested = context.Channels[24].Value;
+                var requested = context.Channels[ValueChannels.RequestedSetpoint].Value;
 
-                var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+                var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
 
                 if (mode == BrakeControlMode.Torque)
                 {
@@ -467,9 +467,9 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 {
                     return;
                 }
-                var requested = context.Channels[24].Value;
+                var requested = context.Channels[ValueChannels.RequestedSetpoint].Value;
 
-                var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+                var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
 
                 if (mode == BrakeControlMode.Speed)
                 {
@@ -496,9 +496,9 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
                 {
                     return;
                 }
-                var requested = context.Channels[24].Value;
+                var requested = context.Channels[ValueChannels.RequestedSetpoint].Value;
 
-                var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+                var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
 
                 if (mode == BrakeControlMode.Slope)
                 {
@@ -521,10 +521,10 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var rpm = context.Channels[1].Value;
+                var rpm = context.Channels[ValueChannels.EngineRPM].Value;
                 // Engine torque is derived from engine power and engine rpm, both calculated
                 // channels.
-                var engineTorque = DynoMath.CalculateTorque(context.Channels[100].Value, rpm);
+                var engineTorque = DynoMath.CalculateTorque(context.Channels[ValueChannels.EnginePower].Value, rpm);
                 channel.SetValue(engineTorque);
             }
         });
@@ -540,8 +540,8 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 1,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var wheelPower = context.Channels[113].Value;
-                var rpm = context.Channels[49].Value;
+                var wheelPower = context.Channels[ValueChannels.WheelPower].Value;
+                var rpm = context.Channels[ValueChannels.RollerRpm].Value;
                 // Wheel torque uses the roller rpm, so it is torque at the roller, not at the
                 // engine.
                 var torque = DynoMath.CalculateTorque(wheelPower, rpm);
@@ -559,7 +559,7 @@ public class ChassisDynoChannelConfig1 : ChannelsConfiguration
             Precision = 3,
             Calculation = (Channel channel, ChannelCalculationContext context) =>
             {
-                var accel = context.Channels[50].Value;
+                var accel = context.Channels[ValueChannels.Accel].Value;
                 // Half the diameter is the radius. Angular acceleration times radius gives linear
                 // acceleration, for example 10 rad/s² with a diameter of 0.5 gives 10 × 0.25 =
                 // 2.5.

@@ -65,7 +65,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         // Brake power is computed from torque (channel 2) and rpm (channel 1). Both are registered
         // below as triggers so a change in either recalculates it.
         Channels.Add(new ChannelConfiguration{ Number = 106, Name = "BrakePower", Units = "kW", Precision=1, Calculation = (channel,context) => {
-            var rpm = context.Channels[1].Value;
+            var rpm = context.Channels[ValueChannels.EngineRPM].Value;
             var torque = context.Channels[2].Value;
             channel.SetValue(DynoMath.CalculatePower(torque, rpm));
         }});
@@ -75,7 +75,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(2, 106);
 
         Channels.Add(new ChannelConfiguration { Number = 107, Name = "DynoLoss", Units = "kW", Precision = 1, Calculation = (channel,context) => {
-            var rpm = context.Channels[1].Value;
+            var rpm = context.Channels[ValueChannels.EngineRPM].Value;
             // The dyno loss is looked up from the loss table at the current rpm.
             var dynoLoss = Interpolation.Interpolate(DynoLosses.GetDynoLossesData(), rpm);
             channel.SetValue(dynoLoss);
@@ -83,8 +83,8 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(1, 107);
 
         Channels.Add(new ChannelConfiguration { Number = 100, Name = "EnginePower", Units = "kW", Precision = 1, Calculation = (channel,context) => {
-             var power = context.Channels[106].Value;
-             var dynoLoss = context.Channels[107].Value;
+             var power = context.Channels[ValueChannels.BrakePower].Value;
+             var dynoLoss = context.Channels[ValueChannels.DynoLoss].Value;
              // Engine power is brake power plus the dyno loss. For example, 100 kW plus 5 kW gives
              // 105 kW.
              channel.SetValue(power+dynoLoss);
@@ -93,14 +93,14 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(107, 100);
 
         Channels.Add(new ChannelConfiguration { Number = 103, Name = "EnginePowerHp", Units = "Hp", Precision = 1, Calculation = (channel,context) => {
-            var power = context.Channels[100].Value;
+            var power = context.Channels[ValueChannels.EnginePower].Value;
             channel.SetValue(DynoMath.ConvertFromKwToHP(power));
         }});
         AddChannelConfiguration(100, 103);
 
         Channels.Add(new ChannelConfiguration{Number = 101, Name = "EECCorrection", Precision = 3, Calculation = (channel,context) => {
-             var ambientAirPressure = context.Channels[5].Value;
-             var ambientAirTemp = context.Channels[4].Value;
+             var ambientAirPressure = context.Channels[ValueChannels.AmbientAirPressure].Value;
+             var ambientAirTemp = context.Channels[ValueChannels.AmbientAirTemp].Value;
              // The correction factor is derived from ambient pressure (channel 5) and ambient
              // temperature (channel 4).
              channel.SetValue(DynoMath.EECCorrectionFactor(ambientAirPressure, ambientAirTemp));
@@ -109,8 +109,8 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(4, 101);
 
         Channels.Add(new ChannelConfiguration { Number = 102, Name = "EECEnginePower", Units = "kW", Precision = 1, Calculation = (channel,context) => {
-             var correctionFactor = context.Channels[101].Value;
-             var power = context.Channels[100].Value;
+             var correctionFactor = context.Channels[ValueChannels.EECCorrection].Value;
+             var power = context.Channels[ValueChannels.EnginePower].Value;
              // Corrected power is engine power times the factor. For example, 105 kW times 1.02
              // gives 107.1 kW.
              channel.SetValue(power*correctionFactor);
@@ -119,7 +119,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(100, 102);
 
         Channels.Add(new ChannelConfiguration { Number = 104, Name = "EECEnginePowerHp", Units = "Hp", Precision = 1, Calculation = (channel,context) => {
-             var power = context.Channels[102].Value;
+             var power = context.Channels[ValueChannels.EECEnginePower].Value;
              channel.SetValue(DynoMath.ConvertFromKwToHP(power));
         }});
         AddChannelConfiguration(102, 104);
@@ -127,9 +127,9 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
 
 
         Channels.Add(new ChannelConfiguration { Number = 45, Name = "RpmSetpoint", Units = "rpm", Precision=0, Calculation = (channel,context) => {
-             var sliderValue = context.Channels[24].Value;
-             var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
-             var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
+             var sliderValue = context.Channels[ValueChannels.RequestedSetpoint].Value;
+             var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
+             var isTestActive = Convert.ToBoolean(context.Channels[ValueChannels.TestActiveOutput].Value);
              // Written only in Rpm mode and while no test is active. Otherwise the channel is not
              // written and keeps its last value.
              if(mode == BrakeControlMode.Rpm && !isTestActive)
@@ -146,9 +146,9 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(502, 45);
 
         Channels.Add(new ChannelConfiguration { Number = 46, Name = "TorqueSetpoint", Units = "Nm", Precision=0, Calculation = (channel,context) => {
-             var sliderValue = context.Channels[24].Value;
-             var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
-             var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
+             var sliderValue = context.Channels[ValueChannels.RequestedSetpoint].Value;
+             var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
+             var isTestActive = Convert.ToBoolean(context.Channels[ValueChannels.TestActiveOutput].Value);
              // Written only in Torque mode and while no test is active. Otherwise the channel
              // keeps its last value.
              if(mode == BrakeControlMode.Torque && !isTestActive)
@@ -164,9 +164,9 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(502, 46);
 
         Channels.Add(new ChannelConfiguration { Number = 47, Name = "SpeedSetpoint", Units = "Km/h", Precision=0, Calculation = (channel,context) => {
-             var sliderValue = context.Channels[24].Value;
-             var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
-             var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
+             var sliderValue = context.Channels[ValueChannels.RequestedSetpoint].Value;
+             var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
+             var isTestActive = Convert.ToBoolean(context.Channels[ValueChannels.TestActiveOutput].Value);
              // Written only in Speed mode and while no test is active. Otherwise the channel keeps
              // its last value.
              if(mode == BrakeControlMode.Speed && !isTestActive)
@@ -181,9 +181,9 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(502, 47);
 
         Channels.Add(new ChannelConfiguration { Number = 48, Name = "SlopeSetpoint", Units = "%", Precision=1, Calculation = (channel,context) => {
-             var sliderValue = context.Channels[24].Value;
-             var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
-             var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
+             var sliderValue = context.Channels[ValueChannels.RequestedSetpoint].Value;
+             var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
+             var isTestActive = Convert.ToBoolean(context.Channels[ValueChannels.TestActiveOutput].Value);
              // Written only in Slope mode and while no test is active. Otherwise the channel keeps
              // its last value.
              if(mode == BrakeControlMode.Slope && !isTestActive)
@@ -198,7 +198,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(502, 48);
 
         Channels.Add(new ChannelConfiguration { Number = 3, Name = "BrakeSetpoint", Precision=1, Calculation = (channel,context) => {
-             var mode = context.Channels[25].Value.GetEnumValue<BrakeControlMode>();
+             var mode = context.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
              // Mode None writes 0. A mode with no case here leaves the channel at its previous
              // value.
              switch (mode)
@@ -207,19 +207,19 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
                     channel.SetValue(0);
                     break;
                 case BrakeControlMode.Percentage:
-                    channel.SetValue(context.Channels[24].Value);
+                    channel.SetValue(context.Channels[ValueChannels.RequestedSetpoint].Value);
                     break;
                 case BrakeControlMode.Rpm:
-                    channel.SetValue(context.Channels[45].Value);
+                    channel.SetValue(context.Channels[ValueChannels.RpmSetpoint].Value);
                     break;
                 case BrakeControlMode.Torque:
-                    channel.SetValue(context.Channels[46].Value);
+                    channel.SetValue(context.Channels[ValueChannels.TorqueSetpoint].Value);
                     break;
                 case BrakeControlMode.Speed:
-                    channel.SetValue(context.Channels[47].Value);
+                    channel.SetValue(context.Channels[ValueChannels.SpeedSetpoint].Value);
                     break;
                 case BrakeControlMode.Slope:
-                    channel.SetValue(context.Channels[48].Value);
+                    channel.SetValue(context.Channels[ValueChannels.SlopeSetpoint].Value);
                     break;
             }
 
@@ -240,12 +240,12 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(201, 3);
 
         Channels.Add(new ChannelConfiguration { Number = 44, Name = "ThrottleOutput", Precision=0, Calculation = (channel,context) => {
-           var isTestActive = Convert.ToBoolean(context.Channels[502].Value);
+           var isTestActive = Convert.ToBoolean(context.Channels[ValueChannels.TestActiveOutput].Value);
            // While a test is active the requested throttle is not passed through, and the output
            // keeps its last value.
            if(!isTestActive)
            {
-                var throttle = context.Channels[43].Value;
+                var throttle = context.Channels[ValueChannels.RequestedThrottle].Value;
                channel.SetValue(throttle);
            }
         } });
@@ -253,8 +253,8 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(502, 44);
 
         Channels.Add(new ChannelConfiguration{ Number = 105, Name = "CoolingFan", Precision=0, Calculation = (channel,context) => {
-            var rpm =  context.Channels[1].Value;
-            var coolantTemp =  context.Channels[6].Value;
+            var rpm =  context.Channels[ValueChannels.EngineRPM].Value;
+            var coolantTemp =  context.Channels[ValueChannels.EngineCoolantTemp].Value;
             // Starts at 50 when rpm is at least 2000, or at 90 at any rpm.
             var turnOn = (rpm >= 2000 && coolantTemp >=50) || (coolantTemp >=90);
             // && binds tighter than ||, so turnOff is true whenever the fan is off (0). The fan
@@ -271,7 +271,7 @@ public class EngineDynoChannelsConfig1 : ChannelsConfiguration
         AddChannelConfiguration(6, 105);
 
         Channels.Add(new ChannelConfiguration{ Number = 201, Name = "BrakeTemperatureAlert", Precision=0, Calculation = (channel,context) => {
-           var brakeTemp = context.Channels[10].Value;
+           var brakeTemp = context.Channels[ValueChannels.BrakeTemp].Value;
            // The current alert state is passed in together with the 250 and 245 limits, so the new
            // state can depend on whether the alert is already on.
            var state = (channel.Value > 0).GetState(brakeTemp, 250, 245);
