@@ -7,8 +7,8 @@ public class CC_ChannelConfig : ChannelsConfiguration
 {
     public void InitializeChannels()
     {
-        // Channel numbers match the constants in ValueChannels, so Speed is 109 and
-        // BrakeControlMode is 25; each number is added once here.
+        // 0, 109 and 25 are the ValueChannels numbers; 2 to 5 are this configuration's own.
+        // Each number is added once here.
         Channels.Add(new ChannelConfiguration { Number = 0, Name = "Time", Units = "s", Precision = 3 });
         // All filtered channels start with exponential smoothing at factor 4 but disabled, so the
         // raw value is shown until a user turns the filter on.
