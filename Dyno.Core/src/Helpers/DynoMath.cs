@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Models;
 using static Dyno.Core.Models.DynoSettings;
 
@@ -87,7 +88,7 @@ public class DynoMath
         // Converts °C to kelvin, with 298 K as the reference; e.g. at 990 hPa and about 25 °C the
         // factor is 1.
         double temp = (double)airTemperature + 273.15;
-        return Convert.ToDecimal(Math.Pow(990.0 / (double)atmosphericPressure, 1.2000000476837158) * Math.Pow(temp / 298.0, 0.6000000238418579));
+        return Convert.ToDecimal(Math.Pow(990.0 / (double)atmosphericPressure, 1.2f) * Math.Pow(temp / 298.0, 0.6f));
     }
 
     /// <summary>
@@ -108,16 +109,15 @@ public class DynoMath
         List<(decimal rpm, decimal losses)> lossesRpm = new();
         foreach (var item in data)
         {
-            decimal rpm = item.Single(x => x.Number == 109).Value;
-            decimal driveAccelTorque = item.Single(x => x.Number == 108).Value;
-            decimal rollerAccelTorque = item.Single(x => x.Number == 107).Value;
-            decimal vehicleAccelTorque = item.Single(x => x.Number == 106).Value;
+            decimal speed = item.Single(x => x.Number == ValueChannels.Speed).Value;
+            decimal accelPower = item.Single(x => x.Number == ValueChannels.AccelPower).Value;
+            decimal dynoLoss = item.Single(x => x.Number == ValueChannels.DynoLoss).Value;
+            decimal brakePower = item.Single(x => x.Number == ValueChannels.BrakePower).Value;
 
-            // Losses are the drive torque magnitude minus the torque spent accelerating the roller
-            // and the vehicle.
-            decimal losses = Math.Abs(driveAccelTorque) - rollerAccelTorque - vehicleAccelTorque;
+            // Losses are the accel power magnitude minus the dyno loss and the brake power.
+            decimal losses = Math.Abs(accelPower) - dynoLoss - brakePower;
 
-            lossesRpm.Add(new(rpm, losses));
+            lossesRpm.Add(new(speed, losses));
         }
 
         lossesRpm = lossesRpm.OrderBy(tuple => tuple.rpm).ToList();

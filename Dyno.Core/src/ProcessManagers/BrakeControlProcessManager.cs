@@ -18,17 +18,17 @@ public class BrakeControlProcessManager
     private readonly IPublisher _publisher;
 	private readonly RealTimeDataService _realTimeDataService;
 
-	private Observable<RealTimeDataUpdated> _realTimDataObservable;
+	private Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
 	public BrakeControlProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService)
     {
         _publisher = publisher;
 		_realTimeDataService = realTimeDataService;
 
-		_realTimDataObservable = new Observable<RealTimeDataUpdated>();
+		_realTimeDataObservable = new Observable<RealTimeDataUpdated>();
 		// Real-time updates are sampled every 250 ms, so the safe return check runs at most about
 		// four times a second.
-		_realTimDataObservable.Sample(TimeSpan.FromMilliseconds(250)).Subscribe(OnRealTimeDataUpdated);
+		_realTimeDataObservable.Sample(TimeSpan.FromMilliseconds(250)).Subscribe(OnRealTimeDataUpdated);
 	}
 
     public void Handle(ChangeBrakeControlMode cmd)
@@ -38,7 +38,7 @@ public class BrakeControlProcessManager
 
 	public void Handle(RealTimeDataUpdated evt)
 	{
-		_realTimDataObservable.Emit(evt);
+		_realTimeDataObservable.Emit(evt);
 	}
 
 	private void OnRealTimeDataUpdated(RealTimeDataUpdated updated)
@@ -68,8 +68,8 @@ public class BrakeControlProcessManager
 			case Models.Enums.BrakeControlMode.Percentage:
 			case Models.Enums.BrakeControlMode.Torque:
 			case Models.Enums.BrakeControlMode.Slope:
-				var targetTorqueValue = _realTimeDataService.Channels[ValueChannels.RequestedSetpoint].Value;
-				safeReturnCompleted = targetTorqueValue == 0; // safe condition reached
+				var requestedSetpointValue = _realTimeDataService.Channels[ValueChannels.RequestedSetpoint].Value;
+				safeReturnCompleted = requestedSetpointValue == 0; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Rpm:
 				var rpmValue = _realTimeDataService.Channels[ValueChannels.EngineRPM].Value;
@@ -79,9 +79,9 @@ public class BrakeControlProcessManager
 				safeReturnCompleted = rpmValue < targetRpmValue; // safe condition reached
 				break;
 			case Models.Enums.BrakeControlMode.Speed:
-				var airSpeedValue = _realTimeDataService.Channels[ValueChannels.Speed].Value;
+				var speedValue = _realTimeDataService.Channels[ValueChannels.Speed].Value;
 				var targetSpeed = _realTimeDataService.Channels[ValueChannels.SpeedSetpoint].Value;
-				safeReturnCompleted = airSpeedValue < targetSpeed; // safe condition reached
+				safeReturnCompleted = speedValue < targetSpeed; // safe condition reached
 				break;
 		}
 		// The flag is rewritten on every check, so it stays set until the condition for the

@@ -76,15 +76,13 @@ public class LossesMeasurementProcessManager
     {
         // Channel 25 holds the current brake control mode. It is saved so it can be restored at
         // stop, because the measurement runs with the brake control mode set to None.
-        _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[25].Value);
+        _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value);
         _realTimeDataService.SetBrakeControlMode(BrakeControlMode.None, _publisher);
         _realTimeDataService.DynoSystemState.TestActive = true;
 
         _inputDataReceivedEvents = new List<InputDataReceived>();
         _testActive = true;
         _testStartTime = DateTime.Now;
-        
-        _realTimeDataService.DynoSystemState.TestActive = true;
         
         _publisher.Publish(new ResetTimeChannel());
         
@@ -114,11 +112,11 @@ public class LossesMeasurementProcessManager
         // The losses are fitted with a cubic polynomial in the table's X values, so the fit needs
         // at least four points; with fewer, nothing is fitted and the losses in use stay. The
         // coefficients are published, but the table is what is applied.
-        double[] rowArr = table.Select(x => (double)x.X).ToArray();
+        double[] xValues = table.Select(x => (double)x.X).ToArray();
         double[] losses = table.Select(x => (double)x.Y).ToArray();
 
         var degree = 3;
-        double[] coefficients = table.Count > degree ? Fit.Polynomial(rowArr, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR) : null;
+        double[] coefficients = table.Count > degree ? Fit.Polynomial(xValues, losses, degree, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR) : null;
 
         if (coefficients != null)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reactive.Linq;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -23,7 +24,7 @@ namespace Dyno.Core.ProcessManagers
         private readonly RealTimeDataService _realTimeDataService;
         private readonly SettingsService _settingsService;
         private readonly ChannelCalculationService _channelCalculationService;
-        Observable<RealTimeDataUpdated> _realTimDataObservable;
+        Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
         private TransientPowerTestStatus _testStatus;
         private DateTime _testStartTime;
@@ -43,10 +44,10 @@ namespace Dyno.Core.ProcessManagers
             _realTimeDataService = realTimeDataService;
             _settingsService = settingsService;
             _channelCalculationService = channelCalculationService;
-            _realTimDataObservable = new Observable<RealTimeDataUpdated>();
+            _realTimeDataObservable = new Observable<RealTimeDataUpdated>();
             // Control runs at most every 200 ms on the latest sampled update, so target steps are
             // computed from wall-clock elapsed time, not from the number of updates.
-            _realTimDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
+            _realTimeDataObservable.Sample(TimeSpan.FromMilliseconds(200)).Subscribe(OnRealTimeDataUpdated);
         }
 
         public void Handle(StartTransientPowerTest cmd)
@@ -59,17 +60,16 @@ namespace Dyno.Core.ProcessManagers
             _brakeControlMode = _settingsService.Settings.TransientTestControlMode;
             // The brake mode active before the test is read here so FinishTest can restore it
             // afterwards.
-            _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[25].Value);
+            _initialBrakeControlMode = DecimalToEnumConverter.GetEnumValue<BrakeControlMode>(_realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value);
             _testStartTime = DateTime.Now;
             // A fresh list is assigned rather than cleared, so a previously published
             // TransientPowerTestFinished keeps its own SourceData.
             _sourceDataReceivedEvents = [];
 
-            var defaultCommandChannel = 3;
             switch (_brakeControlMode)
             {
-                case BrakeControlMode.Rpm: _controlValueChannel = 1; _testSettings = _settingsService.Settings.TransientTestSettingsForRpm; break;
-                case BrakeControlMode.Speed: _controlValueChannel = 109; _testSettings = _settingsService.Settings.TransientTestSettingsForSpeed; break;
+                case BrakeControlMode.Rpm: _controlValueChannel = ValueChannels.EngineRPM; _testSettings = _settingsService.Settings.TransientTestSettingsForRpm; break;
+                case BrakeControlMode.Speed: _controlValueChannel = ValueChannels.Speed; _testSettings = _settingsService.Settings.TransientTestSettingsForSpeed; break;
                 // Only Rpm and Speed are supported; any other configured mode throws before the
                 // status, TestActive or the brake mode are changed.
                 default: throw new ArgumentOutOfRangeException("Unexpected brake control mode in static test settigns");
@@ -87,7 +87,7 @@ namespace Dyno.Core.ProcessManagers
             if (_testSettings.StartAt.HasValue)
             {
                 _startAt = _testSettings.StartAt.Value;
-                _realTimeDataService.SetValueChannel(defaultCommandChannel, _startAt ,_publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _startAt ,_publisher);
             }
             else
             {
@@ -126,7 +126,6 @@ namespace Dyno.Core.ProcessManagers
             
             // store read event
             _sourceDataReceivedEvents.Add(evt);
-            return;
 
         }
 
@@ -135,7 +134,7 @@ namespace Dyno.Core.ProcessManagers
             // Updates are only pushed into the sampler while a test runs; the sampled handler
             // checks the status again because it may fire after the test ended.
             if (_testStatus == TransientPowerTestStatus.InActive) { return; }
-            _realTimDataObservable.Emit(evt);
+            _realTimeDataObservable.Emit(evt);
         }
 
 
@@ -145,10 +144,10 @@ namespace Dyno.Core.ProcessManagers
             if (_testStatus == TransientPowerTestStatus.WaitingForStartSpeed)
             {
                 // Read from the snapshot of all channels, as an update holds only the channels it changed.
-                var speed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
-                if (speed >= _testSettings.StartAt)
+                var controlValue = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == _controlValueChannel).Value;
+                if (controlValue >= _testSettings.StartAt)
                 {
-                    StartSweep(speed);
+                    StartSweep(controlValue);
                     _publisher.Publish(new TransientPowerTestUpdated { StatusMessage = "Measurement started" });
 
                 }
@@ -165,18 +164,18 @@ namespace Dyno.Core.ProcessManagers
                 }
                 else
                 {
-                    var secondsElapsed = DateTime.Now - _measurementStartedAt;
+                    var elapsed = DateTime.Now - _measurementStartedAt;
                     // Target = start + rate * elapsed, rounded to whole units, e.g. 2000 +
                     // round(200 * 3.4) = 2680, then capped at StopAt.
-                    var targetValue = _startAt + Math.Round(_sweepRate * (decimal)secondsElapsed.TotalSeconds, 0);
+                    var targetValue = _startAt + Math.Round(_sweepRate * (decimal)elapsed.TotalSeconds, 0);
                     targetValue = targetValue > _testSettings.StopAt ? _testSettings.StopAt : targetValue;
-                    _realTimeDataService.SetValueChannel(3, targetValue, _publisher);
+                    _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, targetValue, _publisher);
                 }
             }
             if (_testStatus == TransientPowerTestStatus.BrakeAfterTest)
             {
                 // Auto brake ends on channel 109 whichever control mode was used for the sweep.
-                var currentSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
+                var currentSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == ValueChannels.Speed).Value;
                 if (currentSpeed <= _testSettings.AutoBrakeEndSpeed)
                 {
                     FinishTest();
@@ -187,11 +186,11 @@ namespace Dyno.Core.ProcessManagers
                     // % over 5 s gives 12 % per second, capped at AutoBrakePercentage. An
                     // AutoBrakeRampTime of zero throws.
                     var rampSpeed = (decimal)_testSettings.AutoBrakePercentage / _testSettings.AutoBrakeRampTime;
-                    var secondsElapsed = DateTime.Now - _measurementEndedAt;
+                    var elapsed = DateTime.Now - _measurementEndedAt;
                     
-                    var brakePercentage = Math.Round(rampSpeed * (decimal)secondsElapsed.TotalSeconds, 0);
+                    var brakePercentage = Math.Round(rampSpeed * (decimal)elapsed.TotalSeconds, 0);
                     brakePercentage = brakePercentage > _testSettings.AutoBrakePercentage ? _testSettings.AutoBrakePercentage : brakePercentage;
-                    _realTimeDataService.SetValueChannel(3, brakePercentage, _publisher);
+                    _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, brakePercentage, _publisher);
                 }   
             }
 
@@ -204,7 +203,7 @@ namespace Dyno.Core.ProcessManagers
             // When StartAt is set, the ramp starts from StartAt even if the reading that triggered
             // it is higher.
             _startAt = _testSettings.StartAt ?? controlValue;
-            _realTimeDataService.SetValueChannel(3, _startAt, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _startAt, _publisher);
         }
 
         void EndMeasurement()
@@ -216,7 +215,7 @@ namespace Dyno.Core.ProcessManagers
                 // The switch to percentage mode and 0 % comes first, so the ramp in
                 // OnRealTimeDataUpdated starts from zero braking.
                 _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-                _realTimeDataService.SetValueChannel(3, 0, _publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, 0, _publisher);
                 _publisher.Publish(new TransientPowerTestUpdated { Status = TransientPowerTestStatus.BrakeAfterTest, StatusMessage = "Measurement done, Auto brake active", InstructionMessage = "Release throttle" });
             }
             else

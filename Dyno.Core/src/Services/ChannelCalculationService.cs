@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing.Events;
 using Dyno.Core.Models;
 
@@ -52,12 +53,12 @@ public class ChannelCalculationService
 
         // Iterates over a copy because linked channels are appended to updatedChannels inside the
         // loop; only one level of linking is followed, a linked channel's own link is not.
-        foreach (var valueChannelConfig in updatedChannels.ToList())
+        foreach (var updatedChannel in updatedChannels.ToList())
         {
-            if (_channelConfigurationService.TryGetLinkedValueChannel(valueChannelConfig.Number, out int linkedChannelNumber))
+            if (_channelConfigurationService.TryGetLinkedValueChannel(updatedChannel.Number, out int linkedChannelNumber))
             {
                 var channel = context.Channels[linkedChannelNumber];
-                channel.SetValue(valueChannelConfig.Value, valueChannelConfig.Timestamp);
+                channel.SetValue(updatedChannel.Value, updatedChannel.Timestamp);
 
                 updatedChannels.Add(channel.ChannelValue);
             }
@@ -98,7 +99,7 @@ public class ChannelCalculationService
         // update time channel 0
         // shall be used in calculated channels which are sample individual
         // time has elapsed since sample start timestamp, in seconds
-        var timeChannel = channels[0];
+        var timeChannel = channels[ValueChannels.Time];
         var rawValue = (timestamp - sampleStartTimestamp).TotalSeconds;
         timeChannel.SetValue((decimal)rawValue, timestamp);
     }
@@ -139,9 +140,9 @@ public class ChannelCalculationService
                     if (!updatedChannels.Any(x => x.Number == channel))
                     {
                         var sourceChannelsForCalculatedChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(channel);
-                        var go = sourceChannelsForCalculatedChannel.All(x => !pendingChannels.Contains(x));
+                        var sourcesReady = sourceChannelsForCalculatedChannel.All(x => !pendingChannels.Contains(x));
 
-                        if (go)
+                        if (sourcesReady)
                         {
                             calculatedChannelsToCalc.Add(channel);
                             // Records this source's timestamp for every channel linked to it,
@@ -163,8 +164,7 @@ public class ChannelCalculationService
         {
             var calculatedChannel = context.Channels[calculatedChannelNumber];
 
-            var currentValue = calculatedChannel.Value;
-            // The calculation stores its result on the channel itself; currentValue is not used here.
+            // The calculation stores its result on the channel itself.
             calculatedChannel.Calculation(calculatedChannel, context);
 
             // A calculated value takes the newest timestamp among the sources that triggered it.
@@ -224,10 +224,10 @@ public class ChannelCalculationService
     /// </summary>
     private ChannelCalculationsResult? CalculateFromSourceEvent(SourceDataEventReceived evt, ChannelCalculationContext context, DateTime sampleStartTimestamp)
     {
-        ChannelCalculationsResult? csvChannelValues = null;
+        ChannelCalculationsResult? result = null;
         if (evt.InputDataReceived != null)
         {
-            csvChannelValues = UpdateChannels(context,
+            result = UpdateChannels(context,
                                            [evt.InputDataReceived],
                                            sampleStartTimestamp);
         }
@@ -240,7 +240,7 @@ public class ChannelCalculationService
             }
         }
 
-        return csvChannelValues;
+        return result;
     }
 
     public List<List<ChannelValue>> CalculateFromSourceEvents(IEnumerable<SourceDataEventReceived> sourceEvents)
@@ -273,7 +273,7 @@ public class ChannelCalculationService
     /// </summary>
     public List<List<ChannelValue>> ResetTimeChannel(List<List<ChannelValue>> channelValues)
     {
-        Func<ChannelValue, bool> timeChannelSelector = (x) => x.Number == 0;
+        Func<ChannelValue, bool> timeChannelSelector = (x) => x.Number == ValueChannels.Time;
 
         channelValues = channelValues.OrderBy(x => x.Single(timeChannelSelector).Value).ToList();
         decimal offset = 0;

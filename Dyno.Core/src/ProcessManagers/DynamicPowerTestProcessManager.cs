@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -15,7 +16,7 @@ namespace Dyno.Core.ProcessManagers;
 /// Runs a dynamic power test: InActive, optionally WaitingForStartSpeed, MeasurementActive,
 /// optionally BrakeAfterTest, then back to InActive.
 /// </summary>
-public class DynamicPowerTestProcesManager
+public class DynamicPowerTestProcessManager
 {
     private readonly IPublisher _publisher;
     private readonly RealTimeDataService _realTimeDataService;
@@ -23,12 +24,12 @@ public class DynamicPowerTestProcesManager
     private readonly ChannelConfigurationService _channelConfigurationService;
     private readonly ChannelCalculationService _channelCalculationService;
 
-    private Observable<RealTimeDataUpdated> _realTimDataObservable;
+    private Observable<RealTimeDataUpdated> _realTimeDataObservable;
 
     private DynamicPowerTestStatus _testStatus = DynamicPowerTestStatus.InActive;
     private DateTime _testStartTime;
     private DateTime _autoBrakeStartedAt;
-    private int _autoBrakeStartPrecentage;
+    private int _autoBrakeStartPercentage;
 
     private DynamicTestSettings? _testSettings;
     private BrakeControlMode _initialBrakeControlMode;
@@ -38,7 +39,7 @@ public class DynamicPowerTestProcesManager
 
     private List<SourceDataEventReceived> _sourceDataReceivedEvents = new();
 
-    public DynamicPowerTestProcesManager(IPublisher publisher, RealTimeDataService realTimeDataService,
+    public DynamicPowerTestProcessManager(IPublisher publisher, RealTimeDataService realTimeDataService,
         SettingsService settingsService, ChannelConfigurationService channelConfigurationService,
         ChannelCalculationService channelCalculationService)
     {
@@ -48,9 +49,9 @@ public class DynamicPowerTestProcesManager
         _channelConfigurationService = channelConfigurationService;
         _channelCalculationService = channelCalculationService;
 
-        _realTimDataObservable = new Observable<RealTimeDataUpdated>();
+        _realTimeDataObservable = new Observable<RealTimeDataUpdated>();
         // Stop and auto brake checks run on a 200 ms sample of updates, not on every update.
-        _realTimDataObservable
+        _realTimeDataObservable
             .Sample(TimeSpan.FromMilliseconds(200))
             .Subscribe(OnRealTimeDataUpdated);
     }
@@ -65,17 +66,17 @@ public class DynamicPowerTestProcesManager
         _testSettings = _settingsService.Settings.DynamicTestSettings;
         // Channel 25 holds the brake control mode, saved so it can be restored when the test
         // finishes.
-        _initialBrakeControlMode = (_realTimeDataService.Channels[25].Value).GetEnumValue<BrakeControlMode>();
+        _initialBrakeControlMode = _realTimeDataService.Channels[ValueChannels.BrakeControlMode].Value.GetEnumValue<BrakeControlMode>();
         switch (_testSettings.SpeedType)
         {
             case SpeedType.Speed:
                 // Channel 109 is also read as the actual speed during auto braking.
-                _controlValueChannel = 109;
+                _controlValueChannel = ValueChannels.Speed;
                 _startAtValue = _testSettings.StartAtSpeed;
                 _stopAtValue = _testSettings.StopAtSpeed;
                 break;
             case SpeedType.Rpm:
-                _controlValueChannel = 1;
+                _controlValueChannel = ValueChannels.EngineRPM;
                 _startAtValue = _testSettings.StartAtRpm;
                 _stopAtValue = _testSettings.StopAtRpm;
                 break;
@@ -93,7 +94,7 @@ public class DynamicPowerTestProcesManager
         {
             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
             // Channel 3 takes the brake setpoint in percentage mode.
-            _realTimeDataService.SetValueChannel(3, _testSettings.BrakePercentage, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _testSettings.BrakePercentage, _publisher);
         }
         else
         {
@@ -167,7 +168,7 @@ public class DynamicPowerTestProcesManager
 
         // Emitted after the start check so a measurement that just started is also seen by the
         // sampled logic.
-        _realTimDataObservable.Emit(evt);
+        _realTimeDataObservable.Emit(evt);
     }
 
     private void StartMeasurement()
@@ -198,7 +199,7 @@ public class DynamicPowerTestProcesManager
 
         if (_testStatus == DynamicPowerTestStatus.BrakeAfterTest)
         {
-            var currentActualSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == 109).Value;
+            var currentActualSpeed = realTimeDataUpdated.ChannelsSnapshot.Single(x => x.Number == ValueChannels.Speed).Value;
             if (currentActualSpeed <= _testSettings.AutoBrakeEndSpeed)
             {
                 FinishTest();
@@ -209,10 +210,10 @@ public class DynamicPowerTestProcesManager
                 // AutoBrakeRampTime per second; e.g. 60 % over 10 s from 20 % gives 20 + 6 × 4 =
                 // 44 % after 4 s, capped at 60 %.
                 var step = (decimal)_testSettings.AutoBrakePercentage / _testSettings.AutoBrakeRampTime;
-                var elapsedSeconds = DateTime.Now - _autoBrakeStartedAt;
-                var newSetpoint = _autoBrakeStartPrecentage + Math.Round(step * (decimal)elapsedSeconds.TotalSeconds, 0);
+                var elapsed = DateTime.Now - _autoBrakeStartedAt;
+                var newSetpoint = _autoBrakeStartPercentage + Math.Round(step * (decimal)elapsed.TotalSeconds, 0);
                 newSetpoint = Decimal.Min(newSetpoint, _testSettings.AutoBrakePercentage);
-                _realTimeDataService.SetValueChannel(3, newSetpoint, _publisher);
+                _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, newSetpoint, _publisher);
             }
         }
     }
@@ -224,10 +225,10 @@ public class DynamicPowerTestProcesManager
             _autoBrakeStartedAt = DateTime.Now;
             // Starts from the lower of the test brake and the auto brake target so the ramp never
             // begins above its target.
-            _autoBrakeStartPrecentage = Int32.Min(_testSettings.BrakePercentage, _testSettings.AutoBrakePercentage);
+            _autoBrakeStartPercentage = Int32.Min(_testSettings.BrakePercentage, _testSettings.AutoBrakePercentage);
             _testStatus = DynamicPowerTestStatus.BrakeAfterTest; 
             _realTimeDataService.SetBrakeControlMode(BrakeControlMode.Percentage, _publisher);
-            _realTimeDataService.SetValueChannel(3, _autoBrakeStartPrecentage, _publisher);
+            _realTimeDataService.SetValueChannel(ValueChannels.BrakeSetpoint, _autoBrakeStartPercentage, _publisher);
             _publisher.Publish(new DynamicPowerTestUpdated
             {
                 Status = DynamicPowerTestStatus.BrakeAfterTest,
@@ -268,7 +269,6 @@ public class DynamicPowerTestProcesManager
             return [];
         }
 
-        var resultData = _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
-        return resultData;
+        return _channelCalculationService.CalculateFromSourceEvents(_sourceDataReceivedEvents);
     }
 }
