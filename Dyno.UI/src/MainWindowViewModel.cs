@@ -41,7 +41,7 @@ namespace Dyno.UI
         [ObservableProperty]
         private bool _showModal;
         private SettingsService _settingsService;
-        private IWindowPlacementService _windowPlacement;
+        private IWindowPlacementService _windowPlacementService;
         private IApplicationService _applicationService;
 
         public WindowPlacement WindowPlacement { get; set; }
@@ -69,10 +69,10 @@ namespace Dyno.UI
             NavBarViewModel = new NavBarViewModel(_applicationService);
 
             _settingsService = _serviceProvider.GetRequiredService<SettingsService>();
-            _windowPlacement = serviceProvider.GetRequiredService<IWindowPlacementService>();
+            _windowPlacementService = serviceProvider.GetRequiredService<IWindowPlacementService>();
             // Placement is loaded under the fixed Id "main", so only one main window placement is
             // ever stored.
-            WindowPlacement = _windowPlacement.GetWindowPlacement(Id);
+            WindowPlacement = _windowPlacementService.GetWindowPlacement(Id);
             // Falls back to false when the "ShowFps" setting is absent.
             ShowFPS = _settingsService.GetApplicationSetting<bool>("ShowFps", false);
         }
@@ -109,7 +109,7 @@ namespace Dyno.UI
 
         public void StoreWindowPlacement()
         {
-            _windowPlacement.StoreWindowPlacement(Id, WindowPlacement);
+            _windowPlacementService.StoreWindowPlacement(Id, WindowPlacement);
         }
 
         /// <summary>

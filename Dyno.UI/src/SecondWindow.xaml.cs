@@ -31,17 +31,17 @@ namespace Dyno.UI
             base.OnSourceInitialized(e);
             try
             {
-                var viewModel = (DataContext as SecondWindowViewModel).WindowPlacement;
-                if (viewModel.flags == 1)
+                var previousPlacement = (DataContext as SecondWindowViewModel).WindowPlacement;
+                if (previousPlacement.flags == 1)
                 {
                     // The native call requires length set to the struct size before it accepts the
                     // data.
-                    viewModel.length = Marshal.SizeOf(typeof(WindowPlacement));
-                    viewModel.flags = 0;
+                    previousPlacement.length = Marshal.SizeOf(typeof(WindowPlacement));
+                    previousPlacement.flags = 0;
                     // A window saved while minimized is restored as normal so it does not reopen
                     // hidden on the taskbar.
-                    viewModel.showCmd = (viewModel.showCmd == SwShowminimized ? SwShownormal : viewModel.showCmd);
-                    SetWindowPlacement(new WindowInteropHelper(this).Handle, ref viewModel);
+                    previousPlacement.showCmd = (previousPlacement.showCmd == SwShowminimized ? SwShownormal : previousPlacement.showCmd);
+                    SetWindowPlacement(new WindowInteropHelper(this).Handle, ref previousPlacement);
                 }
                 else
                     WindowState = WindowState.Maximized;

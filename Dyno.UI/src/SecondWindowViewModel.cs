@@ -11,7 +11,7 @@ namespace Dyno.UI
     {
         [ObservableProperty]
         private object _activeView;
-        private IWindowPlacementService _windowPlacement;
+        private IWindowPlacementService _windowPlacementService;
         public string Id { get; set; }
         public WindowPlacement WindowPlacement { get; set; }
 
@@ -24,15 +24,15 @@ namespace Dyno.UI
             Id = id;
             if (useWindowPlacement)
             {
-                _windowPlacement = serviceProvider.GetRequiredService<IWindowPlacementService>();
-                WindowPlacement = _windowPlacement.GetWindowPlacement(Id);
+                _windowPlacementService = serviceProvider.GetRequiredService<IWindowPlacementService>();
+                WindowPlacement = _windowPlacementService.GetWindowPlacement(Id);
             }
         }
 
         public void StoreWindowPlacement()
         {
-            if (_windowPlacement != null)
-                _windowPlacement.StoreWindowPlacement(Id, WindowPlacement);
+            if (_windowPlacementService != null)
+                _windowPlacementService.StoreWindowPlacement(Id, WindowPlacement);
         }
 
         /// <summary>

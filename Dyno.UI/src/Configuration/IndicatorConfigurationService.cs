@@ -104,7 +104,7 @@ public class IndicatorConfigurationService
         // default.
         int maxSpeed = 300;
         int maxRpm = 8000;
-        int maxCylinderHeadTemp = 250;
+        int maxTorqueAndPower = 250;
         int minWaterTemp = 40;
         int maxWaterTemp = 120;
         int minOilTemp = 50;
@@ -676,7 +676,7 @@ public class IndicatorConfigurationService
                     {
                         Number = 102,
                         ChannelNumber = 115,
-                        MaxValue = maxCylinderHeadTemp,
+                        MaxValue = maxTorqueAndPower,
                         NumberOfMajorTicks = 6,
                     },
                     new IndicatorConfiguration
@@ -700,7 +700,7 @@ public class IndicatorConfigurationService
                     {
                         Number = 105,
                         ChannelNumber = 100,
-                        MaxValue = maxCylinderHeadTemp,
+                        MaxValue = maxTorqueAndPower,
                         NumberOfMajorTicks = 6,
                     },
                     new IndicatorConfiguration

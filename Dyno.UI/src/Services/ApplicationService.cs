@@ -32,7 +32,7 @@ public class ApplicationService : IApplicationService
 
     private HomeViewModel? _homeViewModel = null;
     private SettingsViewModel? _settingsViewModel = null;
-    private RealTimeViewModel? _realtimeViewModel = null;
+    private RealTimeViewModel? _realTimeViewModel = null;
     private SecondRealTimeViewModel? _secondRealTimeViewModel = null;
     private RunResultViewModel? _runResultViewModel = null;
     private DatabaseViewModel? _databaseViewModel = null;
@@ -45,7 +45,7 @@ public class ApplicationService : IApplicationService
     private SecondWindowViewModel? _livePlotWindowViewModel = null;
     private IndicatorConfigurationService? _indicatorConfigurationService = null;
     private PathsConfiguration _pathsConfiguration = null!;
-    private ChartConfigurationService _chartConfiguration = null!;
+    private ChartConfigurationService _chartConfigurationService = null!;
 
     private readonly IServiceProvider _serviceProvider;
     private readonly SettingsService _settingsService;
@@ -100,17 +100,17 @@ public class ApplicationService : IApplicationService
         }
 
         var helpInfoService = _serviceProvider.GetRequiredService<HelpInfoService>();
-        var helpfilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "helpInfo.json");
-        helpInfoService.Load(helpfilePath);
+        var helpFilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "helpInfo.json");
+        helpInfoService.Load(helpFilePath);
 
         _indicatorConfigurationService = _serviceProvider.GetRequiredService<IndicatorConfigurationService>();
         var mappingsPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "indicatorMappings.json");
         _indicatorConfigurationService.Init(mappingsPath, _pathsConfiguration.ConfigurationBackupFolderPath);
         _indicatorConfigurationService.Load();
 
-        _chartConfiguration = _serviceProvider.GetRequiredService<ChartConfigurationService>();
+        _chartConfigurationService = _serviceProvider.GetRequiredService<ChartConfigurationService>();
         var chartConfigPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "chartConfiguration.json");
-        _chartConfiguration.Init(chartConfigPath, _pathsConfiguration.ConfigurationBackupFolderPath);
+        _chartConfigurationService.Init(chartConfigPath, _pathsConfiguration.ConfigurationBackupFolderPath);
 
         _settingsService.InitSettings(_pathsConfiguration);
 
@@ -146,7 +146,7 @@ public class ApplicationService : IApplicationService
         {
             _homeViewModel = _serviceProvider.GetRequiredService<HomeViewModel>();
             _settingsViewModel = _serviceProvider.GetRequiredService<SettingsViewModel>();
-            _realtimeViewModel = _serviceProvider.GetRequiredService<RealTimeViewModel>();
+            _realTimeViewModel = _serviceProvider.GetRequiredService<RealTimeViewModel>();
             _secondRealTimeViewModel = _serviceProvider.GetRequiredService<SecondRealTimeViewModel>();
             _runResultViewModel = _serviceProvider.GetRequiredService<RunResultViewModel>();
             _databaseViewModel = _serviceProvider.GetRequiredService<DatabaseViewModel>();
@@ -198,13 +198,13 @@ public class ApplicationService : IApplicationService
 
                 // The real-time view can refuse navigation; the method then returns before the
                 // event fires, and the still-shown view is activated again after DeactivateAll.
-                if(!_realtimeViewModel!.OnNavigating(param))
+                if(!_realTimeViewModel!.OnNavigating(param))
                 {
                     ActiveView.Active = true;
                     return;
                 }
-                ActiveView = _realtimeViewModel;
-                _realtimeViewModel.Active = true;
+                ActiveView = _realTimeViewModel;
+                _realTimeViewModel.Active = true;
                 break;
             case "runresult":
                 ActiveView = _runResultViewModel!;
@@ -288,7 +288,7 @@ public class ApplicationService : IApplicationService
     {
         _homeViewModel!.Active = false;
         _settingsViewModel!.Active = false;
-        _realtimeViewModel!.Active = false;
+        _realTimeViewModel!.Active = false;
         _runResultViewModel!.Active = false;
         _databaseViewModel!.Active = false;
         _chartViewerViewModel!.Active = false;
@@ -324,7 +324,7 @@ public class ApplicationService : IApplicationService
         var viewType = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView", "1");
         // int.Parse throws on a value that is not a number, so a bad setting stops navigation or
         // settings apply.
-        _realtimeViewModel?.ViewType = int.Parse(viewType);
+        _realTimeViewModel?.ViewType = int.Parse(viewType);
 
         var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
         var viewType2 = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView2", "1");
