@@ -25,8 +25,6 @@ public partial class App : Application
     {
         base.OnStartup(e);
 
-        var tmpTier = RenderCapability.Tier;
-
         // Registered before the try block so that any later exception reaching the dispatcher also
         // ends in a message box and shutdown.
         Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;

@@ -77,7 +77,7 @@ public class ChartConfigurationService
     /// </summary>
     public ChartConfiguration Default()
     {
-        var configuration = new ChartConfiguration
+        return new ChartConfiguration
         {
             SelectedSet = "Power",
             // The colours runs get, in this order, when they are loaded into the chart viewer.
@@ -313,7 +313,5 @@ public class ChartConfigurationService
                 }
             }
         };
-
-        return configuration;
     }
 }

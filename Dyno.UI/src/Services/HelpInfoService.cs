@@ -59,9 +59,8 @@ public class HelpInfoService
         else
         {
             var json = File.ReadAllText(filePath);
-            var tmp = JsonSerializer.Deserialize<List<HelpInfo>>(json);
             // A JSON "null" file gives null here, and the Count check below then throws.
-            _helpInfos = tmp!;
+            _helpInfos = JsonSerializer.Deserialize<List<HelpInfo>>(json)!;
             if(_helpInfos.Count < Default().Count)
             {
                 _helpInfos = Default();
@@ -72,8 +71,7 @@ public class HelpInfoService
 
     public void Store(string filePath)
     {
-        var data = _helpInfos;
-        var json = JsonSerializer.Serialize(data, new JsonSerializerOptions { WriteIndented = true });
+        var json = JsonSerializer.Serialize(_helpInfos, new JsonSerializerOptions { WriteIndented = true });
         File.WriteAllText(filePath, json);
     }
 

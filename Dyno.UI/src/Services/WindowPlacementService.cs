@@ -21,7 +21,7 @@ public class WindowPlacementService : IWindowPlacementService
     {
         prefix = prefix.ToLower();
 
-        var windowPlacement = new WindowPlacement()
+        return new WindowPlacement()
         {
             flags = _settingsService.GetApplicationSetting(prefix + "_f", 0),
             showCmd = _settingsService.GetApplicationSetting(prefix + "_sc", 0),
@@ -33,8 +33,6 @@ public class WindowPlacementService : IWindowPlacementService
                 _settingsService.GetApplicationSetting(prefix + "_np_r", 0),
                 _settingsService.GetApplicationSetting(prefix + "_np_b", 0))
         };
-
-        return windowPlacement;
     }
 
     public void StoreWindowPlacement(string prefix, WindowPlacement windowPlacement)
