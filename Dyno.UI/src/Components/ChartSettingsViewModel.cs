@@ -4,6 +4,7 @@ using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Dyno.UI.Configuration;
+using Dyno.Core.Configuration;
 using Dyno.Core.Models;
 using Dyno.Core.Services;
 using Dyno.UI.Models;
@@ -94,9 +95,9 @@ public partial class ChartSettingsViewModel : ChangeTrackingViewModel
         MainChannelsChartProperties.FullPropertiesMode = true;
         MainChannelsChartProperties.Channels = Channels;
         // The X axis choice is limited to channels 109, 1 and 0.
-        MainChannelsChartProperties.XChannels = _channelConfigurationService.ChannelsConfiguration.Channels.Where(x => x.Number == 109 || x.Number == 1 || x.Number == 0).OrderBy(x => x.Name).ToList();
+        MainChannelsChartProperties.XChannels = _channelConfigurationService.ChannelsConfiguration.Channels.Where(x => x.Number == ValueChannels.Speed || x.Number == ValueChannels.EngineRPM || x.Number == ValueChannels.Time).OrderBy(x => x.Name).ToList();
         // Single throws if channel 109 is missing or appears more than once.
-        MainChannelsChartProperties.SelectedXAxisChannel = MainChannelsChartProperties.XChannels.Single(x => x.Number == 109);
+        MainChannelsChartProperties.SelectedXAxisChannel = MainChannelsChartProperties.XChannels.Single(x => x.Number == ValueChannels.Speed);
         MainChannelsChartProperties.RunLinePatterns = ChartLineConfiguration.DefaultChartLinePatterns;
         MainChannelsChartProperties.YAxesConfiguration = new ObservableCollection<ChartViewerViewModel.ChartYAxisConfiguration>
         {

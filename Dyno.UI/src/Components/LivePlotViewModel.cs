@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Models.Enums;
@@ -17,7 +18,7 @@ namespace Dyno.UI.Components;
 public partial class LivePlotViewModel : IndicatorsPanelViewModel
 {
     private const int PlottedSeconds = 30;
-    private static readonly (int Channel, Color Color)[] _plottedChannels = [(109, Colors.Yellow), (100, Colors.Red)];
+    private static readonly (int Channel, Color Color)[] _plottedChannels = [(ValueChannels.Speed, Colors.Yellow), (ValueChannels.EnginePower, Colors.Red)];
 
     public LivePlotViewModel()
     {
@@ -38,7 +39,7 @@ public partial class LivePlotViewModel : IndicatorsPanelViewModel
 
     protected override void OnChannelsUpdated(UpdateUiChannels evt)
     {
-        if (evt.UpdateRate != PresentationUpdateRate.Normal || !evt.Dictionary.TryGetValue(0, out var timeValue))
+        if (evt.UpdateRate != PresentationUpdateRate.Normal || !evt.Dictionary.TryGetValue(ValueChannels.Time, out var timeValue))
         {
             return;
         }

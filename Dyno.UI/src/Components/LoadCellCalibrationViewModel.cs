@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -167,8 +168,8 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
 
         // The load-cell input is the channel the torque channel 2 is calculated from, or linked to.
         var configuration = _channelConfigurationService.ChannelsConfiguration;
-        _voltageChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(2)
-            .Concat(configuration.ValueChannelConfiguration.Where(x => x.Value == 2).Select(x => x.Key)).FirstOrDefault();
+        _voltageChannel = _channelConfigurationService.GetSourceChannelsForCalculatedChannel(ValueChannels.BrakeTorque)
+            .Concat(configuration.ValueChannelConfiguration.Where(x => x.Value == ValueChannels.BrakeTorque).Select(x => x.Key)).FirstOrDefault();
 
         // Loads values before drawing, because DrawCharts reads CurrentZeroVoltage and the
         // calibration settings.
@@ -304,7 +305,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     {
         SetLoadCellZeroVoltage cmd = new()
         {
-            ChannelNumber = 2
+            ChannelNumber = ValueChannels.BrakeTorque
         };
 
         _messageBus.Publish(cmd);
@@ -500,7 +501,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
         // Single throws if the update holds no channel with this number, or more than one.
         LoadCellVoltage = cmd.ChannelValues.Single(x => x.Number == _voltageChannel);
         // Torque is always read from channel 2, regardless of _voltageChannel.
-        TorqueValue = cmd.ChannelValues.Single(x => x.Number == 2);
+        TorqueValue = cmd.ChannelValues.Single(x => x.Number == ValueChannels.BrakeTorque);
         // Reloads the latest calibration and verification from the repository on every channel
         // update, then redraws both charts.
         GetCurrentCalibrationValues();

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Models;
@@ -69,8 +70,8 @@ public partial class RpmCalibrationViewModel : ViewModelBase
     private void OnUpdateUiChannels(UpdateUiChannels cmd)
     {
         // Single throws if channel 1 or channel 109 is absent or appears twice in an update.
-        Rpm = cmd.ChannelValues.Single(x => x.Number == 1);
-        Speed = cmd.ChannelValues.Single(x => x.Number == 109);
+        Rpm = cmd.ChannelValues.Single(x => x.Number == ValueChannels.EngineRPM);
+        Speed = cmd.ChannelValues.Single(x => x.Number == ValueChannels.Speed);
         // A calibration stores its ratio in the settings; this shows it once it is there.
         EngineRpmRatio = _settingsService.Settings.EngineRpmRatio;
     }

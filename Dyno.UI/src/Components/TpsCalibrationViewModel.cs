@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Models;
@@ -49,7 +50,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
         _messageBus.RegisterHandler<UpdateUiChannels>(OnUpdateUiChannels, this);
         // Single throws when channel 26 is missing, so the null check below never sees a null.
         var tpsChannelConfiguration = _channelConfigurationService.ChannelsConfiguration.Channels
-            .Single(x => x.Number == 26);
+            .Single(x => x.Number == ValueChannels.ThrottlePositionSensor);
         if (tpsChannelConfiguration != null)
         {
             Gain = tpsChannelConfiguration.AnalogGain;
@@ -57,7 +58,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
             // Finds the raw input channel mapped to channel 26; its live voltage is what gets
             // recorded at each point.
             _inputChannelNumber = _channelConfigurationService.ChannelsConfiguration.ValueChannelConfiguration
-                .Where(x => x.Value == 26)
+                .Where(x => x.Value == ValueChannels.ThrottlePositionSensor)
                 .Single().Key;
         }
     }
@@ -103,7 +104,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
                 // Gain scales the voltage span to 100 percent: zero at 0.5 V and full at 4.5 V
                 // give 100 / 4.0 = 25.00.
                 Gain = Math.Round(100 / (tpsVoltage - ZeroVoltage), 2);               
-                _channelConfigurationService.UpdateChannelAnalogCalibration(26,
+                _channelConfigurationService.UpdateChannelAnalogCalibration(ValueChannels.ThrottlePositionSensor,
                     ZeroVoltage, Gain);
                 // FullThrottleRecorded is overwritten by Inactive a few lines below, so the wizard
                 // ends in Inactive and Next is disabled.
@@ -132,7 +133,7 @@ public partial class TpsCalibrationViewModel : ViewModelBase
         // Takes the latest live voltage; Voltage stays null until the first channel update
         // arrives.
         ZeroVoltage = Voltage.Value;
-        _channelConfigurationService.UpdateChannelAnalogZeroVoltage(26, ZeroVoltage);
+        _channelConfigurationService.UpdateChannelAnalogZeroVoltage(ValueChannels.ThrottlePositionSensor, ZeroVoltage);
     }
     
     private void OnUpdateUiChannels(UpdateUiChannels cmd)
@@ -140,6 +141,6 @@ public partial class TpsCalibrationViewModel : ViewModelBase
         // Raw voltage comes from the mapped input channel, and the calibrated percentage comes
         // from channel 26.
         Voltage = cmd.ChannelValues.Single(x => x.Number == _inputChannelNumber);
-        TpsValue = cmd.ChannelValues.Single(x => x.Number == 26);
+        TpsValue = cmd.ChannelValues.Single(x => x.Number == ValueChannels.ThrottlePositionSensor);
     }
 }

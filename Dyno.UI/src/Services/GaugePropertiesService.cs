@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.UI.Views;
 using System.Windows;
 using System.Windows.Media;
@@ -13,11 +14,11 @@ public class GaugePropertiesService
 {
     public GaugeProperties GetPropertiesForChannel(int channelNumber)
     {
-        if(channelNumber == 109)
+        if(channelNumber == ValueChannels.Speed)
         {
             return GaugePropertiesForSpeed();
         }
-        else if(channelNumber == 1)
+        else if(channelNumber == ValueChannels.EngineRPM)
         {
             return GaugePropertiesForEngineRpm();
         }

@@ -14,6 +14,7 @@ using MathNet.Numerics.LinearRegression;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Dyno.Core;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Helpers;
 using Dyno.Core.Models;
@@ -136,14 +137,14 @@ namespace Dyno.UI.Views
 
             MainChannelsChartProperties.Channels = Channels;
             MainChannelsChartProperties.XChannels = _channelConfigurationService.ChannelsConfiguration.Channels
-                .Where(x => x.Number == 109 ||
-                            x.Number == 1 ||
-                            x.Number == 0)
+                .Where(x => x.Number == ValueChannels.Speed ||
+                            x.Number == ValueChannels.EngineRPM ||
+                            x.Number == ValueChannels.Time)
                 .OrderBy(x => x.Name).ToList();
             // Single throws unless channel 109 is configured exactly once, so the configuration
             // must contain it.
             MainChannelsChartProperties.SelectedXAxisChannel = MainChannelsChartProperties.XChannels
-                .Single(x => x.Number == 109);
+                .Single(x => x.Number == ValueChannels.Speed);
             MainChannelsChartProperties.RunLinePatterns = ChartLineConfiguration.DefaultChartLinePatterns;
 
             AdditionalChannelsChartProperties.CanChangeXAxis = false;
@@ -723,7 +724,7 @@ namespace Dyno.UI.Views
                 {
                     Number = 1,
                     Enabled = true,
-                    ChannelNumber = 112,
+                    ChannelNumber = ValueChannels.DriveLineLoss,
                     LinePattern = MainChannelsChartProperties.RunLinePatterns[0],
                     YAxisNumber = 1,
                 },
@@ -731,7 +732,7 @@ namespace Dyno.UI.Views
                 {
                     Number = 2,
                     Enabled = true,
-                    ChannelNumber = 112,
+                    ChannelNumber = ValueChannels.DriveLineLoss,
                     LinePattern = MainChannelsChartProperties.RunLinePatterns[1],
                     YAxisNumber = 1,
                 },

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -325,8 +326,8 @@ public partial class DatabaseViewModel : ViewModelBase
             }
             else if (data.CalculatedData != null)
             {
-                AddPreviewLine("Power", Colors.Yellow, SpeedPoints(data.CalculatedData, 100));
-                AddPreviewLine("Torque", Colors.Green, SpeedPoints(data.CalculatedData, 115));
+                AddPreviewLine("Power", Colors.Yellow, SpeedPoints(data.CalculatedData, ValueChannels.EnginePower));
+                AddPreviewLine("Torque", Colors.Green, SpeedPoints(data.CalculatedData, ValueChannels.EngineTorque));
             }
 
             PreviewChartProperties.AutoScaleX(true, true, true);
@@ -352,7 +353,7 @@ public partial class DatabaseViewModel : ViewModelBase
     private static IEnumerable<ChartPoint> SpeedPoints(IEnumerable<IEnumerable<ChannelValue>> samples, int channel)
     {
         return samples
-            .Select(x => (speed: x.FirstOrDefault(c => c.Number == 109), value: x.FirstOrDefault(c => c.Number == channel)))
+            .Select(x => (speed: x.FirstOrDefault(c => c.Number == ValueChannels.Speed), value: x.FirstOrDefault(c => c.Number == channel)))
             .Where(x => x.speed != null && x.value != null)
             .Select(x => new ChartPoint(x.speed!.Value, x.value!.Value));
     }

@@ -1,3 +1,4 @@
+using Dyno.Core.Configuration;
 using Dyno.UI.Services;
 
 namespace Dyno.UI.Views;
@@ -12,7 +13,7 @@ public partial class IndicatorsPanel1 : IndicatorsPanelBase
         InitializeComponent();
         // The dials start from the speed and rpm looks; the view's mapping then sets their scales.
         var gaugeProperties = new GaugePropertiesService();
-        gauge1.Properties = gaugeProperties.GetPropertiesForChannel(109);
-        gauge2.Properties = gaugeProperties.GetPropertiesForChannel(1);
+        gauge1.Properties = gaugeProperties.GetPropertiesForChannel(ValueChannels.Speed);
+        gauge2.Properties = gaugeProperties.GetPropertiesForChannel(ValueChannels.EngineRPM);
     }
 }

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Helpers;
@@ -119,8 +120,8 @@ public partial class IndicatorsPanelViewModel : ViewModelBase
         ChannelValues = evt.Dictionary;
         if (evt.UpdateRate == PresentationUpdateRate.Normal)
         {
-            var mode = evt.Dictionary.TryGetValue(25, out var modeValue) ? modeValue.Value.GetEnumValue<BrakeControlMode>() : BrakeControlMode.None;
-            var setpoint = evt.Dictionary.TryGetValue(3, out var setpointValue) ? setpointValue.Value : 0;
+            var mode = evt.Dictionary.TryGetValue(ValueChannels.BrakeControlMode, out var modeValue) ? modeValue.Value.GetEnumValue<BrakeControlMode>() : BrakeControlMode.None;
+            var setpoint = evt.Dictionary.TryGetValue(ValueChannels.BrakeSetpoint, out var setpointValue) ? setpointValue.Value : 0;
             ShowGauge1Neelde2 = mode == BrakeControlMode.Speed;
             ShowGauge2Neelde2 = mode == BrakeControlMode.Rpm;
             Gauge1Neelde2Value = ShowGauge1Neelde2 ? setpoint : 0;

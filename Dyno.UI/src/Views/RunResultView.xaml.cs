@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using Dyno.Core.Configuration;
 using Dyno.Core.Eventing;
 using Dyno.Core.Eventing.Commands;
 using Dyno.Core.Eventing.Events;
@@ -100,9 +101,9 @@ public partial class RunResultViewModel : ViewModelBase
                 // Single throws if a sample lacks one of these channels or contains it twice.
                 // Channel 109 supplies the x value of both curves, and it is also the channel
                 // shown as Speed.
-                decimal rpm = channelValues.Single(x => x.Number == 109).Value;
-                decimal power = channelValues.Single(x => x.Number == 100).Value;
-                decimal torque = channelValues.Single(x => x.Number == 115).Value;
+                decimal rpm = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
+                decimal power = channelValues.Single(x => x.Number == ValueChannels.EnginePower).Value;
+                decimal torque = channelValues.Single(x => x.Number == ValueChannels.EngineTorque).Value;
 
                 ChartProperties.ChartLines[0].ChartPoints.Enqueue(new ChartPoint(rpm, power));
                 ChartProperties.ChartLines[1].ChartPoints.Enqueue(new ChartPoint(rpm, torque));
@@ -139,9 +140,9 @@ public partial class RunResultViewModel : ViewModelBase
 
                 foreach (IEnumerable<ChannelValue> channelValues in BaseRunData)
                 {
-                    decimal rpm = channelValues.Single(x => x.Number == 109).Value;
-                    decimal power = channelValues.Single(x => x.Number == 100).Value;
-                    decimal torque = channelValues.Single(x => x.Number == 115).Value;
+                    decimal rpm = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
+                    decimal power = channelValues.Single(x => x.Number == ValueChannels.EnginePower).Value;
+                    decimal torque = channelValues.Single(x => x.Number == ValueChannels.EngineTorque).Value;
 
                     ChartProperties.ChartLines[2].ChartPoints.Enqueue(new ChartPoint(rpm, power));
                     ChartProperties.ChartLines[3].ChartPoints.Enqueue(new ChartPoint(rpm, torque));
@@ -191,8 +192,8 @@ public partial class RunResultViewModel : ViewModelBase
     /// </summary>
     private void UpdateUiChannels(UpdateUiChannels evt)
     {
-        Speed = evt.ChannelValues.Single(x => x.Number == 109);
-        EngineRpm = evt.ChannelValues.Single(x => x.Number == 1);
+        Speed = evt.ChannelValues.Single(x => x.Number == ValueChannels.Speed);
+        EngineRpm = evt.ChannelValues.Single(x => x.Number == ValueChannels.EngineRPM);
     }
 
     /// <summary>
