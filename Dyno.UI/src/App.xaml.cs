@@ -59,7 +59,7 @@ public partial class App : Application
             // The setting is stored as text. A missing key counts as "false", but a value that is
             // not "true" or "false" makes bool.Parse throw, which lands in the catch below and
             // shuts the application down.
-            var remoteControlServerEnabled = bool.Parse(settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableRemoteControlServer", "false"));
+            var remoteControlServerEnabled = bool.Parse(settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableRemoteControlServer, "false"));
             if(remoteControlServerEnabled)
             {
                 var remoteControlServer = new RemoteControlServer();

@@ -74,7 +74,7 @@ namespace Dyno.UI
             // ever stored.
             WindowPlacement = _windowPlacementService.GetWindowPlacement(Id);
             // Falls back to false when the "ShowFps" setting is absent.
-            ShowFPS = _settingsService.GetApplicationSetting<bool>("ShowFps", false);
+            ShowFPS = _settingsService.GetApplicationSetting<bool>(Constants.ShowFps, false);
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ public class ApplicationService : IApplicationService
     public void Initialize()
     {
         // Every other path in the application is derived from this fixed root.
-        _pathsConfiguration = new PathsConfiguration(@"C:\Ixvelia\NewDyno");
+        _pathsConfiguration = new PathsConfiguration(Constants.RootFolder);
 
         if(!Directory.Exists(_pathsConfiguration.ConfigurationFolderPath))
         {
@@ -100,25 +100,25 @@ public class ApplicationService : IApplicationService
         }
 
         var helpInfoService = _serviceProvider.GetRequiredService<HelpInfoService>();
-        var helpFilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "helpInfo.json");
+        var helpFilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.HelpInfoFileName);
         helpInfoService.Load(helpFilePath);
 
         _indicatorConfigurationService = _serviceProvider.GetRequiredService<IndicatorConfigurationService>();
-        var mappingsPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "indicatorMappings.json");
+        var mappingsPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.IndicatorMappingsFileName);
         _indicatorConfigurationService.Init(mappingsPath, _pathsConfiguration.ConfigurationBackupFolderPath);
         _indicatorConfigurationService.Load();
 
         _chartConfigurationService = _serviceProvider.GetRequiredService<ChartConfigurationService>();
-        var chartConfigPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "chartConfiguration.json");
+        var chartConfigPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.ChartConfigurationFileName);
         _chartConfigurationService.Init(chartConfigPath, _pathsConfiguration.ConfigurationBackupFolderPath);
 
         _settingsService.InitSettings(_pathsConfiguration);
 
         // These flags are read once here; changing them later has no effect on windows that are
         // already open.
-        _enableMultiThreadedUI = _settingsService.GetApplicationSetting("EnableMultiThreadedUI", false);
-        Constants.EnableAnimation = _settingsService.GetApplicationSetting("EnableAnimation", true);
-        Constants.AnimationsDuration = _settingsService.GetApplicationSetting("AnimationsDuration", 100);
+        _enableMultiThreadedUI = _settingsService.GetApplicationSetting(Constants.EnableMultiThreadedUI, false);
+        Constants.EnableAnimation = _settingsService.GetApplicationSetting(Constants.EnableAnimationKey, true);
+        Constants.AnimationsDuration = _settingsService.GetApplicationSetting(Constants.AnimationsDurationKey, 100);
 
         var store = _serviceProvider.GetRequiredService<JsonFileDataStore>();
         store.Initialize(_pathsConfiguration.DataStoreFilePath, _pathsConfiguration.CalibrationsStoreFilePath);
@@ -130,7 +130,7 @@ public class ApplicationService : IApplicationService
         // are added to an engine that is already set up.
         SetupIO();
 
-        var theme = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("Theme", "Dark");
+        var theme = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.Theme, Constants.Dark);
         SetTheme(theme);
     }
 
@@ -258,7 +258,7 @@ public class ApplicationService : IApplicationService
     {
         // Uses the indexer, so it throws if "Theme" is missing, unlike the GetValueOrDefault call
         // in Initialize.
-        SetTheme(_settingsService.Settings.ApplicationSettings["Theme"]);
+        SetTheme(_settingsService.Settings.ApplicationSettings[Constants.Theme]);
         SetRealTimeView();
         EnableSecondRealTimeView();
         EnableLivePlotView();
@@ -302,7 +302,7 @@ public class ApplicationService : IApplicationService
     {
         ResourceDictionary resources;
 
-        if(theme == "Light")
+        if(theme == Constants.Light)
         {
             resources = (ResourceDictionary)Application.LoadComponent(
                 new Uri(@"\Styles\LightTheme.xaml", UriKind.Relative));
@@ -321,13 +321,13 @@ public class ApplicationService : IApplicationService
 
     private void SetRealTimeView()
     {
-        var viewType = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView", "1");
+        var viewType = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView, "1");
         // int.Parse throws on a value that is not a number, so a bad setting stops navigation or
         // settings apply.
         _realTimeViewModel?.ViewType = int.Parse(viewType);
 
-        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
-        var viewType2 = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView2", "1");
+        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableSecondWindow, "false"));
+        var viewType2 = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView2, "1");
         if(enableSecondWindow)
         {
             _secondRealTimeViewModel?.ViewType = int.Parse(viewType2);
@@ -337,7 +337,7 @@ public class ApplicationService : IApplicationService
 
     private void EnableSecondRealTimeView()
     {
-        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
+        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableSecondWindow, "false"));
 
         if(!enableSecondWindow)
         {
@@ -401,7 +401,7 @@ public class ApplicationService : IApplicationService
 
     private void EnableLivePlotView()
     {
-        var livePlotEnabled = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableLivePlot", "false"));
+        var livePlotEnabled = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableLivePlot, "false"));
 
         if(!livePlotEnabled)
         {

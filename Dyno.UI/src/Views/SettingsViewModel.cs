@@ -267,13 +267,13 @@ public partial class SettingsViewModel : ViewModelBase
         var settings = _settingsService.Settings;
 
         //====================================================  GENERAL  ====================================================
-        GeneralViewModel.Theme = settings.ApplicationSettings.GetValueOrDefault("Theme", "Dark");
-        GeneralViewModel.RealTimeView = settings.ApplicationSettings.GetValueOrDefault("RealTimeView", "1");
+        GeneralViewModel.Theme = settings.ApplicationSettings.GetValueOrDefault(Constants.Theme, Constants.Dark);
+        GeneralViewModel.RealTimeView = settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView, "1");
         // Stored values come from bool.ToString() ("True"/"False"), which bool.Parse accepts
         // regardless of case. Any other text throws here.
-        GeneralViewModel.EnableSecondWindow = bool.Parse(settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
-        GeneralViewModel.RealTimeView2 = settings.ApplicationSettings.GetValueOrDefault("RealTimeView2", "1");
-        GeneralViewModel.EnableLivePlotWindow = bool.Parse(settings.ApplicationSettings.GetValueOrDefault("EnableLivePlot", "false"));
+        GeneralViewModel.EnableSecondWindow = bool.Parse(settings.ApplicationSettings.GetValueOrDefault(Constants.EnableSecondWindow, "false"));
+        GeneralViewModel.RealTimeView2 = settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView2, "1");
+        GeneralViewModel.EnableLivePlotWindow = bool.Parse(settings.ApplicationSettings.GetValueOrDefault(Constants.EnableLivePlot, "false"));
         // AcceptChanges makes the just-loaded values the baseline, so IsChanged stays false until
         // the user edits something.
         GeneralViewModel.AcceptChanges();
@@ -326,11 +326,11 @@ public partial class SettingsViewModel : ViewModelBase
     private void SaveToSettings()
     {
         //====================================================  GENERAL  ====================================================
-        _settingsService.Settings.ApplicationSettings["Theme"] = GeneralViewModel.Theme;
-        _settingsService.Settings.ApplicationSettings["RealTimeView"] = GeneralViewModel.RealTimeView;
-        _settingsService.Settings.ApplicationSettings["EnableSecondWindow"] = GeneralViewModel.EnableSecondWindow.ToString();
-        _settingsService.Settings.ApplicationSettings["RealTimeView2"] = GeneralViewModel.RealTimeView2;
-        _settingsService.Settings.ApplicationSettings["EnableLivePlot"] = GeneralViewModel.EnableLivePlotWindow.ToString();
+        _settingsService.Settings.ApplicationSettings[Constants.Theme] = GeneralViewModel.Theme;
+        _settingsService.Settings.ApplicationSettings[Constants.RealTimeView] = GeneralViewModel.RealTimeView;
+        _settingsService.Settings.ApplicationSettings[Constants.EnableSecondWindow] = GeneralViewModel.EnableSecondWindow.ToString();
+        _settingsService.Settings.ApplicationSettings[Constants.RealTimeView2] = GeneralViewModel.RealTimeView2;
+        _settingsService.Settings.ApplicationSettings[Constants.EnableLivePlot] = GeneralViewModel.EnableLivePlotWindow.ToString();
 
         //====================================================  DYNO  ====================================================
         _settingsService.Settings.DynoModel = DynoViewModel.SelectedDynoModel.Code;
