@@ -368,12 +368,12 @@ public class ApplicationService : IApplicationService
                 Thread newWindowThread = new Thread(new ThreadStart(() =>
                 {
                     showWindow();
-                    _secondRealTimeWindow!.Closed += (sender2, e2) => _secondRealTimeWindow.Dispatcher.InvokeShutdown();
+                    _secondRealTimeWindow!.Closed += (sender, e) => _secondRealTimeWindow.Dispatcher.InvokeShutdown();
                     System.Windows.Threading.Dispatcher.Run();
                 }));
 
                 // On app exit the window is asked to close so that its thread can end.
-                Application.Current.Exit += (sender2, e2) =>
+                Application.Current.Exit += (sender, e) =>
                 {
                     _secondRealTimeWindow?.RequestClose();
                 };
@@ -428,11 +428,11 @@ public class ApplicationService : IApplicationService
                 Thread newWindowThread = new Thread(new ThreadStart(() =>
                 {
                     showWindow();
-                    window.Closed += (sender2, e2) => window.Dispatcher.InvokeShutdown();
+                    window.Closed += (sender, e) => window.Dispatcher.InvokeShutdown();
                     System.Windows.Threading.Dispatcher.Run();
                 }));
 
-                Application.Current.Exit += (sender2, e2) =>
+                Application.Current.Exit += (sender, e) =>
                 {
                     window?.RequestClose();
                 };
