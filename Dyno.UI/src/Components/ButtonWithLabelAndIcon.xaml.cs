@@ -43,17 +43,17 @@ public partial class ButtonWithLabelAndIcon : UserControl
 
     /// <summary>
     /// Registered as "OnButtonClick", matching the CLR property's name, so XAML bindings to
-    /// OnButtonClick find it even though the field is named differently.
+    /// OnButtonClick find it.
     /// </summary>
-    public static readonly DependencyProperty ButtonClickProperty = DependencyProperty.Register(
+    public static readonly DependencyProperty OnButtonClickProperty = DependencyProperty.Register(
         "OnButtonClick",
         typeof(ICommand),
         typeof(ButtonWithLabelAndIcon));
 
     public ICommand OnButtonClick
     {
-        get { return (ICommand)GetValue(ButtonClickProperty); }
-        set { SetValue(ButtonClickProperty, value); }
+        get { return (ICommand)GetValue(OnButtonClickProperty); }
+        set { SetValue(OnButtonClickProperty, value); }
     }
 
     private void Button_Click(object sender, RoutedEventArgs e)

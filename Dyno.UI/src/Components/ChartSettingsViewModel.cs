@@ -245,9 +245,9 @@ public partial class ChartSettingsViewModel : ChangeTrackingViewModel
     {
         // Each colour forwards its property changes so colour edits raise PropertyChanged on this
         // view model.
-        foreach (var e in value)
+        foreach (var runColor in value)
         {
-            e.PropertyChanged += OnRunColorChanged;
+            runColor.PropertyChanged += OnRunColorChanged;
         }
     }
 

@@ -19,11 +19,11 @@ public partial class LoadCellCalibration
         var vm = DataContext as LoadCellCalibrationViewModel;
         // The view model keeps this delegate, so later refresh requests redraw both charts with
         // its current properties.
-        vm.RedrawCharts = () => DrawChart(vm);
-        DrawChart(vm);
+        vm.RedrawCharts = () => DrawCharts(vm);
+        DrawCharts(vm);
     }
 
-    private void DrawChart(LoadCellCalibrationViewModel vm)
+    private void DrawCharts(LoadCellCalibrationViewModel vm)
     {
         try
         {

@@ -88,7 +88,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     private ChannelValue _loadCellVoltage;
 
     [ObservableProperty]
-    private ChannelValue _TorqueValue;
+    private ChannelValue _torqueValue;
 
     [ObservableProperty]
     private string _procedureButtonText;
@@ -149,7 +149,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     protected override void OnActivated()
     {
         _messageBus.RegisterHandler<UpdateUiChannels>(
-           OnUpdateUIChannels,
+           OnUpdateUiChannels,
            this
        );
         _messageBus.RegisterHandler<LoadCellCalibrationStarted>(
@@ -496,7 +496,7 @@ public partial class LoadCellCalibrationViewModel : ViewModelBase
     }
 
     #region Eventing
-    private void OnUpdateUIChannels(UpdateUiChannels cmd)
+    private void OnUpdateUiChannels(UpdateUiChannels cmd)
     {
         // Single throws if the update holds no channel with this number, or more than one.
         LoadCellVoltage = cmd.ChannelValues.Single(x => x.Number == _voltageChannel);

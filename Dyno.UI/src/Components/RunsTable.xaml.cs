@@ -60,14 +60,14 @@ namespace Dyno.UI.Components
                 typeof(RunsTable),
                 new PropertyMetadata(null));
 
-        public static readonly DependencyProperty UseAsDrivelineLossesProperty =
+        public static readonly DependencyProperty UseAsDrivelineLossesCommandProperty =
             DependencyProperty.Register(
                 nameof(UseAsDrivelineLossesCommand),
                 typeof(RelayCommand<RunViewModel>),
                 typeof(RunsTable),
                 new PropertyMetadata(null));
 
-        public static readonly DependencyProperty ComyDescriptionCommandProperty =
+        public static readonly DependencyProperty CopyDescriptionCommandProperty =
             DependencyProperty.Register(
                 nameof(CopyDescriptionCommand),
                 typeof(RelayCommand<RunViewModel>),
@@ -156,14 +156,14 @@ namespace Dyno.UI.Components
 
         public RelayCommand<RunViewModel>? UseAsDrivelineLossesCommand
         {
-            get => (RelayCommand<RunViewModel>?)GetValue(UseAsDrivelineLossesProperty);
-            set => SetValue(UseAsDrivelineLossesProperty, value);
+            get => (RelayCommand<RunViewModel>?)GetValue(UseAsDrivelineLossesCommandProperty);
+            set => SetValue(UseAsDrivelineLossesCommandProperty, value);
         }
 
         public RelayCommand<RunViewModel>? CopyDescriptionCommand
         {
-            get => (RelayCommand<RunViewModel>?)GetValue(ComyDescriptionCommandProperty);
-            set => SetValue(ComyDescriptionCommandProperty, value);
+            get => (RelayCommand<RunViewModel>?)GetValue(CopyDescriptionCommandProperty);
+            set => SetValue(CopyDescriptionCommandProperty, value);
         }
 
         public RelayCommand<RunViewModel>? OpenAsTableCommand
@@ -216,11 +216,11 @@ namespace Dyno.UI.Components
         {
             // The cast to RunsTable holds because the callback is registered only on RunsTable. If
             // the view is not a GridView, nothing is resized.
-            GridView? newGridView = ((RunsTable)d).listView.View as GridView;
+            GridView? gridView = ((RunsTable)d).listView.View as GridView;
 
-            if (newGridView != null)
+            if (gridView != null)
             {
-                foreach (GridViewColumn column in newGridView.Columns)
+                foreach (GridViewColumn column in gridView.Columns)
                 {
                     // If the column hasn't had an initial width set, record
                     // the column initial width.

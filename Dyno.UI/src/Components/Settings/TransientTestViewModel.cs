@@ -30,7 +30,7 @@ namespace Dyno.UI.Components.Settings
         private TransientTestSettingsViewModel _currentTransientTestSettings;
 
         [ObservableProperty]
-        private string _TransientModeUnits;
+        private string _transientModeUnits;
 
         [ObservableProperty]
         private string _accelerationUnitsLabel;
