@@ -247,8 +247,6 @@ namespace Dyno.UI.Components
 
         private void listView_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            
-            bool rightDown = e.RightButton == System.Windows.Input.MouseButtonState.Pressed;
         }
 
         /// <summary>
@@ -257,7 +255,6 @@ namespace Dyno.UI.Components
         /// </summary>
         private void Row_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
         {
-            System.Collections.Generic.List<string> options = new();
             ListViewItem? item = (ListViewItem?)sender;
             if (item != null)
             {
