@@ -21,7 +21,7 @@ namespace Dyno.UI.Components
             };
         }
         /// <summary>
-        /// Redraws the live chart from RunningChart1 on the UI thread. This does nothing while the
+        /// Redraws the live chart from RunningChart on the UI thread. This does nothing while the
         /// panel is inactive or the DataContext is not an IndicatorsPanelViewModel.
         /// </summary>
         public void UpdateChart()
@@ -37,7 +37,7 @@ namespace Dyno.UI.Components
                     {
                         return;
                     }
-                    livePlotChart.Properties = viewModel.RunningChart1;
+                    livePlotChart.Properties = viewModel.RunningChart;
                     livePlotChart.DrawChartArea();
                 });
             }

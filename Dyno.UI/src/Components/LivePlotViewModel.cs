@@ -28,7 +28,7 @@ public partial class LivePlotViewModel : IndicatorsPanelViewModel
         : base(messageBus, indicatorConfigurationService, channelConfigurationService, settingsService, applicationService)
     {
         ParentId = nameof(LivePlotViewModel);
-        RunningChart1 = new ChartProperties
+        RunningChart = new ChartProperties
         {
             Title = "Live plot",
             XAxisLegend = "Time s",
@@ -44,7 +44,7 @@ public partial class LivePlotViewModel : IndicatorsPanelViewModel
             return;
         }
 
-        var chart = RunningChart1!;
+        var chart = RunningChart!;
         var time = (double)timeValue.Value;
         // The time channel restarts from zero at a test's start, and the plot starts over with it.
         if (chart.ChartLines[0].ChartPoints.LastOrDefault()?.X > time)

@@ -77,7 +77,7 @@ public partial class IndicatorsPanelViewModel : ViewModelBase
     /// <summary>
     /// The running chart of the live plot; panels that draw no chart leave it null.
     /// </summary>
-    public ChartProperties? RunningChart1 { get; protected set; }
+    public ChartProperties? RunningChart { get; protected set; }
 
     protected override void OnActivated()
     {
