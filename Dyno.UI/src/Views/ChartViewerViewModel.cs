@@ -491,18 +491,18 @@ namespace Dyno.UI.Views
                         .ToList();
 
                 foreach (IEnumerable<ChannelValue>
-                         channelValue in run.CalculatedData)
+                         sample in run.CalculatedData)
                 {
                     // Every sample must contain the selected X channel exactly once; Single throws
                     // if it is missing or duplicated.
-                    decimal xAxisValue = channelValue
+                    decimal xAxisValue = sample
                         .Single(x => x.Number == MainChannelsChartProperties.SelectedXAxisChannel.Number).Value;
 
                     foreach ((int channelNumber, ChartLine chartLine, var filter) in selectedMainLines)
                     {
                         // A channel missing from this sample only skips the point for that line;
                         // the X value is still used by the other lines.
-                        decimal? value = channelValue.SingleOrDefault(x => x.Number == channelNumber)?.Value;
+                        decimal? value = sample.SingleOrDefault(x => x.Number == channelNumber)?.Value;
                         if (value != null)
                         {
                             chartLine.ChartPoints.Enqueue(new ChartPoint(xAxisValue, value.Value));
@@ -511,7 +511,7 @@ namespace Dyno.UI.Views
 
                     foreach ((int channelNumber, ChartLine chartLine) in selectedAdditionalLines)
                     {
-                        decimal? value = channelValue.SingleOrDefault(x => x.Number == channelNumber)?.Value;
+                        decimal? value = sample.SingleOrDefault(x => x.Number == channelNumber)?.Value;
                         if (value != null)
                         {
                             chartLine.ChartPoints.Enqueue(new ChartPoint(xAxisValue, value.Value));
@@ -874,9 +874,9 @@ namespace Dyno.UI.Views
         /// </summary>
         partial void OnRunColorsChanged(ObservableCollection<RunColor> value)
         {
-            foreach (RunColor runProperty in value)
+            foreach (RunColor runColor in value)
             {
-                runProperty.ColorChanged += this.OnRunColorChanged;
+                runColor.ColorChanged += this.OnRunColorChanged;
             }
         }
 

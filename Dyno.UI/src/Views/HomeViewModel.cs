@@ -30,11 +30,11 @@ public partial class HomeViewModel : ViewModelBase
         _applicationService = applicationService;
         // Handlers are registered with this instance as owner, so the bus can tie them to this
         // view model.
-        messageBus.RegisterHandler<VehicleChanged>(OnVehicelChanged, this);
+        messageBus.RegisterHandler<VehicleChanged>(OnVehicleChanged, this);
         messageBus.RegisterHandler<SessionChanged>(OnSessionChanged, this);
     }
 
-    private void OnVehicelChanged(VehicleChanged evt)
+    private void OnVehicleChanged(VehicleChanged evt)
     {
         // A null vehicle clears the label rather than keeping the previous selection on screen.
         if(evt.Vehicle != null)

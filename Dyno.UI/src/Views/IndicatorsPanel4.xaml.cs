@@ -73,7 +73,7 @@ namespace Dyno.UI.Views;
 
     // Shared styling for the four compact gauges. Each takes a copy via with and changes only its
     // needle colour.
-    var _photoEyeGaugeProperties = new GaugeProperties {
+    var compactGaugeProperties = new GaugeProperties {
       BackgroundColor =  (Color)FindResource("BackgroundColor"),
       NeedleColor =  Colors.Red,
       ScaleColor = (Color)FindResource("FontColor"),
@@ -98,7 +98,7 @@ namespace Dyno.UI.Views;
     // The shared template sets no label, units, range or tick counts, so each is copied back from
     // the gauge's current properties. Dropping one of these lines resets that value to the
     // template's.
-    gauge2.Properties = _photoEyeGaugeProperties with {
+    gauge2.Properties = compactGaugeProperties with {
       NeedleColor =  Colors.LimeGreen,
       MainLabel = gauge2.Properties.MainLabel,
       Units = gauge2.Properties.Units,
@@ -109,7 +109,7 @@ namespace Dyno.UI.Views;
     };
     gauge2.DrawGauge();
 
-    gauge5.Properties = _photoEyeGaugeProperties with {
+    gauge5.Properties = compactGaugeProperties with {
       NeedleColor =  Colors.Yellow,
       MainLabel = gauge5.Properties.MainLabel,
       Units = gauge5.Properties.Units,
@@ -120,7 +120,7 @@ namespace Dyno.UI.Views;
     };
     gauge5.DrawGauge();
 
-    gauge3.Properties = _photoEyeGaugeProperties with {
+    gauge3.Properties = compactGaugeProperties with {
       NeedleColor =  Colors.Orange,
       MainLabel = gauge3.Properties.MainLabel,
       Units = gauge3.Properties.Units,
@@ -131,7 +131,7 @@ namespace Dyno.UI.Views;
     };
     gauge3.DrawGauge();
     
-    gauge6.Properties = _photoEyeGaugeProperties with {
+    gauge6.Properties = compactGaugeProperties with {
       NeedleColor =  Colors.Orange,
       MainLabel = gauge6.Properties.MainLabel,
       Units = gauge6.Properties.Units,

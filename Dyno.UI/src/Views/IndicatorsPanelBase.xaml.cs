@@ -110,11 +110,11 @@ namespace Dyno.UI.Views
                                     // wins. With 0–50 and 50–80 in that order, a value of 50 takes
                                     // the first brush. A value outside every range falls back to
                                     // DefaultColorBrush.
-                                    foreach (var mrc in indicatorConfig.RangeColors)
+                                    foreach (var range in indicatorConfig.RangeColors)
                                     {
-                                        if (valueIndicator.Value >= mrc.From && valueIndicator.Value <= mrc.To)
+                                        if (valueIndicator.Value >= range.From && valueIndicator.Value <= range.To)
                                         {
-                                            rangeColor = mrc.Brush;
+                                            rangeColor = range.Brush;
                                             break;
                                         }
                                     }
@@ -150,11 +150,11 @@ namespace Dyno.UI.Views
                                 if (indicatorConfig.RangeColors.Count > 0)
                                 {
                                     SolidColorBrush rangeColor = indicatorConfig.DefaultColorBrush;
-                                    foreach (var mrc in indicatorConfig.RangeColors)
+                                    foreach (var range in indicatorConfig.RangeColors)
                                     {
-                                        if (valueIndicator.Value >= mrc.From && valueIndicator.Value <= mrc.To)
+                                        if (valueIndicator.Value >= range.From && valueIndicator.Value <= range.To)
                                         {
-                                            rangeColor = mrc.Brush;
+                                            rangeColor = range.Brush;
                                             break;
                                         }
                                     }
@@ -198,13 +198,13 @@ namespace Dyno.UI.Views
                                 // settings are never touched.
                                 if(gauge.Number == 101)
                                 {
-                                    gauge.Needle2Value = dataContext.Gauge1Neelde2Value;
-                                    gauge.EnableNeedle2 = dataContext.ShowGauge1Neelde2;
+                                    gauge.Needle2Value = dataContext.Gauge1Needle2Value;
+                                    gauge.EnableNeedle2 = dataContext.ShowGauge1Needle2;
                                 }
                                 if (gauge.Number == 102)
                                 {
-                                    gauge.Needle2Value = dataContext.Gauge2Neelde2Value;
-                                    gauge.EnableNeedle2 = dataContext.ShowGauge2Neelde2;
+                                    gauge.Needle2Value = dataContext.Gauge2Needle2Value;
+                                    gauge.EnableNeedle2 = dataContext.ShowGauge2Needle2;
                                 }
                             }
                         }

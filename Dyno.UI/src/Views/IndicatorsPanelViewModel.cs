@@ -69,10 +69,10 @@ public partial class IndicatorsPanelViewModel : ViewModelBase
     /// The second needles of dials 101 (speed) and 102 (rpm) show the brake setpoint (channel 3)
     /// while the brake holds that quantity.
     /// </summary>
-    public decimal Gauge1Neelde2Value { get; private set; }
-    public decimal Gauge2Neelde2Value { get; private set; }
-    public bool ShowGauge1Neelde2 { get; private set; }
-    public bool ShowGauge2Neelde2 { get; private set; }
+    public decimal Gauge1Needle2Value { get; private set; }
+    public decimal Gauge2Needle2Value { get; private set; }
+    public bool ShowGauge1Needle2 { get; private set; }
+    public bool ShowGauge2Needle2 { get; private set; }
 
     /// <summary>
     /// The running chart of the live plot; panels that draw no chart leave it null.
@@ -122,10 +122,10 @@ public partial class IndicatorsPanelViewModel : ViewModelBase
         {
             var mode = evt.Dictionary.TryGetValue(ValueChannels.BrakeControlMode, out var modeValue) ? modeValue.Value.GetEnumValue<BrakeControlMode>() : BrakeControlMode.None;
             var setpoint = evt.Dictionary.TryGetValue(ValueChannels.BrakeSetpoint, out var setpointValue) ? setpointValue.Value : 0;
-            ShowGauge1Neelde2 = mode == BrakeControlMode.Speed;
-            ShowGauge2Neelde2 = mode == BrakeControlMode.Rpm;
-            Gauge1Neelde2Value = ShowGauge1Neelde2 ? setpoint : 0;
-            Gauge2Neelde2Value = ShowGauge2Neelde2 ? setpoint : 0;
+            ShowGauge1Needle2 = mode == BrakeControlMode.Speed;
+            ShowGauge2Needle2 = mode == BrakeControlMode.Rpm;
+            Gauge1Needle2Value = ShowGauge1Needle2 ? setpoint : 0;
+            Gauge2Needle2Value = ShowGauge2Needle2 ? setpoint : 0;
         }
         OnChannelsUpdated(evt);
         UpdateValues?.Invoke(evt.UpdateRate);

@@ -67,10 +67,10 @@ public partial class RunResultViewModel : ViewModelBase
     /// </summary>
     protected override void OnActivated()
     {
-        _messageBus.RegisterHandler<UpdateUiChannels>(UpdateUiChannels, this);
+        _messageBus.RegisterHandler<UpdateUiChannels>(OnUpdateUiChannels, this);
 
-        // Peaks start at zero and change only on a strictly greater value. Ties keep the rpm of
-        // the first sample, and if no value is above zero, both the peak and its rpm stay 0.
+        // Peaks start at zero and change only on a strictly greater value. Ties keep the speed of
+        // the first sample, and if no value is above zero, both the peak and its speed stay 0.
         MaxPower = 0;
         MaxPowerRpm = 0;
         MaxTorque = 0;
@@ -101,23 +101,23 @@ public partial class RunResultViewModel : ViewModelBase
                 // Single throws if a sample lacks one of these channels or contains it twice.
                 // Channel 109 supplies the x value of both curves, and it is also the channel
                 // shown as Speed.
-                decimal rpm = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
+                decimal speed = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
                 decimal power = channelValues.Single(x => x.Number == ValueChannels.EnginePower).Value;
                 decimal torque = channelValues.Single(x => x.Number == ValueChannels.EngineTorque).Value;
 
-                ChartProperties.ChartLines[0].ChartPoints.Enqueue(new ChartPoint(rpm, power));
-                ChartProperties.ChartLines[1].ChartPoints.Enqueue(new ChartPoint(rpm, torque));
+                ChartProperties.ChartLines[0].ChartPoints.Enqueue(new ChartPoint(speed, power));
+                ChartProperties.ChartLines[1].ChartPoints.Enqueue(new ChartPoint(speed, torque));
 
                 if (power > MaxPower)
                 {
                     MaxPower = power;
-                    MaxPowerRpm = rpm;
+                    MaxPowerRpm = speed;
                 }
 
                 if (torque > MaxTorque)
                 {
                     MaxTorque = torque;
-                    MaxTorqueRpm = rpm;
+                    MaxTorqueRpm = speed;
                 }
             }
 
@@ -140,12 +140,12 @@ public partial class RunResultViewModel : ViewModelBase
 
                 foreach (IEnumerable<ChannelValue> channelValues in BaseRunData)
                 {
-                    decimal rpm = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
+                    decimal speed = channelValues.Single(x => x.Number == ValueChannels.Speed).Value;
                     decimal power = channelValues.Single(x => x.Number == ValueChannels.EnginePower).Value;
                     decimal torque = channelValues.Single(x => x.Number == ValueChannels.EngineTorque).Value;
 
-                    ChartProperties.ChartLines[2].ChartPoints.Enqueue(new ChartPoint(rpm, power));
-                    ChartProperties.ChartLines[3].ChartPoints.Enqueue(new ChartPoint(rpm, torque));
+                    ChartProperties.ChartLines[2].ChartPoints.Enqueue(new ChartPoint(speed, power));
+                    ChartProperties.ChartLines[3].ChartPoints.Enqueue(new ChartPoint(speed, torque));
                 }
             }
         }
@@ -190,7 +190,7 @@ public partial class RunResultViewModel : ViewModelBase
     /// <summary>
     /// Single throws if channel 109 or channel 1 is missing or duplicated in the update.
     /// </summary>
-    private void UpdateUiChannels(UpdateUiChannels evt)
+    private void OnUpdateUiChannels(UpdateUiChannels evt)
     {
         Speed = evt.ChannelValues.Single(x => x.Number == ValueChannels.Speed);
         EngineRpm = evt.ChannelValues.Single(x => x.Number == ValueChannels.EngineRPM);

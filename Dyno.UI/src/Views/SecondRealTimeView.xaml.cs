@@ -57,11 +57,11 @@ public partial class SecondRealTimeViewModel : ViewModelBase
     /// </summary>
     partial void OnViewTypeChanged(int value)
     {
-        var x = IndicatorsPanelViewModel;
-        x.ChangeView(value);
+        var panel = IndicatorsPanelViewModel;
+        panel.ChangeView(value);
         // Assigning the same instance raises no change notification. Going through null forces
         // bindings to re-read the panel after ChangeView.
         IndicatorsPanelViewModel = null;
-        IndicatorsPanelViewModel = x;
+        IndicatorsPanelViewModel = panel;
     }
 }
