@@ -72,7 +72,7 @@ public partial class LossesViewerViewModel : ViewModelBase
         
         // The axis is never below 10, and the top is rounded up, e.g. a peak of 12.3 gives 13.
         max = double.Max(10, Math.Ceiling(dynoPoints.Max(x => x.Y)));
-        Chart1Properties.YAxes[0].Max = (double)max;
+        Chart1Properties.YAxes[0].Max = max;
         // The dyno line is still drawn before this check; only the text is replaced when there are
         // no coefficients.
         if (coefficients.Length == 0)
@@ -107,7 +107,7 @@ public partial class LossesViewerViewModel : ViewModelBase
         };
         max = Math.Ceiling(driveLinePoints.Max(x => x.Y));
         // The axis takes the larger of both peaks so neither curve is clipped.
-        Chart1Properties.YAxes[0].Max = double.Max(Chart1Properties.YAxes[0].Max, (double)max);
+        Chart1Properties.YAxes[0].Max = double.Max(Chart1Properties.YAxes[0].Max, max);
         Chart1Properties.ChartLines.Add(driveLineChartLine);
 
     }
