@@ -9,9 +9,6 @@ namespace Dyno.UI.Views;
 /// </summary>
 public partial class SettingsView : UserControl
 {
-    /// <summary>
-    /// The markup is an empty control named settingsView; this only loads it.
-    /// </summary>
     public SettingsView()
     {
         InitializeComponent();

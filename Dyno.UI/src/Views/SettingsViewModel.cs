@@ -305,7 +305,7 @@ public partial class SettingsViewModel : ViewModelBase
         StaticTestViewModel.SettingsForSpeed = new StaticTestViewModel.StaticTestSettingsViewModel(settings.StaticTestSettingsForSpeed);
         StaticTestViewModel.SettingsForRpm = new StaticTestViewModel.StaticTestSettingsViewModel(settings.StaticTestSettingsForRpm);
         StaticTestViewModel.SelectedStaticControlMode = settings.StaticTestControlMode;
-        // The mode must be set before this call, since it presumably picks the speed or rpm
+        // The mode must be set before this call, since it picks the speed or rpm
         // settings for that mode. AcceptChanges comes last so the switch itself is not counted as
         // a user change.
         StaticTestViewModel.SetCurrentTestSettings();
