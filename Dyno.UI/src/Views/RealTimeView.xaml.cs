@@ -2,9 +2,9 @@ using System.Windows.Controls;
 
 namespace Dyno.UI.Views
 {
-    public partial class RealTimeView1 : UserControl
+    public partial class RealTimeView : UserControl
     {
-        public RealTimeView1()
+        public RealTimeView()
         {
             // Loads the XAML; the named combo box and sliders are null before this.
             InitializeComponent();
