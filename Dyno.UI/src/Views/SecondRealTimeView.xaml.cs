@@ -4,16 +4,16 @@ using System.Windows.Controls;
 namespace Dyno.UI.Views;
 
 /// <summary>
-/// Interaction logic for SecondRealTimeView1.xaml
+/// Interaction logic for SecondRealTimeView.xaml
 /// </summary>
-public partial class SecondRealTimeView1 : UserControl
+public partial class SecondRealTimeView : UserControl
 {
     private int _progress;
 
     /// <summary>
     /// Shows the indicators panel of SecondRealTimeViewModel in the second window.
     /// </summary>
-    public SecondRealTimeView1()
+    public SecondRealTimeView()
     {
         InitializeComponent();
     }
