@@ -32,7 +32,7 @@ public class ApplicationService : IApplicationService
 
     private HomeViewModel? _homeViewModel = null;
     private SettingsViewModel? _settingsViewModel = null;
-    private RealTimeViewModel? _realtimeViewModel = null;
+    private RealTimeViewModel? _realTimeViewModel = null;
     private SecondRealTimeViewModel? _secondRealTimeViewModel = null;
     private RunResultViewModel? _runResultViewModel = null;
     private DatabaseViewModel? _databaseViewModel = null;
@@ -45,7 +45,7 @@ public class ApplicationService : IApplicationService
     private SecondWindowViewModel? _livePlotWindowViewModel = null;
     private IndicatorConfigurationService? _indicatorConfigurationService = null;
     private PathsConfiguration _pathsConfiguration = null!;
-    private ChartConfigurationService _chartConfiguration = null!;
+    private ChartConfigurationService _chartConfigurationService = null!;
 
     private readonly IServiceProvider _serviceProvider;
     private readonly SettingsService _settingsService;
@@ -72,7 +72,7 @@ public class ApplicationService : IApplicationService
     public void Initialize()
     {
         // Every other path in the application is derived from this fixed root.
-        _pathsConfiguration = new PathsConfiguration(@"C:\Ixvelia\NewDyno");
+        _pathsConfiguration = new PathsConfiguration(Constants.RootFolder);
 
         if(!Directory.Exists(_pathsConfiguration.ConfigurationFolderPath))
         {
@@ -100,25 +100,25 @@ public class ApplicationService : IApplicationService
         }
 
         var helpInfoService = _serviceProvider.GetRequiredService<HelpInfoService>();
-        var helpfilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "helpInfo.json");
-        helpInfoService.Load(helpfilePath);
+        var helpFilePath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.HelpInfoFileName);
+        helpInfoService.Load(helpFilePath);
 
         _indicatorConfigurationService = _serviceProvider.GetRequiredService<IndicatorConfigurationService>();
-        var mappingsPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "indicatorMappings.json");
+        var mappingsPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.IndicatorMappingsFileName);
         _indicatorConfigurationService.Init(mappingsPath, _pathsConfiguration.ConfigurationBackupFolderPath);
         _indicatorConfigurationService.Load();
 
-        _chartConfiguration = _serviceProvider.GetRequiredService<ChartConfigurationService>();
-        var chartConfigPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, "chartConfiguration.json");
-        _chartConfiguration.Init(chartConfigPath, _pathsConfiguration.ConfigurationBackupFolderPath);
+        _chartConfigurationService = _serviceProvider.GetRequiredService<ChartConfigurationService>();
+        var chartConfigPath = Path.Combine(_pathsConfiguration.ConfigurationFolderPath, Constants.ChartConfigurationFileName);
+        _chartConfigurationService.Init(chartConfigPath, _pathsConfiguration.ConfigurationBackupFolderPath);
 
         _settingsService.InitSettings(_pathsConfiguration);
 
         // These flags are read once here; changing them later has no effect on windows that are
         // already open.
-        _enableMultiThreadedUI = _settingsService.GetApplicationSetting("EnableMultiThreadedUI", false);
-        Constants.EnableAnimation = _settingsService.GetApplicationSetting("EnableAnimation", true);
-        Constants.AnimationsDuration = _settingsService.GetApplicationSetting("AnimationsDuration", 100);
+        _enableMultiThreadedUI = _settingsService.GetApplicationSetting(Constants.EnableMultiThreadedUI, false);
+        Constants.EnableAnimation = _settingsService.GetApplicationSetting(Constants.EnableAnimationKey, true);
+        Constants.AnimationsDuration = _settingsService.GetApplicationSetting(Constants.AnimationsDurationKey, 100);
 
         var store = _serviceProvider.GetRequiredService<JsonFileDataStore>();
         store.Initialize(_pathsConfiguration.DataStoreFilePath, _pathsConfiguration.CalibrationsStoreFilePath);
@@ -130,7 +130,7 @@ public class ApplicationService : IApplicationService
         // are added to an engine that is already set up.
         SetupIO();
 
-        var theme = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("Theme", "Dark");
+        var theme = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.Theme, Constants.Dark);
         SetTheme(theme);
     }
 
@@ -146,7 +146,7 @@ public class ApplicationService : IApplicationService
         {
             _homeViewModel = _serviceProvider.GetRequiredService<HomeViewModel>();
             _settingsViewModel = _serviceProvider.GetRequiredService<SettingsViewModel>();
-            _realtimeViewModel = _serviceProvider.GetRequiredService<RealTimeViewModel>();
+            _realTimeViewModel = _serviceProvider.GetRequiredService<RealTimeViewModel>();
             _secondRealTimeViewModel = _serviceProvider.GetRequiredService<SecondRealTimeViewModel>();
             _runResultViewModel = _serviceProvider.GetRequiredService<RunResultViewModel>();
             _databaseViewModel = _serviceProvider.GetRequiredService<DatabaseViewModel>();
@@ -198,13 +198,13 @@ public class ApplicationService : IApplicationService
 
                 // The real-time view can refuse navigation; the method then returns before the
                 // event fires, and the still-shown view is activated again after DeactivateAll.
-                if(!_realtimeViewModel!.OnNavigating(param))
+                if(!_realTimeViewModel!.OnNavigating(param))
                 {
                     ActiveView.Active = true;
                     return;
                 }
-                ActiveView = _realtimeViewModel;
-                _realtimeViewModel.Active = true;
+                ActiveView = _realTimeViewModel;
+                _realTimeViewModel.Active = true;
                 break;
             case "runresult":
                 ActiveView = _runResultViewModel!;
@@ -258,7 +258,7 @@ public class ApplicationService : IApplicationService
     {
         // Uses the indexer, so it throws if "Theme" is missing, unlike the GetValueOrDefault call
         // in Initialize.
-        SetTheme(_settingsService.Settings.ApplicationSettings["Theme"]);
+        SetTheme(_settingsService.Settings.ApplicationSettings[Constants.Theme]);
         SetRealTimeView();
         EnableSecondRealTimeView();
         EnableLivePlotView();
@@ -288,7 +288,7 @@ public class ApplicationService : IApplicationService
     {
         _homeViewModel!.Active = false;
         _settingsViewModel!.Active = false;
-        _realtimeViewModel!.Active = false;
+        _realTimeViewModel!.Active = false;
         _runResultViewModel!.Active = false;
         _databaseViewModel!.Active = false;
         _chartViewerViewModel!.Active = false;
@@ -302,7 +302,7 @@ public class ApplicationService : IApplicationService
     {
         ResourceDictionary resources;
 
-        if(theme == "Light")
+        if(theme == Constants.Light)
         {
             resources = (ResourceDictionary)Application.LoadComponent(
                 new Uri(@"\Styles\LightTheme.xaml", UriKind.Relative));
@@ -321,13 +321,13 @@ public class ApplicationService : IApplicationService
 
     private void SetRealTimeView()
     {
-        var viewType = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView", "1");
+        var viewType = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView, "1");
         // int.Parse throws on a value that is not a number, so a bad setting stops navigation or
         // settings apply.
-        _realtimeViewModel?.ViewType = int.Parse(viewType);
+        _realTimeViewModel?.ViewType = int.Parse(viewType);
 
-        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
-        var viewType2 = _settingsService.Settings.ApplicationSettings.GetValueOrDefault("RealTimeView2", "1");
+        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableSecondWindow, "false"));
+        var viewType2 = _settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.RealTimeView2, "1");
         if(enableSecondWindow)
         {
             _secondRealTimeViewModel?.ViewType = int.Parse(viewType2);
@@ -337,7 +337,7 @@ public class ApplicationService : IApplicationService
 
     private void EnableSecondRealTimeView()
     {
-        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableSecondWindow", "false"));
+        var enableSecondWindow = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableSecondWindow, "false"));
 
         if(!enableSecondWindow)
         {
@@ -368,12 +368,12 @@ public class ApplicationService : IApplicationService
                 Thread newWindowThread = new Thread(new ThreadStart(() =>
                 {
                     showWindow();
-                    _secondRealTimeWindow!.Closed += (sender2, e2) => _secondRealTimeWindow.Dispatcher.InvokeShutdown();
+                    _secondRealTimeWindow!.Closed += (sender, e) => _secondRealTimeWindow.Dispatcher.InvokeShutdown();
                     System.Windows.Threading.Dispatcher.Run();
                 }));
 
                 // On app exit the window is asked to close so that its thread can end.
-                Application.Current.Exit += (sender2, e2) =>
+                Application.Current.Exit += (sender, e) =>
                 {
                     _secondRealTimeWindow?.RequestClose();
                 };
@@ -401,7 +401,7 @@ public class ApplicationService : IApplicationService
 
     private void EnableLivePlotView()
     {
-        var livePlotEnabled = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault("EnableLivePlot", "false"));
+        var livePlotEnabled = bool.Parse(_settingsService.Settings.ApplicationSettings.GetValueOrDefault(Constants.EnableLivePlot, "false"));
 
         if(!livePlotEnabled)
         {
@@ -428,11 +428,11 @@ public class ApplicationService : IApplicationService
                 Thread newWindowThread = new Thread(new ThreadStart(() =>
                 {
                     showWindow();
-                    window.Closed += (sender2, e2) => window.Dispatcher.InvokeShutdown();
+                    window.Closed += (sender, e) => window.Dispatcher.InvokeShutdown();
                     System.Windows.Threading.Dispatcher.Run();
                 }));
 
-                Application.Current.Exit += (sender2, e2) =>
+                Application.Current.Exit += (sender, e) =>
                 {
                     window?.RequestClose();
                 };
