@@ -113,6 +113,19 @@ public class RealTimeTests
     }
 
     [Fact]
+    public async Task DynamicTestReachingItsStartSpeedReportsItsMeasurementActive()
+    {
+        using var host = new EngineHost(s => s.DynamicTestSettings = new DynamicTestSettings { SpeedType = SpeedType.Speed, AutoStart = true, StartAtSpeed = 40 });
+        var update = host.Next<DynamicPowerTestUpdated>(u => u.StatusMessage == "Measurement started");
+
+        host.Bus.Publish(new StartDynamicPowerTest());
+        var speed = 30m;
+        await Feed(host, () => speed += 0.5m, update);
+
+        Assert.Equal(DynamicPowerTestStatus.MeasurementActive, (await update).Status);
+    }
+
+    [Fact]
     public async Task TransientTestSweepsToItsStopSpeedAndSavesTheRun()
     {
         using var host = new EngineHost(s =>

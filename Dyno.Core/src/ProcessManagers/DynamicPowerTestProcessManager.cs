@@ -162,7 +162,7 @@ public class DynamicPowerTestProcessManager
             if (controlValue >= _startAtValue)
             {
                 StartMeasurement();
-                _publisher.Publish(new DynamicPowerTestUpdated { StatusMessage = "Measurement started" });
+                _publisher.Publish(new DynamicPowerTestUpdated { Status = _testStatus, StatusMessage = "Measurement started" });
             }
         }
 

@@ -148,7 +148,7 @@ namespace Dyno.Core.ProcessManagers
                 if (controlValue >= _testSettings.StartAt)
                 {
                     StartSweep(controlValue);
-                    _publisher.Publish(new TransientPowerTestUpdated { StatusMessage = "Measurement started" });
+                    _publisher.Publish(new TransientPowerTestUpdated { Status = _testStatus, StatusMessage = "Measurement started" });
 
                 }
             }
